@@ -1,0 +1,14 @@
+using Protocols.FingerOnline;
+
+namespace FingerPk
+{
+    public class RoleRoundInfo
+    {
+        public void Clear()
+        {
+            fingerType = EFingerType.ST_NONE;
+        }
+
+        public EFingerType fingerType = EFingerType.ST_NONE;
+    }
+}
