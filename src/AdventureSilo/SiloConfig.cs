@@ -1,0 +1,40 @@
+using System.Threading.Tasks;
+using AdventureGrainInterfaces;
+using AdventureService;
+using Microsoft.Extensions.DependencyInjection;
+using Orleans;
+using Orleans.Hosting;
+
+namespace AdventureSilo
+{
+    /// <summary>
+    /// The silo's configuration, used by Program and by the tests' TestCluster alike:
+    /// grain storage PubSubStore, stream provider NtfMsg, the Redis client, and what runs at the start.
+    /// </summary>
+    public static class SiloConfig
+    {
+        /// <summary>The Redis address when the setting "Redis" is not given.</summary>
+        public const string DefaultRedis = "127.0.0.1:6379";
+
+        public static void Configure(ISiloBuilder siloBuilder)
+        {
+            siloBuilder
+                .AddMemoryGrainStorage("PubSubStore")
+                .AddSimpleMessageStreamProvider("NtfMsg")
+                .ConfigureApplicationParts(parts => parts.AddApplicationPart(typeof(SiloConfig).Assembly).WithReferences())
+                .ConfigureServices((context, services) =>
+                {
+                    var redis = context.Configuration["Redis"];
+                    services.AddSingleton<IRedisServiceClient>(new RedisServiceClient(string.IsNullOrEmpty(redis) ? DefaultRedis : redis));
+                })
+                .AddStartupTask((services, cancellation) => OnServerStart(services.GetRequiredService<IGrainFactory>()));
+        }
+
+        /// <summary>What the server does once its silo is up.</summary>
+        private static Task OnServerStart(IGrainFactory grainFactory)
+        {
+            GrainHelp.GrainFactory = grainFactory;
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Protocols.GameBox
+{
+    public enum EGameSubType
+    {
+    }
+}
