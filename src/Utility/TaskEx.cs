@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Utility
+{
+    public static class TaskEx
+    {
+        /// <summary>Runs func on every item at once; the results keep the items' order.</summary>
+        public static async Task<List<TResult>> WhenAll<T, TResult>(IEnumerable<T> items, Func<T, Task<TResult>> func)
+        {
+            var results = await Task.WhenAll(items.Select(func));
+            return results.ToList();
+        }
+    }
+}
