@@ -19,7 +19,7 @@ namespace AdventureService
         Task<long> ListAdd(string key, ulong value);
         Task<List<string>> ListRangeStrings(string key, long start, long stop);
         Task<List<ulong>> ListMembersUInt64(string key);
-        Task<long> ListLength(string key);
+        Task<int> ListLength(string key);
         Task<long> ListRemove(string key, string value);
 
         Task<bool> SetAdd(string key, ulong value);

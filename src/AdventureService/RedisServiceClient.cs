@@ -50,7 +50,7 @@ namespace AdventureService
             return values.Select(v => ulong.Parse(v.ToString())).ToList();
         }
 
-        public Task<long> ListLength(string key) => Db.ListLengthAsync(key);
+        public async Task<int> ListLength(string key) => (int)await Db.ListLengthAsync(key);
 
         public Task<long> ListRemove(string key, string value) => Db.ListRemoveAsync(key, value);
 

@@ -2,10 +2,10 @@ using System.IO;
 using ProtoBuf;
 using ProtoBuf.Meta;
 
-namespace Redis
+namespace AdventureGrainInterfaces
 {
     /// <summary>Protobuf bytes of the grain states and records saved to Redis.</summary>
-    public static partial class RedisName
+    public static class ProtoExtensions
     {
         public static bool SerializeToBinary<T>(this T obj, out byte[] data)
         {
