@@ -13,6 +13,7 @@ using Protocols;
 
 namespace AdventureGrains.PlayerGrain
 {
+    using RedpacketDemining = Protocols.RedpacketDemining;
     [ProtoContract]
     public class PlayerRedpacketDemining
     {

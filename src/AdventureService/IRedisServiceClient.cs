@@ -11,7 +11,7 @@ namespace AdventureService
     {
         Task<bool> SaveBinary(string key, byte[] data);
         Task<byte[]> Loadbinary(string key);
-        Task<bool> SaveString(string key, string value);
+        Task SaveString(string key, string value);
         Task<string> LoadString(string key);
         Task<bool> KeyDelete(string key);
 

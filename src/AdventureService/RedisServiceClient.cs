@@ -24,7 +24,7 @@ namespace AdventureService
             return value.IsNull ? null : (byte[])value;
         }
 
-        public Task<bool> SaveString(string key, string value) => Db.StringSetAsync(key, value);
+        public Task SaveString(string key, string value) => Db.StringSetAsync(key, value);
 
         public async Task<string> LoadString(string key)
         {

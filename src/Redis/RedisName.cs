@@ -3,6 +3,12 @@ namespace Redis
     /// <summary>The Redis key names (and key prefixes, ending in "_") the grains save under.</summary>
     public static partial class RedisName
     {
+        public const string rank_race_ = "rank_race_";
+        public const string currency_rank = "currency_rank";
+        public const string ethereum_tusd_rank = "ethereum_tusd_rank";
+        public const string calculation_rank = "calculation_rank";
+        public const string gold_rank = "gold_rank";
+        public const string current_race_season = "current_race_season";
         public const string account_ = "account_";
         public const string agent_rebate = "agent_rebate";
         public const string agent_rebate_day = "agent_rebate_day";

@@ -20,9 +20,11 @@ namespace Utility
         public static Date MinValue => new Date(DateTime.MinValue);
         public static Date Today => new Date(DateTime.Now);
 
-        public DateTime DateTime => new DateTime(dayNumber * TimeSpan.TicksPerDay);
+        public DateTime InnerDateTime => new DateTime(dayNumber * TimeSpan.TicksPerDay);
 
-        public Date AddDays(int days) => new Date(DateTime.AddDays(days));
+        public Date AddDays(int days) => new Date(InnerDateTime.AddDays(days));
+
+        public bool IsBetween(Date start, Date end) => start <= this && this <= end;
 
         public bool Equals(Date other) => dayNumber == other.dayNumber;
         public override bool Equals(object obj) => obj is Date other && Equals(other);
@@ -38,8 +40,39 @@ namespace Utility
         /// <summary>The number of days from b to a.</summary>
         public static int operator -(Date a, Date b) => a.dayNumber - b.dayNumber;
 
-        public override string ToString() => DateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-        public string ToString(string format, IFormatProvider formatProvider) => DateTime.ToString(format ?? "yyyy-MM-dd", formatProvider);
+        public override string ToString() => InnerDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+        public string ToString(string format, IFormatProvider formatProvider) => InnerDateTime.ToString(format ?? "yyyy-MM-dd", formatProvider);
+    }
+
+    /// <summary>A week, Monday to Sunday, saved as the day number of its Monday.</summary>
+    [ProtoContract]
+    public struct Week : IEquatable<Week>, IComparable<Week>
+    {
+        [ProtoMember(1)]
+        private int firstDayNumber;
+
+        public Week(DateTime dateTime)
+        {
+            firstDayNumber = (int)(dateTime.Date.FirstDayOfWeek().Ticks / TimeSpan.TicksPerDay);
+        }
+
+        public static Week MinValue => new Week(DateTime.MinValue.AddDays(7));
+
+        public DateTime InnerDateTime => FirstDate;
+        public DateTime FirstDate => new DateTime(firstDayNumber * TimeSpan.TicksPerDay);
+        public DateTime LastDate => FirstDate.AddDays(6);
+
+        public bool Equals(Week other) => firstDayNumber == other.firstDayNumber;
+        public override bool Equals(object obj) => obj is Week other && Equals(other);
+        public override int GetHashCode() => firstDayNumber;
+        public int CompareTo(Week other) => firstDayNumber.CompareTo(other.firstDayNumber);
+
+        public static bool operator ==(Week a, Week b) => a.firstDayNumber == b.firstDayNumber;
+        public static bool operator !=(Week a, Week b) => a.firstDayNumber != b.firstDayNumber;
+        public static bool operator <=(Week a, Week b) => a.firstDayNumber <= b.firstDayNumber;
+        public static bool operator >=(Week a, Week b) => a.firstDayNumber >= b.firstDayNumber;
+        public static bool operator <(Week a, Week b) => a.firstDayNumber < b.firstDayNumber;
+        public static bool operator >(Week a, Week b) => a.firstDayNumber > b.firstDayNumber;
     }
 
     /// <summary>The days from StartDate to EndDate, both included.</summary>
@@ -90,7 +123,7 @@ namespace Utility
         /// <summary>The ISO week number of the year.</summary>
         public static int WeekRangeOfYear(this DateTime dateTime) => ISOWeek.GetWeekOfYear(dateTime);
 
-        public static int WeekRangeOfYear(this Date date) => WeekRangeOfYear(date.DateTime);
+        public static int WeekRangeOfYear(this Date date) => WeekRangeOfYear(date.InnerDateTime);
 
         /// <summary>yyyyMMdd, comparable as a number.</summary>
         public static string ToYMDString(this DateTime dateTime) => dateTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture);

@@ -6,8 +6,6 @@ using StaticData;
 using Orleans;
 using AdventureGrainInterfaces.PlayerGrain;
 using Event;
-using EventCenter;
-using Event.PlayerAgent;
 using AdventureGrainInterfaces;
 
 

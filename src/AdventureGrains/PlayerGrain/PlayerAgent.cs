@@ -1,5 +1,4 @@
 using Event;
-using EventCenter;
 using StaticData;
 using Orleans;
 using Protocols;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Utility;
 using AdventureGrainInterfaces.PlayerGrain;
-using EventCenter;
 using Event;
 using Orleans;
 using Protocols;

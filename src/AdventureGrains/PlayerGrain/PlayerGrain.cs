@@ -18,8 +18,7 @@ using AdventureGrainInterfaces.PlayerGrain;
 using Protocols.GameBox;
 using Protocols.GameBox.Race;
 using Protocols.MJQueShen;
-using static Protocols.RedpacketDemining;
-using static GameLib.RoomStruct;
+using Protocols.RedpacketDemining;
 using Protocols.MJXueLiu;
 using Utility;
 

@@ -1,5 +1,5 @@
 using AdventureGrainInterfaces;
-using AdventureGrainInterfaces.GrainHelp;
+using static AdventureGrainInterfaces.GrainHelp;
 using AdventureGrainInterfaces.PlayerGrain;
 using GameLib;
 using Microsoft.Extensions.Logging;

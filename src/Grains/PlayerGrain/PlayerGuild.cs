@@ -1,4 +1,4 @@
-using AdventureGrainInterfaces.GrainHelp;
+using static AdventureGrainInterfaces.GrainHelp;
 using Protocols.gm;
 using ProtoBuf;
 using System.Collections.Generic;

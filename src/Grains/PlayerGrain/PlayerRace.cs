@@ -1,4 +1,4 @@
-using AdventureGrainInterfaces.GrainHelp;
+using static AdventureGrainInterfaces.GrainHelp;
 using GameLib;
 using Microsoft.Extensions.Logging;
 using Orleans;

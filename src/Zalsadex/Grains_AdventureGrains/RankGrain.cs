@@ -16,6 +16,7 @@ using static AdventureGrainInterfaces.GrainHelp;
 using static Protocols.GameBox.EGameSubType;
 using StaticData;
 using Utility;
+using Redis;
 using static Redis.RedisName;
 using AdventureGrainInterfaces.PlayerGrain;
 using Orleans.Timers;

@@ -7,6 +7,7 @@ using AdventureGrainInterfaces;
 using AdventureService;
 using Orleans.Runtime;
 using Protocols;
+using Redis;
 using static Redis.RedisName;
 using static AdventureGrainInterfaces.GrainHelp;
 using static Protocols.GameBox.EGameSubType;

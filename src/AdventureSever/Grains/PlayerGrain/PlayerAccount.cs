@@ -1,6 +1,5 @@
 using System;
 using ProtoBuf;
-using EventCenter;
 using GameLib;
 using Protocols;
 using Event;

@@ -1,5 +1,4 @@
 using Event;
-using EventCenter;
 using Orleans;
 using Protocols;
 using Protocols.GameBox;

@@ -1,0 +1,84 @@
+using System.Threading.Tasks;
+using Orleans;
+
+namespace AdventureGrainInterfaces
+{
+    public interface IFlyBirdPkRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface ITetrisPkRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IGobangPkRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface ILandlordPkRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IChineseChessPkRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface ILinkPkRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IStarlistPkRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IFingerPkRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IMJQueShenRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IMJXueLiuRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IThreeLandlordRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IHundredCattleRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+    public interface IRedpacketDeminingRoomGrain : IGrainWithStringKey
+    {
+        Task OnRoleOffline(ulong playerId);
+        Task OnRoleOnline(ulong playerId, string clientIp);
+    }
+
+}

@@ -1,0 +1,63 @@
+using ProtoBuf;
+
+namespace Protocols.MJQueShen
+{
+    public enum EPlayerGameBuff
+    {
+        None = 0,
+    }
+
+    /// <summary>A player's luck curve in one QueShen match: the value won or lost so far and the buff it gives.</summary>
+    [ProtoContract]
+    public class PlayerGameBuffInfo
+    {
+        [ProtoMember(1)] public double accumulatedVale;
+        [ProtoMember(2)] public EPlayerGameBuff playerBuff;
+    }
+}
+
+namespace Protocols.MJXueLiu
+{
+    public enum EPlayerGameBuff
+    {
+        None = 0,
+    }
+
+    /// <summary>A player's luck curve in one XueLiu match: the value won or lost so far and the buff it gives.</summary>
+    [ProtoContract]
+    public class PlayerGameBuffInfo
+    {
+        [ProtoMember(1)] public double accumulatedVale;
+        [ProtoMember(2)] public EPlayerGameBuff playerBuff;
+    }
+}
+
+namespace Protocols.RedpacketDemining
+{
+    [ProtoContract]
+    public class stDeminingRedpacketItem
+    {
+    }
+
+    /// <summary>What a player won robbing red packets in one match.</summary>
+    [ProtoContract]
+    public class AllRedpacketRobRecord
+    {
+        [ProtoMember(1)] public ulong robRoleid;
+        [ProtoMember(2)] public string robRoleName = "";
+        [ProtoMember(3)] public string robRoleHead = "";
+        [ProtoMember(4)] public int robCount;
+        [ProtoMember(5)] public int eludeMineCount;
+        [ProtoMember(6)] public double robCurrency;
+    }
+
+    /// <summary>How a player last sent red packets in one match.</summary>
+    [ProtoContract]
+    public class PlayerOutRedpacketPreference
+    {
+        [ProtoMember(1)] public ulong outRoleid;
+        [ProtoMember(2)] public double currencyCount;
+        [ProtoMember(3)] public int autoOutCount;
+        [ProtoMember(4)] public int mineCode;
+    }
+}
