@@ -62,7 +62,7 @@ namespace AdventureGrains
 
         async Task<List<stChainCollectRecordItem>> IChainCollectRecord.GetRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_collect_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_collect_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids, uuid => GetRecord(uuid));
             items.RemoveAll(item => item == null);
 

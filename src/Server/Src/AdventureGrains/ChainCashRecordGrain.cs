@@ -109,7 +109,7 @@ namespace AdventureGrains
 
         async Task<List<stChainCashStatusItem>> IChainCashRecord.GetApplyRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_cash_apply_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_cash_apply_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids, uuid => this.GetRecord(uuid));
             items.RemoveAll(item => item == null);
 
@@ -132,7 +132,7 @@ namespace AdventureGrains
 
         async Task<List<stChainCashStatusItem>> IChainCashRecord.GetConfirmRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_cash_confirm_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_cash_confirm_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids, uuid => this.GetRecord(uuid));
             items.RemoveAll(item => item == null);
 
@@ -147,7 +147,7 @@ namespace AdventureGrains
 
         async Task<List<stChainCashStatusItem>> IChainCashRecord.GetOkRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_cash_ok_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_cash_ok_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids, uuid => this.GetRecord(uuid));
             items.RemoveAll(item => item == null);
 
@@ -163,7 +163,7 @@ namespace AdventureGrains
 
         async Task<List<stChainCashStatusItem>> IChainCashRecord.GetFailedRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_cash_failed_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(RedisName.chain_cash_failed_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids, uuid => this.GetRecord(uuid));
             items.RemoveAll(item => item == null);
 

@@ -91,7 +91,7 @@ namespace AdventureGrains
         }
         async Task<List<stExchangeGoodsItem>> IExchangeGoodsRecord.GetApplyRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(exchange_goods_apply_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(exchange_goods_apply_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids,
                                             uuid => GetRecord(uuid));
             items.RemoveAll(item => item == null);
@@ -106,7 +106,7 @@ namespace AdventureGrains
 
         async Task<List<stExchangeGoodsItem>> IExchangeGoodsRecord.GetConfirmRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(exchange_goods_confirm_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(exchange_goods_confirm_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids,
                                             uuid => GetRecord(uuid));
             items.RemoveAll(item => item == null);

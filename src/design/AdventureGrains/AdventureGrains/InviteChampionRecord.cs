@@ -62,7 +62,7 @@ namespace AdventureGrains
 
         async Task<List<stInviteRaceChampionItem>> IInviteChampionRecord.GetRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(invit_race_champion_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(invit_race_champion_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids,
                                             uuid => GetRecord(uuid));
             items.RemoveAll(item => item == null);

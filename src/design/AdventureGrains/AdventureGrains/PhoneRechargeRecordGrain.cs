@@ -91,7 +91,7 @@ namespace AdventureGrains
         }
         async Task<List<stPhoneRechargeItem>> IPhoneRechargeRecord.GetApplyRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(phone_recharge_apply_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(phone_recharge_apply_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids,
                                             uuid => GetRecord(uuid));
             items.RemoveAll(item => item == null);
@@ -106,7 +106,7 @@ namespace AdventureGrains
 
         async Task<List<stPhoneRechargeItem>> IPhoneRechargeRecord.GetConfirmRecords(PageRange pageRange)
         {
-            var lstUuids = await redisDb.ListRangeStrings(phone_recharge_confirm_list, 0, -1);
+            var lstUuids = await redisDb.ListRangeStrings(phone_recharge_confirm_list, pageRange.Start - 1, pageRange.End - 1);
             var items = await TaskEx.WhenAll(lstUuids,
                                             uuid => GetRecord(uuid));
             items.RemoveAll(item => item == null);
