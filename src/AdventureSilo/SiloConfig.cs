@@ -34,6 +34,7 @@ namespace AdventureSilo
         private static Task OnServerStart(IGrainFactory grainFactory)
         {
             GrainHelp.GrainFactory = grainFactory;
+            StaticData.StaticDataMgr.GetInstance();
             return Task.CompletedTask;
         }
     }

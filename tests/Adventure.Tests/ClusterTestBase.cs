@@ -1,7 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using Orleans;
+using AdventureGrainInterfaces;
+using AdventureGrainInterfaces.PlayerGrain;
 using Orleans.Runtime;
+using Protocols;
 using Xunit;
 
 namespace Adventure.Tests
@@ -15,6 +18,23 @@ namespace Adventure.Tests
         protected ClusterTestBase(ClusterFixture fixture)
         {
             Fixture = fixture;
+        }
+
+        /// <summary>Waits until check holds: what grains send one another without awaiting lands a little later.</summary>
+        protected static async Task Eventually(Func<Task<bool>> check)
+        {
+            for (int i = 0; i < 100 && !await check(); i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(await check());
+        }
+
+        /// <summary>A new player made the way a client makes one.</summary>
+        protected async Task<IPlayerGrain> NewPlayer(string nickName = "nick")
+        {
+            var key = new AccountKey(EPID.OfficialFrom, ClusterFixture.Unique("acc"));
+            return await Client.GetGrain<IPlayerCenter>(0).FindOrCreatePlayer(key, nickName, "pwd");
         }
 
         /// <summary>Deactivates every idle grain, so the next call reads its state anew from Redis.</summary>
