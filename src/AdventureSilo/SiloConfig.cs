@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using AdventureGrainInterfaces;
 using AdventureService;
@@ -35,7 +36,25 @@ namespace AdventureSilo
         {
             GrainHelp.GrainFactory = grainFactory;
             StaticData.StaticDataMgr.GetInstance();
+            _ = RunDaily(() => grainFactory.GetGrain<IRank>(0).OnClockCallback());
             return Task.CompletedTask;
+        }
+
+        /// <summary>Calls the clock callback at each midnight: the rank season rolls over on Sunday's.</summary>
+        private static async Task RunDaily(Func<Task> callback)
+        {
+            while (true)
+            {
+                await Task.Delay(DateTime.Today.AddDays(1) - DateTime.Now);
+                try
+                {
+                    await callback();
+                }
+                catch (Exception e)
+                {
+                    Log.LogSys.Warn($"[SiloConfig][RunDaily] {e}");
+                }
+            }
         }
     }
 }

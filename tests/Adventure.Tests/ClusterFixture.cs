@@ -4,11 +4,12 @@ using Microsoft.Extensions.Configuration;
 using Orleans;
 using Orleans.Hosting;
 using Orleans.TestingHost;
+using StackExchange.Redis;
 using Xunit;
 
 namespace Adventure.Tests
 {
-    /// <summary>One in-process silo built by the program's own configuration, against the local redis-server.</summary>
+    /// <summary>One in-process silo built by the program's own configuration, against the local redis-server, emptied first.</summary>
     public class ClusterFixture : IDisposable
     {
         public TestCluster Cluster { get; }
@@ -16,6 +17,10 @@ namespace Adventure.Tests
 
         public ClusterFixture()
         {
+            using (var redis = ConnectionMultiplexer.Connect(SiloConfig.DefaultRedis + ",allowAdmin=true"))
+            {
+                redis.GetServer(SiloConfig.DefaultRedis).FlushDatabase();
+            }
             var builder = new TestClusterBuilder(1);
             builder.AddSiloBuilderConfigurator<SiloConfigurator>();
             builder.AddClientBuilderConfigurator<ClientConfigurator>();
