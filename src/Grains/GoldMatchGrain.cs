@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using AdventureGrainInterfaces;
-using AdventureServer;
 using AdventureService;
 using Utility;
 using Protocols;

@@ -25,6 +25,7 @@ namespace StaticData
         public readonly NoticeData noticeData;
         public readonly RankAward rankAward;
         public readonly MsgConfig msgConfig;
+        public readonly MatchConfig matchConfig;
         public readonly XmlData xmlData;
 
         private StaticDataMgr(string folder)
@@ -36,6 +37,7 @@ namespace StaticData
             noticeData = new NoticeData(ReadTable<NoticeItem>(folder, "noticeData"));
             rankAward = new RankAward(ReadTable<RankAwardItem>(folder, "rankAward"));
             msgConfig = new MsgConfig(ReadTable<MsgConfigItem>(folder, "msgConfig"));
+            matchConfig = new MatchConfig(ReadTable<t_match>(folder, "matchConfig"));
             using (var stream = File.OpenRead(Path.Combine(folder, "xmlData.xml")))
             {
                 xmlData = (XmlData)new XmlSerializer(typeof(XmlData)).Deserialize(stream);

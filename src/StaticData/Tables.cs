@@ -127,3 +127,24 @@ namespace StaticData
         public MsgConfig(IEnumerable<MsgConfigItem> rows) : base(rows, row => row.f_id) { }
     }
 }
+
+namespace StaticData
+{
+    /// <summary>A gold match (a room level) of a game: the TUSD a player needs to enter it, f_enter_top 0 for no top.</summary>
+    public class t_match
+    {
+        public uint f_id;
+        public uint f_game_id;
+        public double f_enter_bottom;
+        public double f_enter_top;
+    }
+
+    public class MatchConfig : ConfigTable<uint, t_match>
+    {
+        public MatchConfig(IEnumerable<t_match> rows) : base(rows, row => row.f_id) { }
+
+        /// <summary>The match ids of the game, in id order.</summary>
+        public List<uint> GetMatchIds(uint gameId) =>
+            mapItems.Values.Where(row => row.f_game_id == gameId).Select(row => row.f_id).OrderBy(id => id).ToList();
+    }
+}

@@ -37,6 +37,34 @@ namespace Utility
                 map.Remove(key);
             }
         }
+
+        public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
+        {
+            set.UnionWith(items);
+        }
+    }
+
+    public static class ListExtension
+    {
+        /// <summary>Puts the items in a random order, in place.</summary>
+        public static void Random<T>(this List<T> list)
+        {
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = RandomHelp.RandomInt(i + 1);
+                (list[i], list[j]) = (list[j], list[i]);
+            }
+        }
+
+        /// <summary>One item picked at random; default when the list is empty.</summary>
+        public static T RandomOne<T>(this List<T> list) =>
+            list.Count == 0 ? default : list[RandomHelp.RandomInt(list.Count)];
+    }
+
+    public static class DoubleExtension
+    {
+        /// <summary>Whether the two numbers are equal but for floating point noise.</summary>
+        public static bool IsEqual(this double value, double other) => Math.Abs(value - other) < 1e-6;
     }
 
     public static class StringExtension
