@@ -60,7 +60,7 @@ namespace AdventureGrains
         /// </summary>
         Task<long> ICoinDataGrain.GetTusdRMBPrice()
         {
-            return Task.FromResult((long)(State.TusdValue * 100));
+            return Task.FromResult((long)Math.Round(State.TusdValue * 100));
         }
 
         Task ICoinDataGrain.ChangeTusdValue(double value)
