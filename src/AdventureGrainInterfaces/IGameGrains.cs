@@ -4,7 +4,10 @@ using System.Threading.Tasks;
 using Event;
 using Orleans;
 using Protocols;
+using Protocols.DiceKing;
+using Protocols.DragonTigerFight;
 using Protocols.gm;
+using Protocols.HundredCattle;
 
 namespace AdventureGrainInterfaces
 {
@@ -37,13 +40,67 @@ namespace AdventureGrainInterfaces
         Task<(int, int)> GetGamingRobotCount(UInt32 matchId);
     }
 
-    /// <summary>Global values of the games: gold pools and robot settings.</summary>
+    /// <summary>Global values of the games: gold pools and the robot behaviour drawn from them, robot and match settings.</summary>
     public interface IGlobalThingsGrain : IGrainWithIntegerKey
     {
+        Task SetDefaultBigV(ulong playerId);
+        Task<ulong> DefaultBigV();
+        Task<(double currentGold, double minGold, double maxGold)> GetDiceKingGoldInfo();
+        Task<(double currentGold, double minGold, double maxGold)> GetHundredCattleGoldInfo();
+        Task<(double currentGold, double minGold, double maxGold)> GetDragonTigerFightGoldInfo();
+        Task<(double currentGold, double minGold, double maxGold)> GetRedpacketDeminingGoldInfo();
+        Task<(double currentGold, double minGold, double maxGold, double robotNewCardPercent, double robotHuPercent, int winCount, int totalCount, double changeGold)> GetQueShenGoldInfo();
+        Task<(double currentGold, double minGold, double maxGold, double robotNewCardPercent, double robotHuPercent, int winCount, int totalCount, double changeGold)> GetXueLiuGoldInfo();
+        Task<(double currentGold, double minGold, double maxGold, double changeCardPercent, int winCount, int totalCount, double changeGold)> GetThreeLandlordGoldInfo();
+        Task SetDiceKingProfitRange(double minGold, double maxGold);
+        Task SetDragonTigerFightProfitRange(double minGold, double maxGold);
+        Task SetRedpacketDeminingProfitRange(double minGold, double maxGold);
+        Task SetHundredCattleProfitRange(double minGold, double maxGold);
+        Task SetQueShenProfitRange(double minGold, double maxGold);
+        Task SetQueShenRobotPercent(double newCardPercent, double huPercent);
+        Task SetXueLiuProfitRange(double minGold, double maxGold);
+        Task SetXueLiuRobotPercent(double newCardPercent, double huPercent);
+        Task SetThreeLandlordRobotPercent(double changeCardPercent);
+        Task SetThreeLandlordProfitRange(double minGold, double maxGold);
         Task AddDiceKingCurrentGold(double gold);
+        Task AddQueShenGold(double gold);
+        Task AddXueLiuGold(double gold);
+        Task AddXueLiuGameCount(double gold);
+        Task AddThreeLandlordGold(double gold);
         Task AddHundredCattleGold(double gold);
         Task AddDragonTigerFightGold(double gold);
         Task AddRedpacketDeminingGold(double gold);
+        Task<EDiceKingRobotExpect> GetDiceKingRobotExpect();
+        Task<EHundredCattleRobotExpect> GetHundredCattleRobotExpect();
+        Task<EDragonTigerFightRobotExpect> GetDragonTigerRobotExpect();
+        Task<ERedpacketDeminingRobotExpect> GetRedpacketDeminingRobotExpect();
+        Task SetGroupRaceRobotCount(uint raceId, int robotMinCount, int robotMaxCount, int robotDifficulty);
+        Task SetGoldMatchRoleCount(uint matchId, int roleCount);
+        Task<List<stGroupRaceRobotItem>> GetGroupRaceRobotItems();
+        Task SetGroupRaceRobotItems(List<stGroupRaceRobotItem> lstItems);
+        Task<List<stGoldMatchRoleItem>> GetGoldMatchRoleItems();
+        Task<int> GetGoldMatchRoleCount(uint matchId);
+        Task SetGoldMatchRoleItems(List<stGoldMatchRoleItem> lstItems);
+        Task<(int robotMinCount, int robotMaxCount, int robotDifficulty)> GetGroupRaceRobotCount(uint raceId);
+        Task SetQueShenDifficultyItem(uint level, double newPercent, double huPercent);
+        Task SetXueLiuDifficultyItem(uint level, double newPercent, double huPercent);
+        Task SetThreeLandlordDifficultyItem(uint level, double changeCardPercent);
+        Task<List<stQueShenRobotDifficultyItem>> GetQueShenDifficultyItems();
+        Task<List<stXueLiuRobotDifficultyItem>> GetXueLiuDifficultyItems();
+        Task<List<stThreeLandlordRobotDifficultyItem>> GetThreeLandlordDifficultyItems();
+        Task SetThreeLordNextWinPercent(double value);
+        Task<double> GetThreeLordNextWinPercent();
+        Task SetRedPacketCashDayLimit(long value);
+        Task<bool> CheckRedPacketCashDayLimit(long value);
+        Task AddRedPacketCashDayValue(long value);
+        Task ClearRedPacketCashDayValue();
+        Task<(long, long)> GetRedPacketCashDayLimit();
+        Task SetXueLiuPlayerBuffOperantInfo(uint matchId, double winBuffLine, double loseBuffLine, double disabledWinBuffLine, double disabledLoseBuffLine);
+        Task<List<stXueLiuPlayerBuffOperantInfo>> GetXueLiuPlayerBuffOperantInfo();
+        Task<stXueLiuPlayerBuffOperantInfo> GetXueLiuPlayerBuffOperantInfo(uint matchId);
+        Task SetQueShenPlayerBuffOperantInfo(uint matchId, double winBuffLine, double loseBuffLine, double disabledWinBuffLine, double disabledLoseBuffLine);
+        Task<List<stQueShenPlayerBuffOperantInfo>> GetQueShenPlayerBuffOperantInfo();
+        Task<stQueShenPlayerBuffOperantInfo> GetQueShenPlayerBuffOperantInfo(uint matchId);
     }
 
     public interface IRaceRecord : IGrainWithIntegerKey

@@ -130,13 +130,14 @@ namespace StaticData
 
 namespace StaticData
 {
-    /// <summary>A gold match (a room level) of a game: the TUSD a player needs to enter it, f_enter_top 0 for no top.</summary>
+    /// <summary>A gold match (a room level) of a game: the TUSD a player needs to enter it, f_enter_top 0 for no top, and its base stake.</summary>
     public class t_match
     {
         public uint f_id;
         public uint f_game_id;
         public double f_enter_bottom;
         public double f_enter_top;
+        public double f_bottom_score;
     }
 
     public class MatchConfig : ConfigTable<uint, t_match>

@@ -22,8 +22,6 @@ namespace Utility
 
         public static bool Contains<T>(this List<T> list, Predicate<T> match) => list.Exists(match);
 
-        public static T RandomOne<T>(this List<T> list) => list[Random.Shared.Next(list.Count)];
-
         /// <summary>The items of the page (counted from 1), as far as the list reaches.</summary>
         public static List<T> SafeGetRange<T>(this List<T> list, PageRange pageRange)
         {

@@ -9,7 +9,8 @@ using Xunit;
 
 namespace Adventure.Tests
 {
-    /// <summary>One in-process silo built by the program's own configuration, against the local redis-server, emptied first.</summary>
+    /// <summary>One in-process silo built by the program's own configuration, against the redis-server of the setting Redis
+    /// (default 127.0.0.1:6379), emptied first.</summary>
     public class ClusterFixture : IDisposable
     {
         public TestCluster Cluster { get; }
@@ -17,11 +18,13 @@ namespace Adventure.Tests
 
         public ClusterFixture()
         {
-            using (var redis = ConnectionMultiplexer.Connect(SiloConfig.DefaultRedis + ",allowAdmin=true"))
+            var address = Environment.GetEnvironmentVariable("Redis") ?? SiloConfig.DefaultRedis;
+            using (var redis = ConnectionMultiplexer.Connect(address + ",allowAdmin=true"))
             {
-                redis.GetServer(SiloConfig.DefaultRedis).FlushDatabase();
+                redis.GetServer(address).FlushDatabase();
             }
             var builder = new TestClusterBuilder(1);
+            builder.Properties["Redis"] = address;
             builder.AddSiloBuilderConfigurator<SiloConfigurator>();
             builder.AddClientBuilderConfigurator<ClientConfigurator>();
             Cluster = builder.Build();

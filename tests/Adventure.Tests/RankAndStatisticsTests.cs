@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AdventureGrainInterfaces;
 using Protocols;
+using Protocols.DiceKing;
 using Protocols.gm;
 using Utility;
 using Xunit;
@@ -80,6 +81,40 @@ namespace Adventure.Tests
             Assert.Equal(day.dayActiveRoleCount, Assert.Single(await center.GetEveryDayDatas(today, today)).dayActiveRoleCount);
             var week = Assert.Single(await center.GetEveryWeekDatas(new Week(DateTime.Now), new Week(DateTime.Now)));
             Assert.True(week.weekNewAddRoleCount >= 1 && week.weekInviteGold >= 30 && week.weekActiveRoleCount >= 1);
+        }
+
+        [Fact]
+        public async Task GoldPoolsSetTheRobotsAimAndTheCashLimitHolds()
+        {
+            var things = Client.GetGrain<IGlobalThingsGrain>(0);
+            await things.SetDiceKingProfitRange(100, 200);
+            var (start, _, _) = await things.GetDiceKingGoldInfo();
+            await things.AddDiceKingCurrentGold(-start + 50);
+            Assert.Equal(EDiceKingRobotExpect.EXPECT_HIGH_PROBABILITY_WIN, await things.GetDiceKingRobotExpect());
+            await Client.GetGrain<IDataCenter>(0).OnSystemBackWaterGold(EBackWaterType.摇摆神手机器人, 100);
+            Assert.Equal((150d, 100d, 200d), await things.GetDiceKingGoldInfo());
+            Assert.Equal(EDiceKingRobotExpect.EXPECT_MIDDLE_PROBABILITY_WIN, await things.GetDiceKingRobotExpect());
+            await things.AddDiceKingCurrentGold(50);
+            Assert.Equal(EDiceKingRobotExpect.EXPECT_HIGH_PROBABILITY_LOSE, await things.GetDiceKingRobotExpect());
+
+            var before = await things.GetQueShenGoldInfo();
+            await things.AddQueShenGold(30);
+            await things.AddQueShenGold(-10);
+            var after = await things.GetQueShenGoldInfo();
+            Assert.Equal((before.currentGold + 20, before.winCount + 1, before.totalCount + 2), (after.currentGold, after.winCount, after.totalCount));
+            Assert.Equal(10, (await things.GetQueShenDifficultyItems()).Count);
+            await things.SetQueShenDifficultyItem(3, 0.4, 0.2);
+            var level3 = (await things.GetQueShenDifficultyItems()).Single(item => item.level == 3);
+            Assert.Equal((0.4, 0.2), (level3.newCardPercent, level3.huPercent));
+
+            await things.ClearRedPacketCashDayValue();
+            await things.SetRedPacketCashDayLimit(100);
+            Assert.True(await things.CheckRedPacketCashDayLimit(60));
+            await things.AddRedPacketCashDayValue(60);
+            Assert.False(await things.CheckRedPacketCashDayLimit(50));
+            Assert.Equal((100L, 60L), await things.GetRedPacketCashDayLimit());
+            await things.ClearRedPacketCashDayValue();
+            Assert.True(await things.CheckRedPacketCashDayLimit(50));
         }
 
         [Fact]

@@ -10,7 +10,6 @@ using Microsoft.Extensions.Logging;
 using Orleans.Runtime;
 using Redis;
 using Protocols.DiceKing;
-using Protocols.Error;
 using Protocols.HundredCattle;
 using Protocols.DragonTigerFight;
 using Protocols.gm;
