@@ -55,6 +55,8 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task<Guid> GetMsgStreamId();
         Task SendMsgToPlayer(ProtoMsg msg);
         Task<EPlayeModle> GetPlayerRoomPlayeModule();
+        /// <summary>The chain of inviters going up: the direct inviter first, then that player's inviter, and so on.</summary>
+        Task<List<ulong>> GetInviteUpPlayers();
     }
 
     public interface IPlayerAccountGrain : IGrainWithStringKey

@@ -1154,6 +1154,17 @@ namespace AdventureGrains.PlayerGrain
             return Task.FromResult(self.mInvite.GetInviteSelfRoleId());
         }
 
+        public async Task<List<ulong>> GetInviteUpPlayers()
+        {
+            var lst = new List<ulong>();
+            for (var roleid = self.mInvite.GetInviteSelfRoleId(); roleid != 0 && roleid != self.GetAccountId() && !lst.Contains(roleid);
+                roleid = await GrainFactory.GetGrain<IPlayerInviteGrain>(roleid.ToString()).GetInviteSelfRoleId())
+            {
+                lst.Add(roleid);
+            }
+            return lst;
+        }
+
         public Task SetInviteSelfRoleId(ulong inviteSelfRoleId)
         {
             self.mInvite.SetInviteSelfRoleId(inviteSelfRoleId);
