@@ -3,7 +3,6 @@ using Orleans.Runtime;
 using Redis;
 using System;
 using System.Threading.Tasks;
-using Lib.Serializer;
 using Log;
 using Orleans.Providers;
 using Orleans.Concurrency;
