@@ -113,6 +113,7 @@ namespace AdventureGrains
 					{
 						await playerAttribute.AddTusd(rebateMoney, rebateType);
 					}
+					totalGold += rebateMoney;
 					break;
 				}
 			}
