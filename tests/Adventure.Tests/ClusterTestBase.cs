@@ -30,11 +30,13 @@ namespace Adventure.Tests
             Assert.True(await check());
         }
 
-        /// <summary>A new player made the way a client makes one.</summary>
+        /// <summary>A new player made the way a client makes one, once the player center's FirstInit (not awaited there) has run.</summary>
         protected async Task<IPlayerGrain> NewPlayer(string nickName = "nick")
         {
             var key = new AccountKey(EPID.OfficialFrom, ClusterFixture.Unique("acc"));
-            return await Client.GetGrain<IPlayerCenter>(0).FindOrCreatePlayer(key, nickName, "pwd");
+            var player = await Client.GetGrain<IPlayerCenter>(0).FindOrCreatePlayer(key, nickName, "pwd");
+            await Eventually(async () => !await player.IsNull());
+            return player;
         }
 
         /// <summary>Deactivates every idle grain, so the next call reads its state anew from Redis.</summary>
