@@ -3,7 +3,6 @@ using Orleans.Runtime;
 using Redis;
 using System;
 using System.Threading.Tasks;
-using Lib.Serializer;
 using Log;
 using Orleans.Providers;
 using Orleans.Concurrency;
@@ -114,6 +113,7 @@ namespace AdventureGrains
 					{
 						await playerAttribute.AddTusd(rebateMoney, rebateType);
 					}
+					totalGold += rebateMoney;
 					break;
 				}
 			}
