@@ -77,12 +77,6 @@ namespace Utility
         public static string ToMD5String(this byte[] data) => Convert.ToHexString(MD5.HashData(data));
     }
 
-    public static class DoubleExtension
-    {
-        /// <summary>Whether the two amounts are the same, up to rounding.</summary>
-        public static bool IsEqual(this double value, double other) => Math.Abs(value - other) < 1e-6;
-    }
-
     public static class TimeExtension
     {
         /// <summary>Whether the two times are no further apart than span.</summary>

@@ -30,6 +30,7 @@ namespace Adventure.Tests
             Assert.Null(await center.FindPlayer(key));
 
             var player = await center.FindOrCreatePlayer(key, "tom", "pwd");
+            await Eventually(async () => !await player.IsNull());
             var id = await player.GetAccountId();
             Assert.InRange(id, 100000UL, 999999UL);
             Assert.Equal(id, await (await center.FindOrCreatePlayer(key, "other", "x")).GetAccountId());
