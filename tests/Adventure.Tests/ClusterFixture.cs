@@ -36,7 +36,6 @@ namespace Adventure.Tests
         /// <summary>A key no earlier run has used, so tests do not meet old Redis data.</summary>
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N");
 
-        public static ulong UniqueId() => (ulong)(DateTime.UtcNow.Ticks & 0x0FFFFFFFFFFFFFFF) + (ulong)Random.Shared.Next(1, 1000000);
 
         private class SiloConfigurator : ISiloConfigurator
         {
