@@ -3,6 +3,7 @@ using Orleans;
 
 namespace AdventureGrainInterfaces
 {
+    // The rooms of the games, as far as the player events reach them: a player going offline or coming back online.
     public interface IFlyBirdPkRoomGrain : IGrainWithStringKey
     {
         Task OnRoleOffline(ulong playerId);
@@ -80,5 +81,4 @@ namespace AdventureGrainInterfaces
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
     }
-
 }
