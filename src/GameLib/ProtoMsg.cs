@@ -12,6 +12,40 @@ namespace GameLib
     public enum ProtoMsgId
     {
         None = 0,
+
+        // LandlordPk: 1000 to 1099
+
+        // GobangPk: 1100 to 1199
+
+        // ChineseChessPk: 1200 to 1299
+
+        // FlyBirdPk: 1300 to 1399
+
+        // FingerPk: 1400 to 1499
+
+        // LinkPk: 1500 to 1599
+
+        // StarlistPk: 1600 to 1699
+
+        // TetrisPk: 1700 to 1799
+
+        // ThreeLandlord: 1800 to 1899
+
+        // MJXueLiu: 1900 to 1999
+
+        // MJQueShen: 2000 to 2099
+
+        // DiceKing: 2100 to 2199
+
+        // DragonTigerFight: 2200 to 2299
+
+        // HundredCattle: 2300 to 2399
+
+        // RedpacketDemining: 2400 to 2499
+
+        // Guild: 2500 to 2599
+
+        // Race: 2600 to 2699
     }
 
     /// <summary>A message pushed to a player on the stream NtfMsg/PlayerMsg: its id and its body.</summary>

@@ -9,12 +9,14 @@ namespace StaticData
 {
     /// <summary>
     /// The config tables, read once from the JSON files (one table a file) and xmlData.xml
-    /// in the folder StaticData/Data beside the program.
+    /// in the folder StaticData/Data beside the program. Each game's tables stand in a file of its own.
     /// </summary>
-    public class StaticDataMgr
+    public partial class StaticDataMgr
     {
         private static readonly Lazy<StaticDataMgr> instance =
-            new Lazy<StaticDataMgr>(() => new StaticDataMgr(Path.Combine(AppContext.BaseDirectory, "StaticData", "Data")));
+            new Lazy<StaticDataMgr>(() => new StaticDataMgr(DataFolder));
+
+        private static string DataFolder => Path.Combine(AppContext.BaseDirectory, "StaticData", "Data");
 
         public static StaticDataMgr GetInstance() => instance.Value;
 
@@ -43,6 +45,9 @@ namespace StaticData
                 xmlData = (XmlData)new XmlSerializer(typeof(XmlData)).Deserialize(stream);
             }
         }
+
+        /// <summary>A game's table from its file name.json in the data folder.</summary>
+        private static List<T> ReadTable<T>(string name) => ReadTable<T>(DataFolder, name);
 
         private static List<T> ReadTable<T>(string folder, string name)
         {

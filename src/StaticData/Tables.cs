@@ -131,7 +131,7 @@ namespace StaticData
 namespace StaticData
 {
     /// <summary>A gold match (a room level) of a game: the TUSD a player needs to enter it, f_enter_top 0 for no top, and its base stake.</summary>
-    public class t_match
+    public partial class t_match
     {
         public uint f_id;
         public uint f_game_id;

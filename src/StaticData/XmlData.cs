@@ -1,7 +1,7 @@
 namespace StaticData
 {
-    /// <summary>The single-valued settings, from xmlData.xml.</summary>
-    public class XmlData
+    /// <summary>The single-valued settings, from xmlData.xml; each game's sections stand in a file of its own.</summary>
+    public partial class XmlData
     {
         public AwardConfig awardConfig = new AwardConfig();
         public RankMgrConfig rankMgrConfig = new RankMgrConfig();

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading.Tasks;
+using GameLib;
+using Orleans.Streams;
 using Orleans;
 using AdventureGrainInterfaces;
 using AdventureGrainInterfaces.PlayerGrain;
@@ -37,6 +41,37 @@ namespace Adventure.Tests
             var player = await Client.GetGrain<IPlayerCenter>(0).FindOrCreatePlayer(key, nickName, "pwd");
             await Eventually(async () => !await player.IsNull());
             return player;
+        }
+
+        /// <summary>Puts the player online and collects what its client is sent on the stream NtfMsg/PlayerMsg.</summary>
+        protected async Task<Inbox> Listen(IPlayerGrain player)
+        {
+            var inbox = new Inbox();
+            var stream = Client.GetStreamProvider("NtfMsg").GetStream<ProtoMsg>(await player.GetMsgStreamId(), "PlayerMsg");
+            await stream.SubscribeAsync((msg, token) => { inbox.Messages.Enqueue(msg); return Task.CompletedTask; });
+            await player.Online(ClusterFixture.Unique("session"), "127.0.0.1");
+            return inbox;
+        }
+
+        /// <summary>The messages a player's client has been sent, in order.</summary>
+        protected class Inbox
+        {
+            public readonly ConcurrentQueue<ProtoMsg> Messages = new ConcurrentQueue<ProtoMsg>();
+
+            /// <summary>The bodies of type T received so far.</summary>
+            public T[] All<T>() where T : ProtoBody => Messages.Select(msg => msg.protoBody).OfType<T>().ToArray();
+
+            /// <summary>Waits for the first body of type T that matches.</summary>
+            public async Task<T> Wait<T>(Func<T, bool> match = null, int seconds = 10) where T : ProtoBody
+            {
+                for (int i = 0; i < seconds * 20; i++)
+                {
+                    var found = All<T>().FirstOrDefault(body => match == null || match(body));
+                    if (found != null) return found;
+                    await Task.Delay(50);
+                }
+                throw new TimeoutException($"no {typeof(T).Name} arrived");
+            }
         }
 
         /// <summary>Deactivates every idle grain, so the next call reads its state anew from Redis.</summary>
