@@ -11,7 +11,7 @@ using System.Linq;
 using Orleans.Concurrency;
 using Orleans.Providers;
 using System.Collections.Generic;
-using Utility.Bet;
+using Protocols;
 using Microsoft.Extensions.Logging;
 using GameLib;
 using AdventureGrainInterfaces;

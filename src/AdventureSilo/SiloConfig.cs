@@ -37,10 +37,12 @@ namespace AdventureSilo
             GrainHelp.GrainFactory = grainFactory;
             StaticData.StaticDataMgr.GetInstance();
             _ = RunDaily(() => grainFactory.GetGrain<IRank>(0).OnClockCallback());
+            _ = RunDaily(() => grainFactory.GetGrain<IGuildRedPacketCenter>(0).OnClockCallbackGuildRedPacket());
             return Task.CompletedTask;
         }
 
-        /// <summary>Calls the clock callback at each midnight: the rank season rolls over on Sunday's.</summary>
+        /// <summary>Calls the clock callback at each midnight: the rank season rolls over on Sunday's; guild red packets
+        /// expire after seven days and the day's red-packet cash total starts again.</summary>
         private static async Task RunDaily(Func<Task> callback)
         {
             while (true)

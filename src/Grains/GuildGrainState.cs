@@ -29,7 +29,7 @@ namespace AdventureGrains
         public System.DateTime joinTime = System.DateTime.MinValue;
 
         [ProtoMember(6)]
-        public GameLib.Counter counter = new GameLib.Counter();
+        public Utility.Counter counter = new Utility.Counter();
     }
 
     [ProtoContract]

@@ -12,6 +12,7 @@ namespace Protocols
         TytCTVerifyRebate = 3,
         ETC_Match_Gold_Robot_Increase = 4,
         ETC_Match_Gold_Robot_Decrease = 5,
+        REDPACKET_GUILD = 2500,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ProtoBuf;
-using MathLib;
 using Orleans;
 using Orleans.Runtime;
 using AdventureGrainInterfaces;
