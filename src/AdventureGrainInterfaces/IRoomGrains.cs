@@ -32,6 +32,27 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task FirstInit(ulong roomUuid, System.Collections.Generic.List<GameLib.stRoomRoleItem> lstPlayerItems);
+        Task<bool> IsRoomFull();
+        Task<System.Collections.Generic.Dictionary<ulong, Protocols.stRoleItem>> GetAllRoleInfosAsync();
+        Task<Protocols.ChineseChessOnline.RoomInfo> GetRoomInfo();
+        Task<bool> IsPlayState();
+        Task<bool> RoleIsSetChessState(ulong playerId);
+        Task SendRoomMsg(Protocols.ProtoBody msg);
+        Task HandleLeaveRoom(ulong roleid);
+        Task SendRoomMsgEx(ulong roleid, Protocols.ProtoBody msg);
+        Task<bool> RoleIsPlaying(ulong playerId);
+        Task<bool> RoleIsSettleState(ulong playerId);
+        Task OnClientLoadFinish(ulong playerId);
+        Task OnClientAgreeDrawn(ulong playerId, bool bAgree);
+        Task OnClientLeaveRoom(ulong playerId);
+        Task OnClientAdmitDefeat(ulong playerId);
+        /// <summary>A move, as the client codes it (the room keeps and passes it on as it is).</summary>
+        Task OnClientSetChess(ulong playerId, int mv);
+        Task OnClientAgreeRegret(ulong playerId, bool bAgree);
+        Task OnClientSettle(ulong winRoleId, Protocols.ChineseChessOnline.ESettleType settleType);
+        Task<bool> IsNull();
+        Task<bool> IsAISet();
     }
 
     public interface ILinkPkRoomGrain : IGrainWithStringKey

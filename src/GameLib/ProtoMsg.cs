@@ -18,6 +18,19 @@ namespace GameLib
         // GobangPk: 1100 to 1199
 
         // ChineseChessPk: 1200 to 1299
+        ID_S2C_Chinese_Chess_Online_Match_Success = 1200,
+        ID_S2C_Chinese_Chess_Online_Round_Start = 1201,
+        ID_S2C_Chinese_Chess_Online_Over_Load = 1202,
+        ID_S2C_Chinese_Chess_Online_Need_Set_Chess = 1203,
+        ID_S2C_Chinese_Chess_Online_Set_Chess = 1204,
+        ID_S2C_Chinese_Chess_Online_AI_Move_Method = 1205,
+        ID_S2C_Chinese_Chess_Online_Regret = 1206,
+        ID_S2C_Chinese_Chess_Online_Agree_Regret = 1207,
+        ID_S2C_Chinese_Chess_Online_Drawn = 1208,
+        ID_S2C_Chinese_Chess_Online_Agree_Drawn = 1209,
+        ID_S2C_Chinese_Chess_Online_Admit_Defeat = 1210,
+        ID_S2C_Chinese_Chess_Online_Leave_Room = 1211,
+        ID_S2C_Chinese_Chess_Online_Round_Settle = 1212,
 
         // FlyBirdPk: 1300 to 1399
 

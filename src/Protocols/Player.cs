@@ -35,6 +35,10 @@ namespace Protocols
     public enum EPlayeModle
     {
         MN_PLAY_MODLE_NORMAL = 0,
+        Normal = MN_PLAY_MODLE_NORMAL,
+        Rank = 1,
+        Pk = 2,
+        eSingle = 3,
     }
 
     public enum ERaceType
@@ -52,9 +56,16 @@ namespace Protocols
         GobangPk = 2,
         TetrisPk = 3,
         ChineseChessPk = 4,
+        GameType_ChineseChessRankMatch = ChineseChessPk,
+        eGameType_ChineseChessOnline = ChineseChessPk,
+        // the chess room counts its game starts under this name
+        GameTypeMultiPerson = ChineseChessPk,
         LandlordPk = 5,
         StarlistPk = 6,
         LinkPk = 7,
+        LinkHoldWait = LinkPk,
+        LinkOnline = LinkPk,
+        LinkOline = LinkPk,
         FingerPk = 8,
         MJQueShen = 9,
         MJXueLiu = 10,
@@ -174,17 +185,6 @@ namespace Protocols
         [ProtoMember(8)] public string address = "";
         [ProtoMember(9)] public float longitude;
         [ProtoMember(10)] public float latitude;
-    }
-
-    [ProtoContract]
-    public class stRoomRoleItem
-    {
-        [ProtoMember(1)] public ulong playerId;
-        [ProtoMember(2)] public string nickName = "";
-        [ProtoMember(3)] public string weixinHeadImgUrl = "";
-        [ProtoMember(4)] public double gold;
-        [ProtoMember(5)] public ERoleSex sex;
-        [ProtoMember(6)] public bool isOffline;
     }
 
     [ProtoContract]

@@ -38,7 +38,7 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task EnterRaceState(ERaceType raceType, ulong raceUuid, EGameType gameType);
         Task<bool> CheckAndEnterRaceState(ERaceType raceType, ulong raceUuid, EGameType gameType);
         Task SetRoomUuid(ulong roomUuid);
-        Task EnterMatchState(EGameType gameType, EPlayeModle playModle, uint matchId);
+        Task EnterMatchState(EGameType gameType, EPlayeModle playModle, uint matchId = 0);
         Task<bool> IsInRoomState();
         Task<bool> IsInPlayState();
         Task<bool> IsInMatchState();
@@ -267,6 +267,8 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task SetUpRaceWinCount(EGameType gameType, int count, int oldCount);
         Task UseRecoverCard(EGameType gameType);
         Task CheckRankChange(EGameType gameType, bool bWin, RankPosInfo rankPosInfo);
+        /// <summary>The player's rank-race position in the game, counted over all rank types from 1 (Bronze 1).</summary>
+        Task<int> GetRaceRankPos(EGameType gameType);
     }
 
     public interface IPlayerRedpacketDeminingGrain : IGrainWithStringKey

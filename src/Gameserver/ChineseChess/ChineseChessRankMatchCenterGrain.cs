@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using GameLib;
 using Orleans;
+using Orleans.Runtime;
 using AdventureGrainInterfaces;
 using AdventureGrainInterfaces.PlayerGrain;
 using Protocols;

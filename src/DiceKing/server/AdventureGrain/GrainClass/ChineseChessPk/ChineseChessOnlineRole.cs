@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Protocols;
-using PBMessageHandle;
 using ProtoBuf;
 using Utility;
 using Log;
@@ -19,7 +18,7 @@ namespace ChineseChessPk
 {
     public class RoleRoundInfo
     {
-        public EChessType chessType = EChessType.eCT_Red;
+        public EChessType chessType = EChessType.None;
 
         public void Clear()
         {

@@ -4,18 +4,14 @@ using System.Linq;
 using Log;
 using ProtoBuf;
 using Orleans;
-using PBMessage;
-using PBMessageHandle;
 using AdventureGrainInterfaces;
 using StaticData;
 using Protocols.ChineseChess;
 using Protocols.ChineseChessOnline;
 using static Protocols.ChineseChessOnline.stRoomRoleInfo;
-using Weixin;
 using Event;
 using AdventureGrainInterfaces.PlayerGrain;
 using Protocols;
-using static PBMessageHandle.MsgInfo;
 
 namespace ChineseChessPk
 {
