@@ -59,6 +59,21 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task MatchFirstInit(ulong roomUuid, System.Collections.Generic.List<GameLib.stRoomRoleItem> lstPlayerItems);
+        /// <summary>A race round's room: its settlement goes to the race (EventRaceRoundSettle).</summary>
+        Task RaceFirstInit(ulong roomUuid, System.Collections.Generic.List<GameLib.stRoomRoleItem> lstPlayerItems, Protocols.ERaceType raceType, ulong raceUuid);
+        Task<System.Collections.Generic.Dictionary<ulong, Protocols.stRoleItem>> GetAllRoleInfosAsync();
+        Task<Protocols.LinkOnline.RoomInfo> GetRoomInfo();
+        Task SendRoomMsg(Protocols.ProtoBody msg);
+        Task HandleLeaveRoom(ulong roleid);
+        Task SendRoomMsgEx(ulong roleid, Protocols.ProtoBody msg);
+        Task<bool> RoleIsPlaying(ulong playerId);
+        Task<bool> RoleIsSettleState(ulong playerId);
+        Task OnClientLoadFinish(ulong playerId);
+        Task OnClientLeaveRoom(ulong playerId);
+        Task<bool> IsNull();
+        /// <summary>The role removes a pair: the indexes of its two board cells.</summary>
+        Task OnClientRemove(ulong playerId, System.Collections.Generic.List<int> indexLst);
     }
 
     public interface IStarlistPkRoomGrain : IGrainWithStringKey

@@ -37,6 +37,12 @@ namespace GameLib
         // FingerPk: 1400 to 1499
 
         // LinkPk: 1500 to 1599
+        ID_S2C_Link_Online_Match_Success = 1500,
+        ID_S2C_Link_Online_Round_Start = 1501,
+        ID_S2C_Link_Online_Over_Load = 1502,
+        ID_S2C_Link_Online_Remove = 1503,
+        ID_S2C_Link_Online_Leave_Room = 1504,
+        ID_S2C_Link_Online_Round_Settle = 1505,
 
         // StarlistPk: 1600 to 1699
 
