@@ -8,6 +8,23 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task OnClientLoadFinish(ulong playerId);
+        Task FirstInit(ulong roomUuid, Protocols.FlyBirdOnline.RoomConfig config, System.Collections.Generic.List<Protocols.stRoomRoleItem> lstPlayerItems);
+        Task RaceFirstInit(ulong roomUuid, System.Collections.Generic.List<Protocols.stRoomRoleItem> lstPlayerItems, ulong raceUuid);
+        Task<bool> RoleCanChangeTable(ulong playerId);
+        Task<bool> RoleIsSettleState(ulong playerId);
+        Task<bool> IsPlayState();
+        Task<Protocols.FlyBirdOnline.RoomInfo> GetRoomInfo();
+        Task<System.Collections.Generic.Dictionary<ulong, Protocols.stRoleItem>> GetAllRoleInfosAsync();
+        Task SendRoomMsg(Protocols.ProtoBody msg);
+        Task SendRoomMsgEx(ulong roleid, Protocols.ProtoBody msg);
+        Task OnClientGetObstacle(ulong playerId);
+        Task OnClientJumpStart(ulong playerId);
+        Task OnClientHitByStone(ulong playerId, uint obstacleId, Protocols.FlyBirdOnline.EStoneType stoneType, uint currentStone);
+        Task OnClientHitByFire(ulong playerId, uint obstacleId, uint currentStone, Protocols.FlyBirdOnline.ESeatPosition seat);
+        Task OnClientStandStone(ulong playerId, uint obstacleId, Protocols.FlyBirdOnline.EStoneType stoneType, float positionX);
+        Task OnClientNextStep(ulong playerId);
+        Task OnClientLeaveRoom(ulong playerId);
     }
 
     public interface ITetrisPkRoomGrain : IGrainWithStringKey

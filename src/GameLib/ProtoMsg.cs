@@ -20,6 +20,18 @@ namespace GameLib
         // ChineseChessPk: 1200 to 1299
 
         // FlyBirdPk: 1300 to 1399
+        ID_S2C_FlyBirdOnline_Match_Success = 1300,
+        ID_S2C_FlyBirdOnline_Round_Start = 1301,
+        ID_S2C_FlyBirdOnline_Over_Load = 1302,
+        ID_S2C_FlyBirdOnline_Jump = 1303,
+        ID_S2C_FlyBirdOnline_Get_Stone = 1304,
+        ID_S2C_FlyBirdOnline_Get_Fire = 1305,
+        ID_S2C_FlyBirdOnline_On_Stone = 1306,
+        ID_S2C_FlyBirdOnline_bHitByStone = 1307,
+        ID_S2C_FlyBirdOnline_bHitByFire = 1308,
+        ID_S2C_FlyBirdOnline_Next_Step = 1309,
+        ID_S2C_FlyBirdOnline_Leave_Room = 1310,
+        ID_S2C_FlyBirdOnline_Round_Settle = 1311,
 
         // FingerPk: 1400 to 1499
 

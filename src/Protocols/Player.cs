@@ -35,6 +35,8 @@ namespace Protocols
     public enum EPlayeModle
     {
         MN_PLAY_MODLE_NORMAL = 0,
+        Regular = MN_PLAY_MODLE_NORMAL,
+        Robot = 1,
     }
 
     public enum ERaceType
@@ -49,6 +51,7 @@ namespace Protocols
     {
         NullCheck = 0,
         FlyBirdPk = 1,
+        FlyBird = FlyBirdPk,
         GobangPk = 2,
         TetrisPk = 3,
         ChineseChessPk = 4,
@@ -185,6 +188,8 @@ namespace Protocols
         [ProtoMember(4)] public double gold;
         [ProtoMember(5)] public ERoleSex sex;
         [ProtoMember(6)] public bool isOffline;
+        [ProtoMember(7)] public int raceTotalPosition;
+        [ProtoMember(8)] public bool isRobot;
     }
 
     [ProtoContract]

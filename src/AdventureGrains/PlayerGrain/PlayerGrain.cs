@@ -1444,6 +1444,15 @@ namespace AdventureGrains.PlayerGrain
             return Task.FromResult(resPos);
         }
 
+        public async Task<int> GetRaceRankPos(EGameType gameType)
+        {
+            var rankInfo = await GrainFactory.GetGrain<IRank>(0).GetRankInfoByRoleIdAsync(gameType, EGameRankType.ERank, self.GetAccountId());
+            if (rankInfo == null || rankInfo.score <= 0)
+                return 0;
+            var rankPos = GameHelp.GetRankPos((int)rankInfo.score);
+            return ((int)rankPos.type - 1) * NeedPos + rankPos.position;
+        }
+
         public Task SetUpRaceWinCount(EGameType gameType, int count, int oldCount)
         {
             self.rankRace.SetUpRaceWinCount(gameType, count, oldCount);

@@ -34,7 +34,7 @@ namespace FlyBirdPk
         {
             if (State == eSnowballState.move)
             {
-                runSecond -= Utility.Time.deltaTime;
+                runSecond -= Time.deltaTime;
                 if (runSecond <= 0)
                 {
                     Position = pos_dest;

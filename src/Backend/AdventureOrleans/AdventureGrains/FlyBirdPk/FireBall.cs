@@ -5,6 +5,7 @@ using SharpDX;
 
 namespace FlyBirdPk
 {
+#if FIREBALLSTATE_SECOND_COPY // out of the build: FlyBirdPk.eFireBallState stands twice; the copy in Server/GameLib/FlyBirdPk/FlyBirdPkRoom.cs (same members and values) builds
     public enum eFireBallState
     {
         none = 0,
@@ -13,6 +14,7 @@ namespace FlyBirdPk
         hit,
         destroy,
     }
+#endif
 
     public class FireBall
     {
