@@ -61,6 +61,20 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task MatchFirstInit(ulong roomUuid, System.Collections.Generic.List<Protocols.stRoomRoleItem> lstPlayerItems);
+        Task RaceFirstInit(ulong roomUuid, System.Collections.Generic.List<Protocols.stRoomRoleItem> lstPlayerItems, Protocols.ERaceType raceType, ulong raceUuid);
+        Task<System.Collections.Generic.Dictionary<ulong, Protocols.stRoleItem>> GetAllRoleInfosAsync();
+        Task<Protocols.StarlistOnline.RoomInfo> GetRoomInfo();
+        Task SendRoomMsg(Protocols.ProtoBody msg);
+        Task HandleLeaveRoom(ulong roleid);
+        Task SendRoomMsgEx(ulong roleid, Protocols.ProtoBody msg);
+        Task<bool> RoleIsPlaying(ulong playerId);
+        Task<bool> RoleIsSettleState(ulong playerId);
+        Task OnClientLoadFinish(ulong playerId);
+        Task OnClientLeaveRoom(ulong playerId);
+        Task<bool> IsNull();
+        Task<(int score, int combo)> OnClientRemove(ulong playerId, System.Collections.Generic.List<Protocols.StarlistOnline.StarBlockType> starLst, int count, bool bCombo);
+        Task OnClientChange(ulong playerId, System.Collections.Generic.List<Protocols.StarlistOnline.StarBlockType> starLst);
     }
 
     public interface IFingerPkRoomGrain : IGrainWithStringKey

@@ -38,6 +38,12 @@ namespace GameLib
         // LinkPk: 1500 to 1599
 
         // StarlistPk: 1600 to 1699
+        ID_S2C_StarlistOnline_Match_Success = 1600,
+        ID_S2C_StarlistOnline_Round_Start = 1601,
+        ID_S2C_StarlistOnline_Over_Load = 1602,
+        ID_S2C_StarlistOnline_Remove = 1603,
+        ID_S2C_StarlistOnline_Leave_Room = 1604,
+        ID_S2C_StarlistOnline_Round_Settle = 1605,
 
         // TetrisPk: 1700 to 1799
 

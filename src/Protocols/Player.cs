@@ -37,6 +37,8 @@ namespace Protocols
         MN_PLAY_MODLE_NORMAL = 0,
         Regular = MN_PLAY_MODLE_NORMAL,
         Robot = 1,
+        Normal = MN_PLAY_MODLE_NORMAL,
+        P2P = Robot,
     }
 
     public enum ERaceType
@@ -57,6 +59,8 @@ namespace Protocols
         ChineseChessPk = 4,
         LandlordPk = 5,
         StarlistPk = 6,
+        GfStarlistRankMatch = StarlistPk,
+        AD_STARLIST_PK = StarlistPk,
         LinkPk = 7,
         FingerPk = 8,
         MJQueShen = 9,

@@ -10,9 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Orleans;
 using StaticData;
-using Proto;
-using Protobuf.Game;
-using FENNELIA.Protocol.Game;
 using Utility;
 
 namespace StarlistPk
