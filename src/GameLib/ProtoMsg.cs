@@ -33,6 +33,18 @@ namespace GameLib
         ID_S2C_Chinese_Chess_Online_Round_Settle = 1212,
 
         // FlyBirdPk: 1300 to 1399
+        ID_S2C_FlyBirdOnline_Match_Success = 1300,
+        ID_S2C_FlyBirdOnline_Round_Start = 1301,
+        ID_S2C_FlyBirdOnline_Over_Load = 1302,
+        ID_S2C_FlyBirdOnline_Jump = 1303,
+        ID_S2C_FlyBirdOnline_Get_Stone = 1304,
+        ID_S2C_FlyBirdOnline_Get_Fire = 1305,
+        ID_S2C_FlyBirdOnline_On_Stone = 1306,
+        ID_S2C_FlyBirdOnline_bHitByStone = 1307,
+        ID_S2C_FlyBirdOnline_bHitByFire = 1308,
+        ID_S2C_FlyBirdOnline_Next_Step = 1309,
+        ID_S2C_FlyBirdOnline_Leave_Room = 1310,
+        ID_S2C_FlyBirdOnline_Round_Settle = 1311,
 
         // FingerPk: 1400 to 1499
 
@@ -45,6 +57,12 @@ namespace GameLib
         ID_S2C_Link_Online_Round_Settle = 1505,
 
         // StarlistPk: 1600 to 1699
+        ID_S2C_StarlistOnline_Match_Success = 1600,
+        ID_S2C_StarlistOnline_Round_Start = 1601,
+        ID_S2C_StarlistOnline_Over_Load = 1602,
+        ID_S2C_StarlistOnline_Remove = 1603,
+        ID_S2C_StarlistOnline_Leave_Room = 1604,
+        ID_S2C_StarlistOnline_Round_Settle = 1605,
 
         // TetrisPk: 1700 to 1799
 

@@ -1,10 +1,14 @@
 namespace Protocols
 {
-    /// <summary>What a room is made for: a match or a race round, by game.</summary>
+    /// <summary>What a room is made for: a match (1) or a race round (2); each game names the two its own way.</summary>
     public enum ERoomType
     {
         None = 0,
         RoomTypeLinkOnlineMatch = 1,
         RoomTypeLinkOnlineRace = 2,
+        Type_Rank = RoomTypeLinkOnlineMatch,
+        Type_Race = RoomTypeLinkOnlineRace,
+        RankMatchPk = RoomTypeLinkOnlineMatch,
+        ActivityMatchPk = RoomTypeLinkOnlineRace,
     }
 }

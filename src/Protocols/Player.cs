@@ -39,6 +39,9 @@ namespace Protocols
         Rank = 1,
         Pk = 2,
         eSingle = 3,
+        Regular = MN_PLAY_MODLE_NORMAL,
+        Robot = 4,
+        P2P = Robot,
     }
 
     public enum ERaceType
@@ -53,6 +56,7 @@ namespace Protocols
     {
         NullCheck = 0,
         FlyBirdPk = 1,
+        FlyBird = FlyBirdPk,
         GobangPk = 2,
         TetrisPk = 3,
         ChineseChessPk = 4,
@@ -62,6 +66,8 @@ namespace Protocols
         GameTypeMultiPerson = ChineseChessPk,
         LandlordPk = 5,
         StarlistPk = 6,
+        GfStarlistRankMatch = StarlistPk,
+        AD_STARLIST_PK = StarlistPk,
         LinkPk = 7,
         LinkHoldWait = LinkPk,
         LinkOnline = LinkPk,

@@ -17,6 +17,7 @@ namespace Utility
 
         /// <summary>A number from 0 up to max, max left out.</summary>
         public static double RandomDouble(double max) => RandomDouble(0, max);
+        public static float RandomFloat(float max) => (float)(Random.Shared.NextDouble() * max);
     }
 
     public static class CollectionExtension
