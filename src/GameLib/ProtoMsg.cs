@@ -14,6 +14,16 @@ namespace GameLib
         None = 0,
 
         // LandlordPk: 1000 to 1099
+        ID_S2C_Landlord_Match_Success = 1000,
+        ID_S2C_Landlord_Need_Hand_Out_Card = 1001,
+        ID_S2C_Landlord_Gold_Match_Success = 1002,
+        ID_S2C_Landlord_Over_Load = 1003,
+        ID_S2C_Landlord_Leave_Room = 1004,
+        ID_S2C_Landlord_Round_Start = 1005,
+        ID_S2C_Landlord_Hand_Out_Card = 1006,
+        ID_S2C_Landlord_Timer_Hand_Out_Card = 1007,
+        ID_S2C_Landlord_Total_Scales_Change = 1008,
+        ID_S2C_Landlord_Round_Settle = 1009,
 
         // GobangPk: 1100 to 1199
 

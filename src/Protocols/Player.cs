@@ -35,6 +35,10 @@ namespace Protocols
     public enum EPlayeModle
     {
         MN_PLAY_MODLE_NORMAL = 0,
+        EPM_Rank = 51,
+        EPM_General = 52,
+        Match = 53,
+        MatchMatch = 54,
     }
 
     public enum ERaceType
@@ -53,6 +57,10 @@ namespace Protocols
         TetrisPk = 3,
         ChineseChessPk = 4,
         LandlordPk = 5,
+        EGT_LandlordRace = LandlordPk,
+        Landlord_Race = LandlordPk,
+        LandlordOnline = LandlordPk,
+        LandDouDiZhuPvpGoldMatch = LandlordPk,
         StarlistPk = 6,
         LinkPk = 7,
         FingerPk = 8,
@@ -185,6 +193,9 @@ namespace Protocols
         [ProtoMember(4)] public double gold;
         [ProtoMember(5)] public ERoleSex sex;
         [ProtoMember(6)] public bool isOffline;
+        [ProtoMember(7)] public int raceTotalPosition;
+        [ProtoMember(8)] public bool isRobot;
+        [ProtoMember(9)] public bool bInRobotHome;
     }
 
     [ProtoContract]

@@ -12,6 +12,8 @@ namespace Protocols
         TytCTVerifyRebate = 3,
         ETC_Match_Gold_Robot_Increase = 4,
         ETC_Match_Gold_Robot_Decrease = 5,
+        en_Change_Gold_Landlord = 501,
+        MatchFee = 502,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

@@ -267,6 +267,8 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task SetUpRaceWinCount(EGameType gameType, int count, int oldCount);
         Task UseRecoverCard(EGameType gameType);
         Task CheckRankChange(EGameType gameType, bool bWin, RankPosInfo rankPosInfo);
+        /// <summary>The player's total stars in the game's rank race (its score in the rank list), 0 when unranked.</summary>
+        Task<int> GetRaceRankPos(EGameType gameType);
     }
 
     public interface IPlayerRedpacketDeminingGrain : IGrainWithStringKey

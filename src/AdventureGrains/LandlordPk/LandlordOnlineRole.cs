@@ -1,6 +1,7 @@
 using Orleans;
 using Protocols;
 using Protocols.LandlordOnline;
+using Protocols.gm;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;

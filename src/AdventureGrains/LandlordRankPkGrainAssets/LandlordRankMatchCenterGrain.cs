@@ -4,6 +4,7 @@ using AdventureGrainInterfaces.PlayerGrain;
 using System;
 using System.Threading.Tasks;
 using Orleans.Concurrency;
+using Orleans.Runtime;
 using Microsoft.Extensions.Logging;
 using Protocols.LandlordOnline;
 using System.Collections.Generic;
@@ -62,7 +63,7 @@ namespace LandlordPk
 
         private async Task<ulong> GetOneRobotPlayerId(ulong selfPlayerId)
         {
-            List<ulong> lstRobotPlayerIds = await GrainFactory.GetGrain<IRank>(0).GetRobots();
+            List<ulong> lstRobotPlayerIds = await GrainFactory.GetGrain<IRank>(0).GetRaceRankRolesByRankRange(EGameType.EGT_LandlordRace, selfPlayerId);
             lstRobotPlayerIds.Remove(selfPlayerId);
             if (lstRobotPlayerIds.Count>0)
             {

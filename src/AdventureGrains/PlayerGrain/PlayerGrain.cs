@@ -1495,6 +1495,12 @@ namespace AdventureGrains.PlayerGrain
             logger.LogWarning($"[PlayerRankRaceGrain][CheckRankChange],playerId={playerId},finish");
             return Task.CompletedTask;
         }
+
+        public async Task<int> GetRaceRankPos(EGameType gameType)
+        {
+            var info = await GrainFactory.GetGrain<IRank>(0).GetRankInfoByRoleIdAsync(gameType, EGameRankType.ERank, self.GetAccountId());
+            return info == null ? 0 : (int)info.score;
+        }
         #endregion
 
         #region 扫雷

@@ -8,6 +8,7 @@ using Orleans;
 using Orleans.Runtime;
 using Protocols;
 using Protocols.LandlordOnline;
+using Protocols.GameBox;
 using SharpDX;
 using StaticData;
 using System;
