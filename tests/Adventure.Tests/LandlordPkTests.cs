@@ -11,9 +11,14 @@ using Xunit;
 
 namespace Adventure.Tests
 {
-    public class LandlordPkTests : ClusterTestBase
+    public class LandlordPkTests : ClusterTestBase, IAsyncLifetime
     {
         public LandlordPkTests(ClusterFixture fixture) : base(fixture) { }
+
+        public Task InitializeAsync() => Task.CompletedTask;
+
+        /// <summary>Stops the rank match center's timer, which would pair other tests' expired LandlordPk waiters with robots.</summary>
+        public Task DisposeAsync() => DeactivateAll();
 
         private class Seat
         {
@@ -93,7 +98,6 @@ namespace Adventure.Tests
             finally
             {
                 await Client.GetGrain<IRank>(0).DelWinTimes(EGameType.LandlordPk, robotId, 1000);
-                await DeactivateAll(); // the center's timer would pair other tests' expired LandlordPk waiters
             }
         }
 

@@ -132,10 +132,10 @@ namespace HelpAsset.Landlord
             this.minCardType = minCardType;
             this.maxCardType = maxCardType;
             this.lstCards = lstCards.ToList();
-            cardTypeCount = CountMainPoints(formType, minCardType, maxCardType, lstCards.Count);
+            cardTypeCount = CountMainPoints(formType, minCardType, maxCardType);
         }
 
-        private static int CountMainPoints(ECardFormType formType, ECardNumberType min, ECardNumberType max, int cardCount)
+        private static int CountMainPoints(ECardFormType formType, ECardNumberType min, ECardNumberType max)
         {
             switch (formType)
             {
@@ -260,7 +260,7 @@ namespace HelpAsset.Landlord
             formType = form;
             minCardType = min;
             maxCardType = max;
-            cardTypeCount = CountMainPoints(form, min, max, lstCards.Count);
+            cardTypeCount = CountMainPoints(form, min, max);
             return formType;
         }
     }
