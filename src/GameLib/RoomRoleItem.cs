@@ -16,5 +16,7 @@ namespace GameLib
         [ProtoMember(7)] public bool isRobot;
         /// <summary>The player's rank-race position, counted over all rank types from 1.</summary>
         [ProtoMember(8)] public int raceTotalPosition;
+        /// <summary>Whether the player is one of the robot home's robots.</summary>
+        [ProtoMember(9)] public bool bInRobotHome;
     }
 }

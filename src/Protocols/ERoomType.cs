@@ -10,5 +10,8 @@ namespace Protocols
         Type_Race = RoomTypeLinkOnlineRace,
         RankMatchPk = RoomTypeLinkOnlineMatch,
         ActivityMatchPk = RoomTypeLinkOnlineRace,
+        MatchPvp = RoomTypeLinkOnlineMatch,
+        ERoomTypeRace = RoomTypeLinkOnlineRace,
+        Rank = 3,
     }
 }

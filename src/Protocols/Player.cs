@@ -42,6 +42,10 @@ namespace Protocols
         Regular = MN_PLAY_MODLE_NORMAL,
         Robot = 4,
         P2P = Robot,
+        EPM_Rank = 51,
+        EPM_General = 52,
+        Match = 53,
+        MatchMatch = 54,
     }
 
     public enum ERaceType
@@ -65,6 +69,10 @@ namespace Protocols
         // the chess room counts its game starts under this name
         GameTypeMultiPerson = ChineseChessPk,
         LandlordPk = 5,
+        EGT_LandlordRace = LandlordPk,
+        Landlord_Race = LandlordPk,
+        LandlordOnline = LandlordPk,
+        LandDouDiZhuPvpGoldMatch = LandlordPk,
         StarlistPk = 6,
         GfStarlistRankMatch = StarlistPk,
         AD_STARLIST_PK = StarlistPk,
