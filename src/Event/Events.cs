@@ -78,5 +78,15 @@ namespace Event
     {
         public ERaceType raceType;
         public ulong raceUuid;
+        public ulong roomUuid;
+        public List<PlayerInfo> playerInfoLst = new List<PlayerInfo>();
+
+        /// <summary>A player's result of the round.</summary>
+        public class PlayerInfo
+        {
+            public ulong playerid;
+            public bool bWin;
+            public int score;
+        }
     }
 }

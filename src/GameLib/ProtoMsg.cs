@@ -30,6 +30,30 @@ namespace GameLib
         // TetrisPk: 1700 to 1799
 
         // ThreeLandlord: 1800 to 1899
+        ID_S2C_ThreeLandlord_Gold_Match_Success = 1800,
+        ID_S2C_ThreeLandlord_Dismiss_Game_Success = 1801,
+        ID_S2C_ThreeLandlord_Round_Settle = 1802,
+        ID_S2C_ThreeLandlord_Over_Load = 1803,
+        ID_S2C_ThreeLandlord_Call_Landlord = 1804,
+        ID_S2C_ThreeLandlord_Rob_Landlord = 1805,
+        ID_S2C_ThreeLandlord_Rob_Landlord_Result = 1806,
+        ID_S2C_ThreeLandlord_Double_Scales = 1807,
+        ID_S2C_ThreeLandlord_Hand_Out_Card = 1808,
+        ID_S2C_ThreeLandlord_Need_Show_New_Cards = 1809,
+        ID_S2C_ThreeLandlord_Chat = 1810,
+        ID_S2C_ThreeLandlord_Emoticon = 1811,
+        ID_S2C_ThreeLandlord_Special_Effects = 1812,
+        ID_S2C_ThreeLandlord_Dismiss_Game = 1813,
+        ID_S2C_ThreeLandlord_Dismiss_Agree = 1814,
+        ID_S2C_ThreeLandlord_Timer_Hand_Out = 1815,
+        ID_S2C_ThreeLandlord_Timer_Call_Landlord = 1816,
+        ID_S2C_ThreeLandlord_Timer_Rob_Landlord = 1817,
+        ID_S2C_ThreeLandlord_Need_Call_Landlord = 1818,
+        ID_S2C_ThreeLandlord_Need_Rob_Landlord = 1819,
+        ID_S2C_ThreeLandlord_Show_Double_Scales = 1820,
+        ID_S2C_ThreeLandlord_Total_Scales_Change = 1821,
+        ID_S2C_ThreeLandlord_Need_Hand_Out_Card = 1822,
+        ID_S2C_ThreeLandlord_Get_Remain_Card_Info = 1823,
 
         // MJXueLiu: 1900 to 1999
 

@@ -35,6 +35,8 @@ namespace Protocols
     public enum EPlayeModle
     {
         MN_PLAY_MODLE_NORMAL = 0,
+        OnlinePlay = 1800,
+        GoldMatch = 1801,
     }
 
     public enum ERaceType
@@ -60,6 +62,9 @@ namespace Protocols
         MJXueLiu = 10,
         POKER_XUELIU = MJXueLiu,
         ThreeLandlordPk = 11,
+        ThreelordGoldMatch = ThreeLandlordPk,
+        ethreeLandlord = ThreeLandlordPk,
+        GoldLandlord = ThreeLandlordPk,
         HundredCattle = 12,
         RedpacketDemining = 13,
         ECatPlay = 14,
@@ -185,6 +190,9 @@ namespace Protocols
         [ProtoMember(4)] public double gold;
         [ProtoMember(5)] public ERoleSex sex;
         [ProtoMember(6)] public bool isOffline;
+        [ProtoMember(7)] public bool isRobot;
+        [ProtoMember(8)] public int raceTotalPosition;
+        [ProtoMember(9)] public bool bInRobotHome;
     }
 
     [ProtoContract]
@@ -320,5 +328,7 @@ namespace Protocols
         ENT_FriendRmbInvite = 12,
         ESeasonWinAward = 13,
         EWinTimesRank = 14,
+        TLandlordSpringWin = 1800,
+        TLandlordTotalScore = 1801,
     }
 }

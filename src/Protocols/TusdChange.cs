@@ -12,6 +12,8 @@ namespace Protocols
         TytCTVerifyRebate = 3,
         ETC_Match_Gold_Robot_Increase = 4,
         ETC_Match_Gold_Robot_Decrease = 5,
+        ThreeLandlord = 1800,
+        ThreeLandlordRondRebate = 1801,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

@@ -14,6 +14,9 @@ namespace Utility
         public static int RandomInt(int min, int max) => Random.Shared.Next(min, max);
 
         public static double RandomDouble(double min, double max) => min + Random.Shared.NextDouble() * (max - min);
+
+        /// <summary>Whether a chance of percent (0 to 100) comes up.</summary>
+        public static bool IsHit(double percent) => Random.Shared.NextDouble() * 100 < percent;
     }
 
     public static class CollectionExtension

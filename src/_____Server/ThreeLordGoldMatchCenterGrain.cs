@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AdventureGrainInterfaces;
 using AdventureGrainInterfaces.PlayerGrain;
-using AdventureGrainInterfaces.PlayerGrain.Impl;
 using AdventureService;
 using GameLib;
 using Microsoft.Extensions.Logging;
@@ -14,6 +13,7 @@ using StaticData;
 using Utility;
 using Protocols;
 using Protocols.ThreeLandlord;
+using Protocols.GameBox;
 
 namespace ThreeLandlord
 {

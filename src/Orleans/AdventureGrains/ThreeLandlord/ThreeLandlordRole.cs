@@ -9,6 +9,7 @@ namespace ThreeLandlord
     using Orleans;
     using Protocols;
     using Protocols.ThreeLandlord;
+    using Protocols.gm;
     using ProtoBuf;
     using StaticData;
     using System;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Utility;
-using Loader;
+
 using Protocols.ThreeLandlord;
 
 namespace ThreeLandlord
