@@ -86,6 +86,7 @@ namespace Event
         {
             public ulong playerid;
             public bool bWin;
+            public int score;
         }
     }
 }

@@ -113,14 +113,6 @@ namespace Protocols.ChineseChessOnline
     }
 
     [ProtoContract]
-    public class RoomRoleOnlineOfflineNtf : ProtoBody
-    {
-        [ProtoMember(1)] public ulong roleid;
-        [ProtoMember(2)] public bool bOnline;
-        [ProtoMember(3)] public string clientIp = "";
-    }
-
-    [ProtoContract]
     public class ChineseChessOnlineMatchSuccessNtf : ProtoBody
     {
         public const int MsgID = (int)ProtoMsgId.ID_S2C_Chinese_Chess_Online_Match_Success;

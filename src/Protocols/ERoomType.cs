@@ -13,5 +13,8 @@ namespace Protocols
         MatchPvp = RoomTypeLinkOnlineMatch,
         ERoomTypeRace = RoomTypeLinkOnlineRace,
         Rank = 3,
+        GoldMatch = MatchPvp,
+        Race = ERoomTypeRace,
+        RankMatch = Rank,
     }
 }

@@ -98,14 +98,6 @@ namespace Protocols.FlyBirdOnline
     }
 
     [ProtoContract]
-    public class RoomRoleOnlineOfflineNtf : ProtoBody
-    {
-        [ProtoMember(1)] public ulong roleid;
-        [ProtoMember(2)] public bool bOnline;
-        [ProtoMember(3)] public string clientIp = "";
-    }
-
-    [ProtoContract]
     public class FlyBirdOnlineMatchSuccessNtf : ProtoBody
     {
         [ProtoMember(1)] public RoomInfo roomInfo;

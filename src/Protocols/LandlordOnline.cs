@@ -185,14 +185,6 @@ namespace Protocols.LandlordOnline
     }
 
     [ProtoContract]
-    public class RoomRoleOnlineOfflineNtf : ProtoBody
-    {
-        [ProtoMember(1)] public ulong roleid;
-        [ProtoMember(2)] public bool bOnline;
-        [ProtoMember(3)] public string clientIp = "";
-    }
-
-    [ProtoContract]
     public class LandlordOverLoadNtf : ProtoBody
     {
         [ProtoMember(1)] public ulong roleid;

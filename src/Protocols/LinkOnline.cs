@@ -87,14 +87,6 @@ namespace Protocols.LinkOnline
     }
 
     [ProtoContract]
-    public class RoomRoleOnlineOfflineNtf : ProtoBody
-    {
-        [ProtoMember(1)] public ulong roleid;
-        [ProtoMember(2)] public bool bOnline;
-        [ProtoMember(3)] public string clientIp = "";
-    }
-
-    [ProtoContract]
     public class LinkOnlineMatchSuccessNtf : ProtoBody
     {
         [ProtoMember(1)] public RoomInfo roomInfo;

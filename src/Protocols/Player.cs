@@ -46,6 +46,8 @@ namespace Protocols
         EPM_General = 52,
         Match = 53,
         MatchMatch = 54,
+        OnlinePlay = 1800,
+        GoldMatch = 1801,
     }
 
     public enum ERaceType
@@ -85,6 +87,9 @@ namespace Protocols
         MJXueLiu = 10,
         POKER_XUELIU = MJXueLiu,
         ThreeLandlordPk = 11,
+        ThreelordGoldMatch = ThreeLandlordPk,
+        ethreeLandlord = ThreeLandlordPk,
+        GoldLandlord = ThreeLandlordPk,
         HundredCattle = 12,
         RedpacketDemining = 13,
         ECatPlay = 14,
@@ -334,5 +339,7 @@ namespace Protocols
         ENT_FriendRmbInvite = 12,
         ESeasonWinAward = 13,
         EWinTimesRank = 14,
+        TLandlordSpringWin = 1800,
+        TLandlordTotalScore = 1801,
     }
 }

@@ -71,14 +71,6 @@ namespace Protocols.StarlistOnline
     }
 
     [ProtoContract]
-    public class RoomRoleOnlineOfflineNtf : ProtoBody
-    {
-        [ProtoMember(1)] public ulong roleid;
-        [ProtoMember(2)] public bool bOnline;
-        [ProtoMember(3)] public string clientIp = "";
-    }
-
-    [ProtoContract]
     public class StarlistOnlineMatchSuccessNtf : ProtoBody
     {
         [ProtoMember(1)] public RoomInfo roomInfo;

@@ -15,6 +15,7 @@ namespace Protocols.gm
         龙虎斗机器人 = 7,
         红包扫雷机器人 = 8,
         Act_RobotHomeLose = 9,
+        GoldLandlord = 1800,
     }
 
     [ProtoContract]

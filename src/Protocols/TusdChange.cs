@@ -15,6 +15,8 @@ namespace Protocols
         REDPACKET_GUILD = 2500,
         en_Change_Gold_Landlord = 501,
         MatchFee = 502,
+        ThreeLandlord = 1800,
+        ThreeLandlordRondRebate = 1801,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

@@ -18,6 +18,8 @@ namespace Utility
         /// <summary>A number from 0 up to max, max left out.</summary>
         public static double RandomDouble(double max) => RandomDouble(0, max);
         public static float RandomFloat(float max) => (float)(Random.Shared.NextDouble() * max);
+        /// <summary>Whether a chance of percent (0 to 100) comes up.</summary>
+        public static bool IsHit(double percent) => Random.Shared.NextDouble() * 100 < percent;
     }
 
     public static class CollectionExtension
