@@ -20,6 +20,28 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task FirstInit(ulong roomUuid, System.Collections.Generic.List<Protocols.stRoomRoleItem> lstPlayerItems);
+        Task<bool> IsRoomFull();
+        Task<System.Collections.Generic.Dictionary<ulong, Protocols.stRoleItem>> GetAllRoleInfosAsync();
+        Task<Protocols.GobangOnline.RoomInfo> GetRoomInfo();
+        Task<bool> IsPlayState();
+        Task<bool> RoleIsSetChessState(ulong playerId);
+        /// <summary>Sets the player's stone: whether it was set, whether it makes five in a row, and its number in the game.</summary>
+        Task<(bool, bool, uint)> RoleSetChess(ulong playerId, int x, int y);
+        Task SendRoomMsg(Protocols.ProtoBody msg);
+        Task SendRoomMsgEx(ulong roleid, Protocols.ProtoBody msg);
+        Task<bool> RoleIsPlaying(ulong playerId);
+        Task<bool> RoleIsSettleState(ulong playerId);
+        Task<bool> CanChangeTable(ulong playerId);
+        Task OnClientLoadFinish(ulong playerId);
+        Task OnClientRoleSetChess(ulong playerId, Protocols.Gobang.stChessPosition position, bool bWin, uint chessid);
+        /// <summary>Takes back the last stone of the other player (and playerId's own when the other is on the move).</summary>
+        Task<System.Collections.Generic.List<Protocols.Gobang.stChessPosition>> GetTargetRoleRegretChess(ulong playerId);
+        Task OnClientAgreeRegret(ulong playerId, bool bAgree, System.Collections.Generic.List<Protocols.Gobang.stChessPosition> posLst);
+        Task OnClientAgreeDrawn(ulong playerId, bool bAgree);
+        Task OnClientNextStep(ulong playerId);
+        Task OnClientLeaveRoom(ulong playerId);
+        Task OnClientAdmitDefeat(ulong playerId);
     }
 
     public interface ILandlordPkRoomGrain : IGrainWithStringKey

@@ -16,6 +16,19 @@ namespace GameLib
         // LandlordPk: 1000 to 1099
 
         // GobangPk: 1100 to 1199
+        ID_S2C_Gobang_Online_Match_Success = 1101,
+        ID_S2C_Gobang_Online_Round_Start = 1102,
+        ID_S2C_Gobang_Online_Need_Set_Chess = 1103,
+        ID_S2C_Gobang_Online_Regret = 1104,
+        ID_S2C_Gobang_Online_Drawn = 1105,
+        ID_S2C_Gobang_Online_Over_Load = 1106,
+        ID_S2C_Gobang_Online_Set_Chess = 1107,
+        ID_S2C_Gobang_Online_Agree_Regret = 1108,
+        ID_S2C_Gobang_Online_Agree_Drawn = 1109,
+        ID_S2C_Gobang_Online_Next_Step = 1110,
+        ID_S2C_Gobang_Online_Leave_Room = 1111,
+        ID_S2C_Gobang_Online_Admit_Defeat = 1112,
+        ID_S2C_Gobang_Online_Round_Settle = 1113,
 
         // ChineseChessPk: 1200 to 1299
 

@@ -237,7 +237,7 @@ namespace GobangPk
             player.SendMsgToPlayer(proto);
         }
 
-        public (bool, bool, uint)   SetChess( int x, int y )
+        public (bool SetSuccess, bool IsWin, uint score)   SetChess( int x, int y )
         {
             bool bLink = m_room.CheckLink(x, y,ChessType);
             bool bSetSuccess = m_room.SetChess(x, y, ChessType);

@@ -35,6 +35,8 @@ namespace Protocols
     public enum EPlayeModle
     {
         MN_PLAY_MODLE_NORMAL = 0,
+        NoModle = MN_PLAY_MODLE_NORMAL,
+        PM_Rank = 1,
     }
 
     public enum ERaceType
@@ -71,6 +73,9 @@ namespace Protocols
         EZhuangJiRen = 20,
         ANgularity = 21,
         LegacyCardCenter = 22,
+        GobangPkRank = GobangPk,
+        EGameGobang = GobangPk,
+        EGameType_GobangOnline = GobangPk,
     }
 
     /// <summary>The games as players see them in their records and counts.</summary>
@@ -185,6 +190,8 @@ namespace Protocols
         [ProtoMember(4)] public double gold;
         [ProtoMember(5)] public ERoleSex sex;
         [ProtoMember(6)] public bool isOffline;
+        [ProtoMember(7)] public bool isRobot;
+        [ProtoMember(8)] public int raceTotalPosition;
     }
 
     [ProtoContract]

@@ -14,6 +14,9 @@ namespace Utility
         public static int RandomInt(int min, int max) => Random.Shared.Next(min, max);
 
         public static double RandomDouble(double min, double max) => min + Random.Shared.NextDouble() * (max - min);
+
+        /// <summary>A number from 0 up to max.</summary>
+        public static double RandomDouble(double max) => Random.Shared.NextDouble() * max;
     }
 
     public static class CollectionExtension

@@ -267,6 +267,8 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task SetUpRaceWinCount(EGameType gameType, int count, int oldCount);
         Task UseRecoverCard(EGameType gameType);
         Task CheckRankChange(EGameType gameType, bool bWin, RankPosInfo rankPosInfo);
+        /// <summary>The player's rank-race position counted over all rank types: Bronze 1 is 1, Silver 1 is NeedPos + 1, and so on.</summary>
+        Task<int> GetRaceRankPos(EGameType gameType);
     }
 
     public interface IPlayerRedpacketDeminingGrain : IGrainWithStringKey

@@ -1495,6 +1495,17 @@ namespace AdventureGrains.PlayerGrain
             logger.LogWarning($"[PlayerRankRaceGrain][CheckRankChange],playerId={playerId},finish");
             return Task.CompletedTask;
         }
+
+        public async Task<int> GetRaceRankPos(EGameType gameType)
+        {
+            var rankInfo = await GrainFactory.GetGrain<IRank>(0).GetRankInfoByRoleIdAsync(gameType, EGameRankType.ERank, self.GetAccountId());
+            if (rankInfo == null)
+            {
+                return 0;
+            }
+            var rankPos = await GetRankPos((int)rankInfo.score, gameType);
+            return ((int)rankPos.type - 1) * NeedPos + rankPos.position;
+        }
         #endregion
 
         #region 扫雷

@@ -8,7 +8,6 @@ using Log;
 using Protocols.Gobang;
 using Protocols.GobangOnline;
 using StaticData;
-using static Protocols.TusdChangeType;
 using System.Linq;
 using GameLib;
 using AdventureGrainInterfaces;
@@ -77,23 +76,23 @@ namespace GobangPk
 
         private void HandleMessage(ProtoMsg msg)
         {
-            if(msg.MsgId == EMessageType.GobangOnline_MatchSuccess_Ntf)
+            if(msg.MsgId == (int)ProtoMsgId.ID_S2C_Gobang_Online_Match_Success)
             {
                 HandleGobangOnlineMatchSuccessNtf(msg.protoBody as GobangOnlineMatchSuccessNtf);
             }
-            else if(msg.MsgId == EMessageType.GobangOnline_RoundStart_Ntf)
+            else if(msg.MsgId == (int)ProtoMsgId.ID_S2C_Gobang_Online_Round_Start)
             {
                 HandleGobangOnlineRoundStartNtf(msg.protoBody as GobangOnlineRoundStartNtf);
             }
-            else if (msg.MsgId == EMessageType.GobangOnline_NeedSetChess_Ntf)
+            else if (msg.MsgId == (int)ProtoMsgId.ID_S2C_Gobang_Online_Need_Set_Chess)
             {
                 HandleGobangOnlineNeedSetChessNtf(msg.protoBody as GobangOnlineNeedSetChessNtf);
             }
-            else if (msg.MsgId == EMessageType.GobangOnline_Regret_Ntf)
+            else if (msg.MsgId == (int)ProtoMsgId.ID_S2C_Gobang_Online_Regret)
             {
                 HandleGobangOnlineRegretNtf(msg.protoBody as GobangOnlineRegretNtf);
             }
-            else if (msg.MsgId == EMessageType.GobangOnline_Drawn_Ntf)
+            else if (msg.MsgId == (int)ProtoMsgId.ID_S2C_Gobang_Online_Drawn)
             {
                 HandleGobangOnlineDrawnNtf(msg.protoBody as GobangOnlineDrawnNtf);
             }

@@ -5,9 +5,7 @@ using System;
 using System.Collections.Generic;
 using Orleans;
 using Protocols.Gobang;
-using static Protocols.TusdChangeType;
 using Protocols.GobangOnline;
-using static Protocols.ErrorCode;
 using StaticData;
 using ProtoBuf;
 

@@ -83,7 +83,7 @@ namespace GobangPk
             if (lstPlayerIds.Count < 1)
             {
                 var task1 = matchCenter.AddPlayer(playerId, selfPos, EGameType.GobangPkRank, winRatio);
-                var task2 = player.EnterMatchState(Protocols.EGameType.GobangPkRank, EPlayeModle.NoModle);
+                var task2 = player.EnterMatchState(Protocols.EGameType.GobangPkRank, EPlayeModle.NoModle, 0);
 
                 return;
             }
