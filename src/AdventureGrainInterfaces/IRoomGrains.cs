@@ -72,6 +72,19 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task MatchFirstInit(ulong roomUuid, System.Collections.Generic.List<Protocols.stRoomRoleItem> lstPlayerItems);
+        Task RaceFirstInit(ulong roomUuid, System.Collections.Generic.List<Protocols.stRoomRoleItem> lstPlayerItems, Protocols.ERaceType raceType, ulong raceUuid);
+        Task<System.Collections.Generic.Dictionary<ulong, Protocols.stRoleItem>> GetAllRoleInfosAsync();
+        Task<Protocols.FingerOnline.RoomInfo> GetRoomInfo();
+        Task SendRoomMsg(Protocols.ProtoBody msg);
+        Task HandleLeaveRoom(ulong roleid);
+        Task SendRoomMsgEx(ulong roleid, Protocols.ProtoBody msg);
+        Task<bool> RoleIsPlaying(ulong playerId);
+        Task<bool> RoleIsSettleState(ulong playerId);
+        Task OnClientLoadFinish(ulong playerId);
+        Task OnClientLeaveRoom(ulong playerId);
+        Task<bool> IsNull();
+        Task OnClientHandOut(ulong playerId, Protocols.FingerOnline.EFingerType fingerType);
     }
 
     public interface IMJQueShenRoomGrain : IGrainWithStringKey

@@ -78,5 +78,14 @@ namespace Event
     {
         public ERaceType raceType;
         public ulong raceUuid;
+        public ulong roomUuid;
+        public List<PlayerInfo> playerInfoLst = new List<PlayerInfo>();
+
+        /// <summary>A player of the room's game and whether he won it.</summary>
+        public class PlayerInfo
+        {
+            public ulong playerid;
+            public bool bWin;
+        }
     }
 }

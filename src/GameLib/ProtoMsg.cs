@@ -35,6 +35,13 @@ namespace GameLib
         // FlyBirdPk: 1300 to 1399
 
         // FingerPk: 1400 to 1499
+        ID_S2C_Finger_Online_Match_Success = 1401,
+        ID_S2C_Finger_Online_Round_Start = 1402,
+        ID_S2C_Finger_Online_Need_Hand_Out = 1403,
+        ID_S2C_Finger_Online_Show_Hand = 1404,
+        ID_S2C_Finger_Online_Over_Load = 1405,
+        ID_S2C_Finger_Online_Leave_Room = 1406,
+        ID_S2C_Finger_Online_Round_Settle = 1407,
 
         // LinkPk: 1500 to 1599
 

@@ -37,6 +37,8 @@ namespace Protocols
         MN_PLAY_MODLE_NORMAL = 0,
         NoModle = MN_PLAY_MODLE_NORMAL,
         PM_Rank = 1,
+        PVP = MN_PLAY_MODLE_NORMAL,
+        OneVsOne = PM_Rank,
     }
 
     public enum ERaceType
@@ -76,6 +78,7 @@ namespace Protocols
         GobangPkRank = GobangPk,
         EGameGobang = GobangPk,
         EGameType_GobangOnline = GobangPk,
+        Finger = FingerPk,
     }
 
     /// <summary>The games as players see them in their records and counts.</summary>

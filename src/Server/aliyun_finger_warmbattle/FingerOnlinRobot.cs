@@ -54,11 +54,11 @@ namespace FingerPk
 
         private void HandleMessage(ProtoMsg msg)
         {
-            if (msg.MsgId == (int)ProtoId.PROTO_FINGER_ONLINE_MATCH_SUCCESS_NTF)
+            if (msg.MsgId == (int)ProtoMsgId.ID_S2C_Finger_Online_Match_Success)
             {
                 HandleFingerOnlineMatchSuccessNtf(msg.protoBody as FingerOnlineMatchSuccessNtf);
             }
-            if (msg.MsgId == (int)ProtoId.PROTO_FINGER_ONLINE_NEED_HAND_OUT_NTF)
+            if (msg.MsgId == (int)ProtoMsgId.ID_S2C_Finger_Online_Need_Hand_Out)
             {
                 HandleFingerOnlineNeedHandOutNtf(msg.protoBody as FingerOnlineNeedHandOutNtf);
             }

@@ -1,5 +1,7 @@
 using AdventureGrainInterfaces;
 using GameLib;
+using Microsoft.Extensions.Logging;
+using Protocols;
 using Orleans;
 using System;
 using System.Collections.Generic;

@@ -2,6 +2,8 @@ using AdventureGrainInterfaces;
 using AdventureGrainInterfaces.PlayerGrain;
 using DragonTigerFight;
 using GameLib;
+using Microsoft.Extensions.Logging;
+using Protocols;
 using Orleans;
 using System;
 using System.Collections.Generic;

@@ -10,4 +10,11 @@ namespace Protocols
         [ProtoMember(2)] public bool bOnline;
         [ProtoMember(3)] public string clientIp = "";
     }
+
+    /// <summary>What a room is made for: a match of the rank match center, or a game of a race.</summary>
+    public enum ERoomType
+    {
+        MatchRoom = 1,
+        RaceRoom = 2,
+    }
 }

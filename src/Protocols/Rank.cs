@@ -1,0 +1,4 @@
+// Named by a using of the Finger room and role; the rank types they use (RankPosInfo) stand in Protocols.
+namespace Protocols.Rank
+{
+}
