@@ -26,6 +26,19 @@ namespace GameLib
         ID_S2C_Landlord_Round_Settle = 1009,
 
         // GobangPk: 1100 to 1199
+        ID_S2C_Gobang_Online_Match_Success = 1101,
+        ID_S2C_Gobang_Online_Round_Start = 1102,
+        ID_S2C_Gobang_Online_Need_Set_Chess = 1103,
+        ID_S2C_Gobang_Online_Regret = 1104,
+        ID_S2C_Gobang_Online_Drawn = 1105,
+        ID_S2C_Gobang_Online_Over_Load = 1106,
+        ID_S2C_Gobang_Online_Set_Chess = 1107,
+        ID_S2C_Gobang_Online_Agree_Regret = 1108,
+        ID_S2C_Gobang_Online_Agree_Drawn = 1109,
+        ID_S2C_Gobang_Online_Next_Step = 1110,
+        ID_S2C_Gobang_Online_Leave_Room = 1111,
+        ID_S2C_Gobang_Online_Admit_Defeat = 1112,
+        ID_S2C_Gobang_Online_Round_Settle = 1113,
 
         // ChineseChessPk: 1200 to 1299
         ID_S2C_Chinese_Chess_Online_Match_Success = 1200,
@@ -57,6 +70,13 @@ namespace GameLib
         ID_S2C_FlyBirdOnline_Round_Settle = 1311,
 
         // FingerPk: 1400 to 1499
+        ID_S2C_Finger_Online_Match_Success = 1401,
+        ID_S2C_Finger_Online_Round_Start = 1402,
+        ID_S2C_Finger_Online_Need_Hand_Out = 1403,
+        ID_S2C_Finger_Online_Show_Hand = 1404,
+        ID_S2C_Finger_Online_Over_Load = 1405,
+        ID_S2C_Finger_Online_Leave_Room = 1406,
+        ID_S2C_Finger_Online_Round_Settle = 1407,
 
         // LinkPk: 1500 to 1599
         ID_S2C_Link_Online_Match_Success = 1500,

@@ -16,5 +16,7 @@ namespace Protocols
         GoldMatch = MatchPvp,
         Race = ERoomTypeRace,
         RankMatch = Rank,
+        MatchRoom = RoomTypeLinkOnlineMatch,
+        RaceRoom = RoomTypeLinkOnlineRace,
     }
 }

@@ -48,6 +48,10 @@ namespace Protocols
         MatchMatch = 54,
         OnlinePlay = 1800,
         GoldMatch = 1801,
+        NoModle = MN_PLAY_MODLE_NORMAL,
+        PM_Rank = Rank,
+        PVP = MN_PLAY_MODLE_NORMAL,
+        OneVsOne = PM_Rank,
     }
 
     public enum ERaceType
@@ -101,6 +105,10 @@ namespace Protocols
         EZhuangJiRen = 20,
         ANgularity = 21,
         LegacyCardCenter = 22,
+        GobangPkRank = GobangPk,
+        EGameGobang = GobangPk,
+        EGameType_GobangOnline = GobangPk,
+        Finger = FingerPk,
     }
 
     /// <summary>The games as players see them in their records and counts.</summary>

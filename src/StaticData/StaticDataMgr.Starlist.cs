@@ -32,7 +32,7 @@ namespace StaticData
             var cfg = GetConfig(level);
             if (cfg == null)
                 return 0;
-            return RandomHelp.RandomInt(cfg.f_min_interval, cfg.f_max_interval + 1);
+            return RandomHelp.RandomInt(cfg.f_min_interval, cfg.f_max_interval);
         }
 
         /// <summary>The stars the robot removes at once.</summary>
@@ -41,7 +41,7 @@ namespace StaticData
             var cfg = GetConfig(level);
             if (cfg == null)
                 return 0;
-            return RandomHelp.RandomInt(cfg.f_min_count, cfg.f_max_count + 1);
+            return RandomHelp.RandomInt(cfg.f_min_count, cfg.f_max_count);
         }
 
         /// <summary>Whether the removal goes on from the combo the robot has: never beyond its level's longest combo.</summary>

@@ -10,8 +10,8 @@ namespace Utility
         /// <summary>A number from 0 up to max, max left out.</summary>
         public static int RandomInt(int max) => Random.Shared.Next(max);
 
-        /// <summary>A number from min up to max, max left out.</summary>
-        public static int RandomInt(int min, int max) => Random.Shared.Next(min, max);
+        /// <summary>A number from min to max, both included (the callers roll dice with RandomInt(1, 6)).</summary>
+        public static int RandomInt(int min, int max) => Random.Shared.Next(min, max + 1);
 
         public static double RandomDouble(double min, double max) => min + Random.Shared.NextDouble() * (max - min);
 
