@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Orleans;
-using Orleans.Concurrency;
 using Protocols;
 
 namespace AdventureGrainInterfaces
@@ -38,8 +37,6 @@ namespace AdventureGrainInterfaces
         Task ChangeMaxScore(EGameType gameType, ulong roleid, double score);
         Task AddScore(ERankid rankid, ulong roleid, double score);
         Task ChangeScore(ERankid rankid, ulong roleid, double score);
-        /// <summary>Read only, and interleaved: the rank grain calls players back while players ask it.</summary>
-        [AlwaysInterleave]
         Task<sRankInfo> GetRankInfoByRoleIdAsync(EGameType gameType, EGameRankType rankType, ulong roleid);
         Task<RankPosInfo> GetRaceRankPosInfoAsync(EGameType gameType, ulong roleid);
         Task<List<ulong>> GetRaceRankRolesByRankRange(EGameType gameType, ulong selfPlayerId);

@@ -25,6 +25,7 @@ using Orleans.Runtime;
 
 namespace AdventureGrains
 {
+    [Reentrant]
     public class RankGrain : Grain, AdventureGrainInterfaces.IRank
     {
         private readonly GrainState State;
