@@ -28,6 +28,21 @@ namespace GameLib
         // StarlistPk: 1600 to 1699
 
         // TetrisPk: 1700 to 1799
+        ID_S2C_TetrisOnline_Match_Success = 1700,
+        ID_S2C_TetrisOnline_Round_Start = 1701,
+        ID_S2C_TetrisOnline_Speed_Change = 1702,
+        ID_S2C_TetrisOnline_Over_Load = 1703,
+        ID_S2C_TetrisOnline_Next_Step = 1704,
+        ID_S2C_TetrisOnline_Leave_Room = 1705,
+        ID_S2C_TetrisOnline_Move_Block = 1706,
+        ID_S2C_TetrisOnline_Rotate_Block = 1707,
+        ID_S2C_TetrisOnline_Put_Block_Group_Rsp = 1708,
+        ID_S2C_TetrisOnline_Put_Block_Group = 1709,
+        ID_S2C_TetrisOnline_Remove_Line = 1710,
+        ID_S2C_TetrisOnline_Game_Over = 1711,
+        ID_S2C_TetrisOnline_Get_First_Block = 1712,
+        ID_S2C_TetrisOnline_Get_Garbage_Line = 1713,
+        ID_S2C_TetrisOnline_Round_Settle = 1714,
 
         // ThreeLandlord: 1800 to 1899
 
@@ -54,7 +69,10 @@ namespace GameLib
     {
         private static readonly Dictionary<string, int> idsByBodyName = Enum.GetValues(typeof(ProtoMsgId)).Cast<ProtoMsgId>()
             .Where(id => id.ToString().StartsWith("ID_S2C_"))
-            .ToDictionary(id => id.ToString().Substring("ID_S2C_".Length).Replace("_", "") + "Ntf", id => (int)id);
+            .ToDictionary(id => BodyName(id.ToString().Substring("ID_S2C_".Length).Replace("_", "")), id => (int)id);
+
+        /// <summary>A member ending in _Rsp names an answer body (XxxRsp); the others a notification (XxxNtf).</summary>
+        private static string BodyName(string name) => name.EndsWith("Rsp") ? name : name + "Ntf";
 
         [ProtoMember(1)] public int MsgId;
         [ProtoMember(2)] public ProtoBody protoBody;

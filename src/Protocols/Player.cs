@@ -35,6 +35,9 @@ namespace Protocols
     public enum EPlayeModle
     {
         MN_PLAY_MODLE_NORMAL = 0,
+        /// <summary>The PK rank race (Tetris PK ...).</summary>
+        RankRace = 1,
+        EPM_Pk = RankRace,
     }
 
     public enum ERaceType
@@ -51,6 +54,9 @@ namespace Protocols
         FlyBirdPk = 1,
         GobangPk = 2,
         TetrisPk = 3,
+        Tetris = TetrisPk,
+        EGT_RUSSIAN_BLOCK = TetrisPk,
+        Pk_Tetris_1v1 = TetrisPk,
         ChineseChessPk = 4,
         LandlordPk = 5,
         StarlistPk = 6,
@@ -185,6 +191,9 @@ namespace Protocols
         [ProtoMember(4)] public double gold;
         [ProtoMember(5)] public ERoleSex sex;
         [ProtoMember(6)] public bool isOffline;
+        /// <summary>The player's place in the game's rank list (the rank race), set by the match center.</summary>
+        [ProtoMember(7)] public int raceTotalPosition;
+        [ProtoMember(8)] public bool isRobot;
     }
 
     [ProtoContract]

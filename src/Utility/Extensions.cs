@@ -14,6 +14,24 @@ namespace Utility
         public static int RandomInt(int min, int max) => Random.Shared.Next(min, max);
 
         public static double RandomDouble(double min, double max) => min + Random.Shared.NextDouble() * (max - min);
+
+        /// <summary>A number from 0 up to max, max left out.</summary>
+        public static float RandomFloat(float max) => (float)(Random.Shared.NextDouble() * max);
+
+        /// <summary>A number from min up to max.</summary>
+        public static float RandomFloat(float min, float max) => min + (float)(Random.Shared.NextDouble() * (max - min));
+
+        /// <summary>One key drawn at random, each with the chance of its weight among all weights.</summary>
+        public static int GetRandomTypeByWeight(Dictionary<int, int> weights)
+        {
+            int roll = RandomInt(weights.Values.Sum());
+            foreach (var item in weights)
+            {
+                if (roll < item.Value) return item.Key;
+                roll -= item.Value;
+            }
+            return weights.Keys.LastOrDefault();
+        }
     }
 
     public static class CollectionExtension
@@ -41,6 +59,15 @@ namespace Utility
         public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
         {
             set.UnionWith(items);
+        }
+
+        /// <summary>Removes each of the items from the list.</summary>
+        public static void RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+            {
+                list.Remove(item);
+            }
         }
     }
 

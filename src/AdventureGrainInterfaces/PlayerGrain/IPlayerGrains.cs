@@ -267,6 +267,8 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task SetUpRaceWinCount(EGameType gameType, int count, int oldCount);
         Task UseRecoverCard(EGameType gameType);
         Task CheckRankChange(EGameType gameType, bool bWin, RankPosInfo rankPosInfo);
+        /// <summary>The player's place in the game's rank list, counted from 1; 0 when not in it.</summary>
+        Task<int> GetRaceRankPos(EGameType gameType);
     }
 
     public interface IPlayerRedpacketDeminingGrain : IGrainWithStringKey

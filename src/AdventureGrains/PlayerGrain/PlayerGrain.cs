@@ -1495,6 +1495,12 @@ namespace AdventureGrains.PlayerGrain
             logger.LogWarning($"[PlayerRankRaceGrain][CheckRankChange],playerId={playerId},finish");
             return Task.CompletedTask;
         }
+
+        public async Task<int> GetRaceRankPos(EGameType gameType)
+        {
+            var rankInfo = await GrainFactory.GetGrain<IRank>(0).GetRankInfoByRoleIdAsync(gameType, EGameRankType.ERank, self.GetAccountId());
+            return rankInfo?.rank ?? 0;
+        }
         #endregion
 
         #region 扫雷

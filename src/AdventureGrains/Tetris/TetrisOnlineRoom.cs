@@ -9,6 +9,7 @@ using ProtoBuf;
 using System.Linq;
 using Orleans;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 
 namespace TetrisPk
 {

@@ -8,6 +8,7 @@ using GameLib;
 using Microsoft.Extensions.Logging;
 using Orleans;
 using Orleans.Concurrency;
+using Orleans.Runtime;
 using Protocols;
 using Protocols.TetrisOnline;
 using ServerLib;
