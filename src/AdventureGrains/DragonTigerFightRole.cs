@@ -3,6 +3,7 @@ using AdventureGrainInterfaces.PlayerGrain;
 using Orleans;
 using Protocols;
 using Protocols.DragonTigerFight;
+using Protocols.gm;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;
@@ -133,7 +134,7 @@ namespace DragonTigerFight
             SendMsgToClient(ntf);
             if(ntf.selfWinGold >1000)
             {
-                GrainFactory.GetGrain<IMsgCenter>(0).SendNotice(Protocols.GameBox.ENoticeType.DragonTigerFightNoticeType, nickName, "龙虎斗", ntf.selfWinGold.ToString("f2") + "USDT", "");
+                GrainFactory.GetGrain<IMsgCenter>(0).SendNotice(Protocols.ENoticeType.DragonTigerFightNoticeType, nickName, "龙虎斗", ntf.selfWinGold.ToString("f2") + "USDT", "");
             }
         }
 

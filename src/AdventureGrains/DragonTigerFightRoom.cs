@@ -1,6 +1,5 @@
 using AdventureGrainInterfaces;
 using AdventureGrainInterfaces.PlayerGrain;
-using Common;
 using Orleans;
 using Protocols;
 using Protocols.DragonTigerFight;

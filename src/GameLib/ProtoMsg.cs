@@ -53,6 +53,14 @@ namespace GameLib
         // DiceKing: 2100 to 2199
 
         // DragonTigerFight: 2200 to 2299
+        ID_S2C_DragonTigerFight_Round_Start = 2200,
+        ID_S2C_DragonTigerFight_Confirm_Banker = 2201,
+        ID_S2C_DragonTigerFight_Confirm_Chip = 2202,
+        ID_S2C_DragonTigerFight_Round_Settle = 2203,
+        ID_S2C_DragonTigerFight_Special_Effects = 2204,
+        ID_S2C_DragonTigerFight_Rob_Banker = 2205,
+        ID_S2C_DragonTigerFight_Refresh_Seat = 2206,
+        ID_S2C_DragonTigerFight_Kick_Seat = 2207,
 
         // HundredCattle: 2300 to 2399
 

@@ -101,5 +101,9 @@ namespace Protocols.DragonTigerFight
         EXPECT_HIGH_PROBABILITY_WIN = 0,
         EXPECT_MIDDLE_PROBABILITY_WIN = 1,
         EXPECT_HIGH_PROBABILITY_LOSE = 2,
+        /// <summary>The system (bank and robots) should win the most: below the profit range.</summary>
+        WinMax = EXPECT_HIGH_PROBABILITY_WIN,
+        /// <summary>The system should lose the most: above the profit range.</summary>
+        FailMax = EXPECT_HIGH_PROBABILITY_LOSE,
     }
 }

@@ -21,6 +21,7 @@ namespace Protocols
     public enum ERoleSex
     {
         Man = 0,
+        ERoleSex_Male = Man,
     }
 
     /// <summary>Where a player is: idle (Play), matching, in a room, or in a race.</summary>
@@ -329,5 +330,7 @@ namespace Protocols
         ENT_FriendRmbInvite = 12,
         ESeasonWinAward = 13,
         EWinTimesRank = 14,
+        /// <summary>A player wins much in a DragonTigerFight round.</summary>
+        DragonTigerFightNoticeType = 2200,
     }
 }

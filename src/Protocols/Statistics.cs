@@ -13,6 +13,7 @@ namespace Protocols.gm
         比赛报名回流 = 5,
         百人牛牛机器人 = 6,
         龙虎斗机器人 = 7,
+        DragonTigerFight = 龙虎斗机器人,
         红包扫雷机器人 = 8,
     }
 

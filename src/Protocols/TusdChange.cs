@@ -12,6 +12,12 @@ namespace Protocols
         TytCTVerifyRebate = 3,
         ETC_Match_Gold_Robot_Increase = 4,
         ETC_Match_Gold_Robot_Decrease = 5,
+        /// <summary>A robot's gold set into a game's range as it is taken in (In) or out (Out).</summary>
+        ChangeAIIn = 6,
+        ChangeAIOut = 7,
+        DragonTigerFightChip = 2201,
+        DragonTigerFightSettle = 2202,
+        DragonTigerFightBackWater = 2203,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

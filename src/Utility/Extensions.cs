@@ -21,6 +21,9 @@ namespace Utility
         /// <summary>A number from min up to max.</summary>
         public static float RandomFloat(float min, float max) => min + (float)(Random.Shared.NextDouble() * (max - min));
 
+        /// <summary>Whether a draw hits a chance of percent in 100.</summary>
+        public static bool IsHit(double percent) => Random.Shared.NextDouble() * 100 < percent;
+
         /// <summary>One key drawn at random, each with the chance of its weight among all weights.</summary>
         public static int GetRandomTypeByWeight(Dictionary<int, int> weights)
         {

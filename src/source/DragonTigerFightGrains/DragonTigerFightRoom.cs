@@ -15,9 +15,6 @@ using Event;
 using StaticData;
 using HelpAsset.DragonTigerFight;
 using Protocols.DiceKing;
-using Protocols.RollLineA;
-using Protocols.Cow;
-using Protocols.ZJH;
 
 namespace DragonTigerFight
 {
@@ -539,7 +536,7 @@ namespace DragonTigerFight
             {
                 if ((item.lastRoundInfo.bRobBanker || item.isAutoRob) &&
                     item.gold >= item.ropGold &&
-                    item.ropGold > StaticDataMgr.GetInstance().xmlData.diceKingConfig.BankMinGold)
+                    item.ropGold > StaticDataMgr.GetInstance().xmlData.dragonTigerFightConfig.BankMinGold)
                 {
                     grabBankerList.Add(item.roleid);
                     if (!item.bRobot)
@@ -1008,9 +1005,9 @@ namespace DragonTigerFight
                     else
                     {
                         if (mapSettleWinGold.ContainsKey(item.roleid))
-                            mapSettleWinGold[item.roleid] += item.bottomGold;
+                            mapSettleWinGold[item.roleid] += item.bottomGold * 8;
                         else
-                            mapSettleWinGold.Add(item.roleid, item.bottomGold);
+                            mapSettleWinGold.Add(item.roleid, item.bottomGold * 8);
 
                         if (mapSettleGold.ContainsKey(item.roleid))
                             mapSettleGold[item.roleid] += item.bottomGold * 8;
@@ -1036,9 +1033,9 @@ namespace DragonTigerFight
                     else
                     {
                         if (mapSettleWinGold.ContainsKey(item.roleid))
-                            mapSettleWinGold[item.roleid] += item.bottomGold;
+                            mapSettleWinGold[item.roleid] += item.bottomGold * 2;
                         else
-                            mapSettleWinGold.Add(item.roleid, item.bottomGold);
+                            mapSettleWinGold.Add(item.roleid, item.bottomGold * 2);
 
                         if (mapSettleGold.ContainsKey(item.roleid))
                             mapSettleGold[item.roleid] += item.bottomGold;

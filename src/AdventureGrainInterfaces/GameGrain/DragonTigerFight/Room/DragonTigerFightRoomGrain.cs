@@ -181,13 +181,13 @@ namespace DragonTigerFight
 
         Task IDragonTigerFightRoomGrain.AddRole(stRoomRoleItem item)
         {
-            room.AddRole(item.playerId, item.nickName, item.weixinHeadImgUrl, item.gold, item.sex, item.isRobot, AdventureService.eRobotType.One);
+            room.AddRole(item.playerId, item.nickName, item.weixinHeadImgUrl, item.gold, item.sex, item.isRobot, eRobotType.One);
             return Task.CompletedTask;
         }
 
         Task IDragonTigerFightRoomGrain.AddRobot(stRoomRoleItem item, int robotType)
         {
-            var role = room.AddRole(item.playerId, item.nickName, item.weixinHeadImgUrl, item.gold, item.sex, item.isRobot, AdventureService.eRobotType.One);
+            var role = room.AddRole(item.playerId, item.nickName, item.weixinHeadImgUrl, item.gold, item.sex, item.isRobot, eRobotType.One);
             role.robotType = (eRobotType)robotType;
             room.SetRoleSeat(role);
             return Task.CompletedTask;
