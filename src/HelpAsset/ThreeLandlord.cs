@@ -379,15 +379,6 @@ namespace HelpAsset.ThreeLandlord
         // list helpers of the hand analysis
 
         /// <summary>Removes each of the items once; gives the list back.</summary>
-        public static List<T> RemoveRange<T>(this List<T> self, IEnumerable<T> items)
-        {
-            foreach (var item in items.ToList())
-            {
-                self.Remove(item);
-            }
-            return self;
-        }
-
         public static void RemoveAll<TKey, TValue>(this Dictionary<TKey, TValue> self, Func<KeyValuePair<TKey, TValue>, bool> match)
         {
             foreach (var item in self.Where(match).ToList())

@@ -18,5 +18,7 @@ namespace Protocols
         RankMatch = Rank,
         MatchRoom = RoomTypeLinkOnlineMatch,
         RaceRoom = RoomTypeLinkOnlineRace,
+        /// <summary>A DragonTigerFight room, played for TUSD.</summary>
+        USD = 1,
     }
 }

@@ -21,6 +21,7 @@ namespace Protocols
     public enum ERoleSex
     {
         Man = 0,
+        ERoleSex_Male = Man,
     }
 
     /// <summary>Where a player is: idle (Play), matching, in a room, or in a race.</summary>
@@ -52,6 +53,9 @@ namespace Protocols
         PM_Rank = Rank,
         PVP = MN_PLAY_MODLE_NORMAL,
         OneVsOne = PM_Rank,
+        /// <summary>The PK rank race (Tetris PK ...).</summary>
+        RankRace = Rank,
+        EPM_Pk = RankRace,
     }
 
     public enum ERaceType
@@ -69,6 +73,9 @@ namespace Protocols
         FlyBird = FlyBirdPk,
         GobangPk = 2,
         TetrisPk = 3,
+        Tetris = TetrisPk,
+        EGT_RUSSIAN_BLOCK = TetrisPk,
+        Pk_Tetris_1v1 = TetrisPk,
         ChineseChessPk = 4,
         GameType_ChineseChessRankMatch = ChineseChessPk,
         eGameType_ChineseChessOnline = ChineseChessPk,
@@ -349,5 +356,7 @@ namespace Protocols
         EWinTimesRank = 14,
         TLandlordSpringWin = 1800,
         TLandlordTotalScore = 1801,
+        /// <summary>A player wins much in a DragonTigerFight round.</summary>
+        DragonTigerFightNoticeType = 2200,
     }
 }

@@ -17,6 +17,12 @@ namespace Protocols
         MatchFee = 502,
         ThreeLandlord = 1800,
         ThreeLandlordRondRebate = 1801,
+        /// <summary>A robot's gold set into a game's range as it is taken in (In) or out (Out).</summary>
+        ChangeAIIn = 6,
+        ChangeAIOut = 7,
+        DragonTigerFightChip = 2201,
+        DragonTigerFightSettle = 2202,
+        DragonTigerFightBackWater = 2203,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

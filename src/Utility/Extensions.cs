@@ -18,8 +18,24 @@ namespace Utility
         /// <summary>A number from 0 up to max, max left out.</summary>
         public static double RandomDouble(double max) => RandomDouble(0, max);
         public static float RandomFloat(float max) => (float)(Random.Shared.NextDouble() * max);
-        /// <summary>Whether a chance of percent (0 to 100) comes up.</summary>
+
+        /// <summary>A number from min up to max.</summary>
+        public static float RandomFloat(float min, float max) => min + (float)(Random.Shared.NextDouble() * (max - min));
+
+        /// <summary>Whether a draw hits a chance of percent in 100.</summary>
         public static bool IsHit(double percent) => Random.Shared.NextDouble() * 100 < percent;
+
+        /// <summary>One key drawn at random, each with the chance of its weight among all weights.</summary>
+        public static int GetRandomTypeByWeight(Dictionary<int, int> weights)
+        {
+            int roll = RandomInt(weights.Values.Sum());
+            foreach (var item in weights)
+            {
+                if (roll < item.Value) return item.Key;
+                roll -= item.Value;
+            }
+            return weights.Keys.LastOrDefault();
+        }
     }
 
     public static class CollectionExtension
@@ -47,6 +63,16 @@ namespace Utility
         public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
         {
             set.UnionWith(items);
+        }
+
+        /// <summary>Removes each of the items from the list.</summary>
+        public static List<T> RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+            {
+                list.Remove(item);
+            }
+            return list;
         }
     }
 
