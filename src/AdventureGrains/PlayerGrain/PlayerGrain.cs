@@ -1446,10 +1446,11 @@ namespace AdventureGrains.PlayerGrain
 
         public async Task<int> GetRaceRankPos(EGameType gameType)
         {
-            var rankInfo = await GrainFactory.GetGrain<IRank>(0).GetRankInfoByRoleIdAsync(gameType, EGameRankType.ERank, self.GetAccountId());
-            if (rankInfo == null || rankInfo.score <= 0)
+            // read from the rank list in Redis, not through the rank grain: it calls players back (GetRankPos)
+            var score = await redisDb.SortedSetScoreAsync(RedisName.rank_race_ + ServerLib.OtherExtension.GetKey(gameType), self.GetAccountId());
+            if (score == null || score <= 0)
                 return 0;
-            var rankPos = GameHelp.GetRankPos((int)rankInfo.score);
+            var rankPos = GameHelp.GetRankPos((int)score.Value);
             return ((int)rankPos.type - 1) * NeedPos + rankPos.position;
         }
 
