@@ -36,6 +36,15 @@ namespace GameLib
         // MJQueShen: 2000 to 2099
 
         // DiceKing: 2100 to 2199
+        ID_S2C_Room_Role_Online_Offline = 2100,
+        ID_S2C_DiceKing_Round_Start = 2101,
+        ID_S2C_DiceKing_Confirm_Banker = 2102,
+        ID_S2C_DiceKing_Rob_Banker = 2103,
+        ID_S2C_DiceKing_Confirm_Chip = 2104,
+        ID_S2C_DiceKing_Special_Effects = 2105,
+        ID_S2C_DiceKing_Refresh_Seat = 2106,
+        ID_S2C_DiceKing_Kick_Seat = 2107,
+        ID_S2C_DiceKing_Round_Settle = 2108,
 
         // DragonTigerFight: 2200 to 2299
 

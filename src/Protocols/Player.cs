@@ -21,6 +21,7 @@ namespace Protocols
     public enum ERoleSex
     {
         Man = 0,
+        Male = Man,
     }
 
     /// <summary>Where a player is: idle (Play), matching, in a room, or in a race.</summary>
@@ -185,6 +186,7 @@ namespace Protocols
         [ProtoMember(4)] public double gold;
         [ProtoMember(5)] public ERoleSex sex;
         [ProtoMember(6)] public bool isOffline;
+        [ProtoMember(7)] public bool isRobot;
     }
 
     [ProtoContract]
@@ -320,5 +322,7 @@ namespace Protocols
         ENT_FriendRmbInvite = 12,
         ESeasonWinAward = 13,
         EWinTimesRank = 14,
+        EDiceKingBigAward = 2101,
+        DiceKing = 2102,
     }
 }

@@ -12,6 +12,11 @@ namespace Protocols
         TytCTVerifyRebate = 3,
         ETC_Match_Gold_Robot_Increase = 4,
         ETC_Match_Gold_Robot_Decrease = 5,
+        ChangeAIIn = 6,
+        ChangeAIOut = 7,
+        DiceKingConfirmChip = 2101,
+        DiceKingReport = 2102,
+        DiceKingBackWater = 2103,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

@@ -10,10 +10,16 @@ namespace Utility
         /// <summary>A number from 0 up to max, max left out.</summary>
         public static int RandomInt(int max) => Random.Shared.Next(max);
 
-        /// <summary>A number from min up to max, max left out.</summary>
-        public static int RandomInt(int min, int max) => Random.Shared.Next(min, max);
+        /// <summary>A number from min up to max, both taken in (the callers roll dice with (1, 6) and draw cards with (1, 52)).</summary>
+        public static int RandomInt(int min, int max) => Random.Shared.Next(min, max + 1);
 
         public static double RandomDouble(double min, double max) => min + Random.Shared.NextDouble() * (max - min);
+
+        /// <summary>True with a chance of percent in a hundred.</summary>
+        public static bool IsHit(int percent) => Random.Shared.Next(100) < percent;
+
+        /// <summary>True with a chance of rate (0 to 1).</summary>
+        public static bool IsHit(double rate) => Random.Shared.NextDouble() < rate;
     }
 
     public static class CollectionExtension

@@ -38,7 +38,7 @@ namespace DiceKing
 
 
 
-        public void FirstInit(List<GameLib.stRoomRoleItem> noSeatItems1, List<GameLib.stRoomRoleItem> noSeatItems2, List<GameLib.stRoomRoleItem> seatItems) 
+        public void FirstInit(List<stRoomRoleItem> noSeatItems1, List<stRoomRoleItem> noSeatItems2, List<stRoomRoleItem> seatItems) 
         {
             InitSeats();
 
@@ -147,7 +147,7 @@ namespace DiceKing
             return role;
         }
 
-        public void AddRobot(GameLib.stRoomRoleItem item,int robotType)
+        public void AddRobot(stRoomRoleItem item,int robotType)
         {
             AddRole(item.playerId, item.nickName, item.weixinHeadImgUrl, item.gold, item.sex, item.isRobot, robotType);
         }

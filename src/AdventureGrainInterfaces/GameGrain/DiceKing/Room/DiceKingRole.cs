@@ -2,9 +2,6 @@ using AdventureGrainInterfaces;
 using AdventureGrainInterfaces.PlayerGrain;
 using AdventureService;
 using GameLib;
-using GameLib.Cfg;
-using GameLib.helper;
-using LitJson;
 using Protocols;
 using Protocols.DiceKing;
 using ProtoBuf;
@@ -140,7 +137,7 @@ namespace DiceKing
                 string nickName = this.nickName;
                 string gameName = "欢乐摇骰";
                 string goldStr = ntf.selfWinGold.ToString("f2") + "USDT";
-                GrainHelp.GrainFactory.GetGrain<IMsgCenter>(0).SendNotice(eNoticeType, nickName, gameName, goldStr);
+                GrainHelp.GrainFactory.GetGrain<IMsgCenter>(0).SendNotice(eNoticeType, nickName, gameName, goldStr, "");
             }
         }
 
@@ -154,7 +151,7 @@ namespace DiceKing
                 }
                 Event.EventSystemBackWaterGold ev = new Event.EventSystemBackWaterGold();
                 ev.gold = gold;
-                ev.type = EBackWaterType.RobotBackWater;
+                ev.type = Protocols.gm.EBackWaterType.摇摆神手机器人;
                 _ = GrainHelp.GrainFactory.GetGrain<IEventSender>(0).SendEvent(ev);
                 this.gold += gold;
             }

@@ -1,9 +1,6 @@
 using AdventureGrainInterfaces.PlayerGrain;
 using AdventureService;
-using GameBox.Common.Config;
 using GameLib;
-using GameLib.Cfg;
-using GameLib.helper;
 using Orleans.Concurrency;
 using Protocols;
 using Protocols.DiceKing;

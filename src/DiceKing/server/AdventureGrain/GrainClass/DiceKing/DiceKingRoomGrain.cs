@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Protocols;
 using Utility;
-using PBMessage;
 using Redis;
 using SharpDX;
 
@@ -102,7 +101,7 @@ namespace DiceKing
             return Task.CompletedTask;
         }
 
-        Task IDiceKingRoomGrain.FirstInit(ulong roomUuid, List<GameLib.stRoomRoleItem> noSeatItems1, List<GameLib.stRoomRoleItem> noSeatItems2, List<GameLib.stRoomRoleItem> seatItems)
+        Task IDiceKingRoomGrain.FirstInit(ulong roomUuid, List<stRoomRoleItem> noSeatItems1, List<stRoomRoleItem> noSeatItems2, List<stRoomRoleItem> seatItems)
         {
             this.room.roomUuid = roomUuid;
             room.FirstInit(noSeatItems1, noSeatItems2, seatItems);
@@ -232,13 +231,13 @@ namespace DiceKing
             return Task.CompletedTask;
         }
 
-        Task IDiceKingRoomGrain.AddRole(GameLib.stRoomRoleItem item)
+        Task IDiceKingRoomGrain.AddRole(stRoomRoleItem item)
         {
             this.room.AddRole(item.playerId, item.nickName, item.weixinHeadImgUrl, item.gold, item.sex ,false ,0);
             return Task.CompletedTask;
         }
 
-        Task IDiceKingRoomGrain.AddRobot(GameLib.stRoomRoleItem item, int robotType)
+        Task IDiceKingRoomGrain.AddRobot(stRoomRoleItem item, int robotType)
         {
             this.room.AddRobot(item, robotType);
             return Task.CompletedTask;
