@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Orleans;
 
@@ -74,6 +75,33 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task FirstInit(ulong roomUuid, List<Protocols.stRoomRoleItem> noSeatItems1, List<Protocols.stRoomRoleItem> noSeatItems2, List<Protocols.stRoomRoleItem> seatItems);
+        Task<bool> IsRoomFull();
+        Task<Protocols.HundredCattle.RoomInfo> GetRoomInfo(ulong selfRoleId);
+        Task SendRoomMsg(Protocols.ProtoBody msg);
+        Task SendRoomMsgEx(ulong roleid, Protocols.ProtoBody msg);
+        Task<bool> IsNull();
+        Task<bool> IsWaitSelectState();
+        Task<bool> HasSeat(Protocols.HundredCattle.ESeatPosition seat);
+        Task<ulong> GetSeatHasRoleid(Protocols.HundredCattle.ESeatPosition seat);
+        Task<bool> IsBigSeatRoleGold(ulong selfRoleId, ulong otherRoleId);
+        Task KickOneRoleFormSeats(ulong kickRoleid, ulong roleid);
+        Task<List<ulong>> NoSeatRoleLst();
+        Task<List<ulong>> HasSeatRoleLst();
+        Task<List<Protocols.HundredCattle.stRoomRoleInfo>> GetRoomRoleInfoLst(List<ulong> roleIdLst);
+        Task<List<ulong>> RobotLst();
+        Task<bool> IsSettleState();
+        Task<bool> IsRoleBottomChip(ulong playerId);
+        Task<ulong> BankerId();
+        Task OnClientSitDown(ulong playerId, Protocols.HundredCattle.ESeatPosition seat);
+        Task OnClientLeaveRoom(ulong playerId);
+        Task<(List<Protocols.HundredCattle.stRoomRoleInfo> seatlst, int result)> OnClientRobBanker(ulong playerId, double ropGold, bool isAutoRob);
+        Task OnClientConfirmChip(ulong playerId, double chip, Protocols.HundredCattle.EDiceResultType selectType);
+        Task OnClientUnderBanker(ulong playerId);
+        Task OnClientEffect(ulong playerId, uint itemId, ulong objRoleId);
+        Task AddRole(Protocols.stRoomRoleItem item);
+        Task AddRobot(Protocols.stRoomRoleItem item, int robotType);
+        Task<bool> BankGoldEnough(Protocols.HundredCattle.EDiceResultType selectType, double chip);
     }
 
     public interface IRedpacketDeminingRoomGrain : IGrainWithStringKey

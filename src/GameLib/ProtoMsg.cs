@@ -49,6 +49,14 @@ namespace GameLib
         // DragonTigerFight: 2200 to 2299
 
         // HundredCattle: 2300 to 2399
+        ID_S2C_HundredCattle_RoundStart = 2301,
+        ID_S2C_HundredCattle_Confirm_Banker = 2302,
+        ID_S2C_HundredCattle_Rob_Banker = 2303,
+        ID_S2C_HundredCattle_Confirm_Chip = 2304,
+        ID_S2C_HundredCattle_Special_Effects = 2305,
+        ID_S2C_HundredCattle_Refresh_Seat = 2306,
+        ID_S2C_HundredCattle_Kick_Seat = 2307,
+        ID_S2C_HundredCattle_RoundSettle = 2308,
 
         // RedpacketDemining: 2400 to 2499
 

@@ -8,6 +8,7 @@ namespace Protocols
     public enum ERoomType
     {
         DiceKingRoom = 21,
+        HundredCattle = 23,
     }
 
     /// <summary>A player of the room went offline or came back online (sent to the others).</summary>

@@ -90,6 +90,8 @@ namespace Protocols.HundredCattle
         EXPECT_HIGH_PROBABILITY_WIN = 0,
         EXPECT_MIDDLE_PROBABILITY_WIN = 1,
         EXPECT_HIGH_PROBABILITY_LOSE = 2,
+        None = 3,
+        RobotBankerCompetition = 4,
     }
 }
 

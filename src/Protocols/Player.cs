@@ -324,5 +324,6 @@ namespace Protocols
         EWinTimesRank = 14,
         EDiceKingBigAward = 2101,
         DiceKing = 2102,
+        ENT_MaiZiZhuCheng = 2301,
     }
 }

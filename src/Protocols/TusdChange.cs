@@ -17,6 +17,11 @@ namespace Protocols
         DiceKingConfirmChip = 2101,
         DiceKingReport = 2102,
         DiceKingBackWater = 2103,
+        REDPACKET_HUNDRED_CATTLE_ROBOT_XIANJIN = 2301,
+        REDPACKET_HUNDRED_CATTLE_ROBOT_YUANBAO = 2302,
+        ChangeType_DICE_GAME = 2303,
+        ChangeType_Rebate = 2304,
+        ChangeType_Hundred_CATTLE = 2305,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

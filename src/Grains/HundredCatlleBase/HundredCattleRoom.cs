@@ -1005,6 +1005,7 @@ namespace HundredCattle
                 roundInfo.diceSettleInfo.diCardInfo.handcards = Get5Cards(roundInfo.poolCards);
                 roundInfo.diceSettleInfo.xuanCardInfo.handcards = Get5Cards(roundInfo.poolCards);
                 roundInfo.diceSettleInfo.huangCardInfo.handcards = Get5Cards(roundInfo.poolCards);
+                HundredCattleHelp.GetFormType(roundInfo.diceSettleInfo.zhuangCardInfo);
             }
             HundredCattleHelp.GetFormType(roundInfo.diceSettleInfo.tianCardInfo);
             HundredCattleHelp.GetFormType(roundInfo.diceSettleInfo.diCardInfo);

@@ -299,7 +299,7 @@ namespace HundredCattle
 
             if (nft.selfWinGold > 1000)
             {
-                var eNotice = Protocols.GameBox.ENoticeType.ENT_MaiZiZhuCheng;
+                var eNotice = Protocols.ENoticeType.ENT_MaiZiZhuCheng;
                 var str1 = this.nickName;
                 var str2 = "百人牛牛";
                 var str3 = nft.selfWinGold.ToString("f2") + "USDT";
@@ -320,7 +320,7 @@ namespace HundredCattle
                 }
                 var e = new Event.EventSystemBackWaterGold();
                 e.gold = gold;
-                e.type = Protocols.EBackWaterType.WaterDragonBankTre;
+                e.type = Protocols.gm.EBackWaterType.百人牛牛机器人;
 
                 var tTask = GrainFactory.GetGrain<AdventureGrainInterfaces.IEventSender>(0).SendEvent(e);
                 this.gold += gold;
