@@ -108,5 +108,20 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task FirstInit(ulong roomUuid, List<Protocols.stRoomRoleItem> fewMoneyRobotLst, List<Protocols.stRoomRoleItem> muchMoneyRobotLst, uint matchId);
+        Task<Protocols.RedpacketDemining.RoomInfo> GetRoomInfo(ulong selfRoleId);
+        Task<bool> IsNull();
+        Task AddRobot(Protocols.stRoomRoleItem roomRoleItem, int robotType);
+        Task AddRole(Protocols.stRoomRoleItem item);
+        Task<bool> IsSettleState();
+        Task OnClientLeaveRoom(ulong playerId);
+        Task<List<ulong>> RobotLst();
+        Task<Protocols.RedpacketDemining.stDeminingRedpacketItem> GetCurrentRobRedpacket();
+        Task OnClientRobRedpacket(ulong playerId);
+        Task OnClientSendRedpacket(ulong playerId, double redpacketValue, int sendCount, int mineCode);
+        Task<List<Protocols.RedpacketDemining.stDeminingRedpacketItem>> GetPlayerSendRedpacketLst(ulong playerId);
+        Task OnClientCancelSendRedpacket(ulong playerId, List<string> cancelList);
+        Task<List<Protocols.RedpacketDemining.AllRedpacketRobRecord>> GetRoomRoleRobInfo();
+        Task<bool> PlayerIsRobedCurPacket(ulong robId);
     }
 }

@@ -59,6 +59,11 @@ namespace GameLib
         ID_S2C_HundredCattle_RoundSettle = 2308,
 
         // RedpacketDemining: 2400 to 2499
+        ID_S2C_RedpacketDemining_Start_Rob_Redpacket = 2401,
+        ID_S2C_RedpacketDemining_Rob_Redpacket = 2402,
+        ID_S2C_RedpacketDemining_Rob_Redpacket_Settle = 2403,
+        ID_S2C_RedpacketDemining_Redpacket_Update = 2404,
+        ID_S2C_RedpacketDemining_CaiShen_Jiang_Lin = 2405,
 
         // Guild: 2500 to 2599
 

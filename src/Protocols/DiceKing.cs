@@ -9,6 +9,7 @@ namespace Protocols
     {
         DiceKingRoom = 21,
         HundredCattle = 23,
+        redpacketDemining = 24,
     }
 
     /// <summary>A player of the room went offline or came back online (sent to the others).</summary>

@@ -34,9 +34,21 @@ namespace Protocols.MJXueLiu
 
 namespace Protocols.RedpacketDemining
 {
+    /// <summary>A red packet: its sender, value, how many rob it, the mine digit, and who robbed what.</summary>
     [ProtoContract]
     public class stDeminingRedpacketItem
     {
+        [ProtoMember(1)] public string redpacketUuid = "";
+        [ProtoMember(2)] public ulong senderPlayerId;
+        [ProtoMember(3)] public string sendPlayerName = "";
+        [ProtoMember(4)] public string sendPlayerHead = "";
+        [ProtoMember(5)] public double totalCurrency;
+        [ProtoMember(6)] public int totalCount;
+        [ProtoMember(7)] public int mineCode;
+        [ProtoMember(8)] public double scale;
+        [ProtoMember(9)] public bool isSystemPacket;
+        [ProtoMember(10)] public bool isRob;
+        [ProtoMember(11)] public System.Collections.Generic.List<stRedpacketRobRecordItem> robRecordList = new System.Collections.Generic.List<stRedpacketRobRecordItem>();
     }
 
     /// <summary>What a player won robbing red packets in one match.</summary>

@@ -187,6 +187,7 @@ namespace Protocols
         [ProtoMember(5)] public ERoleSex sex;
         [ProtoMember(6)] public bool isOffline;
         [ProtoMember(7)] public bool isRobot;
+        [ProtoMember(8)] public bool bInRobotHome;
     }
 
     [ProtoContract]

@@ -22,6 +22,10 @@ namespace Protocols
         ChangeType_DICE_GAME = 2303,
         ChangeType_Rebate = 2304,
         ChangeType_Hundred_CATTLE = 2305,
+        RedpacketDeminingSendBonus = 2401,
+        RedpacketDeminingPlayerGetBonus = 2402,
+        redpacketDeminingItemCost = 2403,
+        redpacketDeminingCostBackWater = 2404,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

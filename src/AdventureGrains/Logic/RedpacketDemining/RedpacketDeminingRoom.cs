@@ -5,7 +5,6 @@ using GameLib;
 using Orleans;
 using Protocols;
 using Utility;
-using Protocols.Redis;
 using AdventureService;
 using Orleans.Runtime;
 using Microsoft.Extensions.Logging;

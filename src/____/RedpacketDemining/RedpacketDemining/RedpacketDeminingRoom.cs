@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AdventureGrainInterfaces;
-using AdventureGrainInterfaces.GrainHelp;
 using AdventureGrainInterfaces.PlayerGrain;
 using Event;
 using GameLib;
@@ -641,14 +640,14 @@ namespace RedpacketDemining
                     bankerValue -= backWater;
                     bankerValue -= awardPoolBack;
                     this.AddAwardPoolValue(awardPoolBack);
-                    await this.PlayerGoldChange(currentItem.senderPlayerId, bankerValue,
+                    await this.PlayerGoldChange(currentItem.senderPlayerId, bankerValue + currentItem.totalCurrency,
                         ETusdChangeType.redpacketDeminingItemCost);
                     var gainTask = RecordPlayerGoldChange(currentItem.senderPlayerId, -backWater,
                         ETusdChangeType.redpacketDeminingCostBackWater);
                 }
-                else if (bankerValue < 0)
+                else
                 {
-                    await this.PlayerGoldChange(currentItem.senderPlayerId, bankerValue,
+                    await this.PlayerGoldChange(currentItem.senderPlayerId, bankerValue + currentItem.totalCurrency,
                         ETusdChangeType.redpacketDeminingItemCost);
                 }
             }
@@ -800,7 +799,7 @@ namespace RedpacketDemining
         {
             var eventSystemBackWaterGold = new EventSystemBackWaterGold();
             eventSystemBackWaterGold.gold = gold;
-            eventSystemBackWaterGold.type = EBackWaterType.TallMine;
+            eventSystemBackWaterGold.type = Protocols.gm.EBackWaterType.红包扫雷机器人;
             var sendTask = GrainHelp.GrainFactory.GetGrain<IEventSender>(0).SendEvent(eventSystemBackWaterGold);
             return Task.CompletedTask;
         }

@@ -15,9 +15,6 @@ using ProtoBuf;
 using Protocols;
 using Utility;
 using StaticData;
-using DBData;
-using DBUtility;
-using Transaction;
 using Event;
 using Microsoft.Extensions.Logging;
 
