@@ -154,6 +154,7 @@ namespace AdventureGrains
             //都没有空闲的新建骰宝房间
 
             var ret = await GetNewDiceKingRoom();
+            State.roomUuidLst.Add(ret);
 
             return ret;
         }

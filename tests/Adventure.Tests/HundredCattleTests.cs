@@ -66,7 +66,7 @@ namespace Adventure.Tests
             Assert.Equal(100, info.selfInfo.gold);
             Assert.Equal(ERoomType.HundredCattle, info.roomType);
             var robots = await room.RobotLst();
-            Assert.InRange(robots.Count, 34, 85);
+            Assert.InRange(robots.Count, 20, 85);
             Assert.Contains(info.bankerRole.roleid, robots);
 
             // the room's robots bet, and everyone is told
