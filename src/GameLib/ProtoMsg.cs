@@ -142,6 +142,15 @@ namespace GameLib
         // MJQueShen: 2000 to 2099
 
         // DiceKing: 2100 to 2199
+        ID_S2C_Room_Role_Online_Offline = 2100,
+        ID_S2C_DiceKing_Round_Start = 2101,
+        ID_S2C_DiceKing_Confirm_Banker = 2102,
+        ID_S2C_DiceKing_Rob_Banker = 2103,
+        ID_S2C_DiceKing_Confirm_Chip = 2104,
+        ID_S2C_DiceKing_Special_Effects = 2105,
+        ID_S2C_DiceKing_Refresh_Seat = 2106,
+        ID_S2C_DiceKing_Kick_Seat = 2107,
+        ID_S2C_DiceKing_Round_Settle = 2108,
 
         // DragonTigerFight: 2200 to 2299
         ID_S2C_DragonTigerFight_Round_Start = 2200,
@@ -154,8 +163,21 @@ namespace GameLib
         ID_S2C_DragonTigerFight_Kick_Seat = 2207,
 
         // HundredCattle: 2300 to 2399
+        ID_S2C_HundredCattle_RoundStart = 2301,
+        ID_S2C_HundredCattle_Confirm_Banker = 2302,
+        ID_S2C_HundredCattle_Rob_Banker = 2303,
+        ID_S2C_HundredCattle_Confirm_Chip = 2304,
+        ID_S2C_HundredCattle_Special_Effects = 2305,
+        ID_S2C_HundredCattle_Refresh_Seat = 2306,
+        ID_S2C_HundredCattle_Kick_Seat = 2307,
+        ID_S2C_HundredCattle_RoundSettle = 2308,
 
         // RedpacketDemining: 2400 to 2499
+        ID_S2C_RedpacketDemining_Start_Rob_Redpacket = 2401,
+        ID_S2C_RedpacketDemining_Rob_Redpacket = 2402,
+        ID_S2C_RedpacketDemining_Rob_Redpacket_Settle = 2403,
+        ID_S2C_RedpacketDemining_Redpacket_Update = 2404,
+        ID_S2C_RedpacketDemining_CaiShen_Jiang_Lin = 2405,
 
         // Guild: 2500 to 2599
 

@@ -20,5 +20,8 @@ namespace Protocols
         RaceRoom = RoomTypeLinkOnlineRace,
         /// <summary>A DragonTigerFight room, played for TUSD.</summary>
         USD = 1,
+        DiceKingRoom = 21,
+        HundredCattle = 23,
+        redpacketDemining = 24,
     }
 }

@@ -22,6 +22,7 @@ namespace Protocols
     {
         Man = 0,
         ERoleSex_Male = Man,
+        Male = Man,
     }
 
     /// <summary>Where a player is: idle (Play), matching, in a room, or in a race.</summary>
@@ -358,5 +359,8 @@ namespace Protocols
         TLandlordTotalScore = 1801,
         /// <summary>A player wins much in a DragonTigerFight round.</summary>
         DragonTigerFightNoticeType = 2200,
+        EDiceKingBigAward = 2101,
+        DiceKing = 2102,
+        ENT_MaiZiZhuCheng = 2301,
     }
 }

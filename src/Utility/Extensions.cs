@@ -22,8 +22,6 @@ namespace Utility
         /// <summary>A number from min up to max.</summary>
         public static float RandomFloat(float min, float max) => min + (float)(Random.Shared.NextDouble() * (max - min));
 
-        /// <summary>Whether a draw hits a chance of percent in 100.</summary>
-        public static bool IsHit(double percent) => Random.Shared.NextDouble() * 100 < percent;
 
         /// <summary>One key drawn at random, each with the chance of its weight among all weights.</summary>
         public static int GetRandomTypeByWeight(Dictionary<int, int> weights)
@@ -36,6 +34,12 @@ namespace Utility
             }
             return weights.Keys.LastOrDefault();
         }
+
+        /// <summary>True with a chance of percent in a hundred.</summary>
+        public static bool IsHit(int percent) => Random.Shared.Next(100) < percent;
+
+        /// <summary>True with a chance of rate (0 to 1).</summary>
+        public static bool IsHit(double rate) => Random.Shared.NextDouble() < rate;
     }
 
     public static class CollectionExtension

@@ -14,7 +14,6 @@ using AdventureGrainInterfaces;
 using Event;
 using StaticData;
 using HelpAsset.DragonTigerFight;
-using Protocols.DiceKing;
 
 namespace DragonTigerFight
 {

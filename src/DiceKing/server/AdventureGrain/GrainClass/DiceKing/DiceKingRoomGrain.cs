@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Protocols;
 using Utility;
-using PBMessage;
 using Redis;
 using SharpDX;
 
