@@ -102,19 +102,4 @@ namespace AdventureGrainInterfaces
         Task<List<stQueShenPlayerBuffOperantInfo>> GetQueShenPlayerBuffOperantInfo();
         Task<stQueShenPlayerBuffOperantInfo> GetQueShenPlayerBuffOperantInfo(uint matchId);
     }
-
-    public interface IRaceRecord : IGrainWithIntegerKey
-    {
-        Task HandleEventRaceRoundSettle(EventRaceRoundSettle ev);
-    }
-
-    public interface IInviteRace : IGrainWithStringKey
-    {
-        Task HandleEventRaceRoundSettle(EventRaceRoundSettle ev);
-    }
-
-    public interface IGroupRace : IGrainWithStringKey
-    {
-        Task HandleEventRaceRoundSettle(EventRaceRoundSettle ev);
-    }
 }

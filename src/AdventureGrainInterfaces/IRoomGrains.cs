@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Orleans;
+using Protocols;
 
 namespace AdventureGrainInterfaces
 {
@@ -8,6 +10,7 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task RaceFirstInit(ulong roomUuid, List<stRoomRoleItem> lstPlayerItems, ulong raceUuid);
     }
 
     public interface ITetrisPkRoomGrain : IGrainWithStringKey
@@ -26,6 +29,7 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task RaceFirstInit(ulong roomUuid, List<stRoomRoleItem> lstPlayerItems, ERaceType raceType, ulong raceUuid);
     }
 
     public interface IChineseChessPkRoomGrain : IGrainWithStringKey
@@ -38,18 +42,21 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task RaceFirstInit(ulong roomUuid, List<stRoomRoleItem> lstPlayerItems, ERaceType raceType, ulong raceUuid);
     }
 
     public interface IStarlistPkRoomGrain : IGrainWithStringKey
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task RaceFirstInit(ulong roomUuid, List<stRoomRoleItem> lstPlayerItems, ERaceType raceType, ulong raceUuid);
     }
 
     public interface IFingerPkRoomGrain : IGrainWithStringKey
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task RaceFirstInit(ulong roomUuid, List<stRoomRoleItem> lstPlayerItems, ERaceType raceType, ulong raceUuid);
     }
 
     public interface IMJQueShenRoomGrain : IGrainWithStringKey

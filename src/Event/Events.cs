@@ -74,9 +74,19 @@ namespace Event
         public HashSet<ulong> setTotalRoles = new HashSet<ulong>();
     }
 
+    /// <summary>A room of a race round has settled: who won, and each player's score.</summary>
     public class EventRaceRoundSettle
     {
         public ERaceType raceType;
         public ulong raceUuid;
+        public ulong roomUuid;
+        public List<PlayerInfo> playerInfoLst = new List<PlayerInfo>();
+
+        public class PlayerInfo
+        {
+            public ulong playerid;
+            public bool bWin;
+            public int score;
+        }
     }
 }

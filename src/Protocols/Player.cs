@@ -41,7 +41,9 @@ namespace Protocols
     {
         ERaceType_Lobby = 0,
         InviteRace = 1,
+        eInviteRace = InviteRace,
         GroupRace = 2,
+        eGroupRace = GroupRace,
     }
 
     /// <summary>The games; each belongs to one EGameName (see GameHelp.GetGameName).</summary>
@@ -71,6 +73,10 @@ namespace Protocols
         EZhuangJiRen = 20,
         ANgularity = 21,
         LegacyCardCenter = 22,
+        Rank = 23,
+        Performance = 24,
+        GWOLF4 = 25,
+        WOLF3 = 26,
     }
 
     /// <summary>The games as players see them in their records and counts.</summary>

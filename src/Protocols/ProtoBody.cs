@@ -20,5 +20,6 @@ namespace Protocols
     public enum EMsgType
     {
         EMsgGameXSRank = 1,
+        kGroupRaceLeave = 2,
     }
 }

@@ -12,6 +12,7 @@ namespace Protocols
         TytCTVerifyRebate = 3,
         ETC_Match_Gold_Robot_Increase = 4,
         ETC_Match_Gold_Robot_Decrease = 5,
+        GroupRace = 2600,
         REDPACKET_GUILD = 2500,
     }
 

@@ -38,6 +38,7 @@ namespace Redis
         public const string global_things = "global_things";
         public const string group_race_ = "group_race_";
         public const string group_races = "group_races";
+        public const string group_race_team_ = "group_race_team_";
         public const string guild_ = "guild_";
         public const string guild_id_name_ = "guild_id_name_";
         public const string guild_redpackets = "guild_redpackets";
@@ -45,6 +46,7 @@ namespace Redis
         public const string hundred_cattle_robots = "hundred_cattle_robots";
         public const string invit_race_champion_ = "invit_race_champion_";
         public const string invite_races = "invite_races";
+        public const string invite_race_ = "invite_race_";
         public const string message_ = "message_";
         public const string messages = "messages";
         public const string official_guilds = "official_guilds";

@@ -114,6 +114,9 @@ namespace Utility
     {
         public static Date ToDate(this DateTime dateTime) => new Date(dateTime);
 
+        /// <summary>The start of the hour of dateTime.</summary>
+        public static DateTime HourTime(this DateTime dateTime) => dateTime.Date.AddHours(dateTime.Hour);
+
         /// <summary>Monday 1 to Sunday 7.</summary>
         public static int DayOfWeekNum(this DateTime dateTime) => dateTime.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dateTime.DayOfWeek;
 

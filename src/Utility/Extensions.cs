@@ -46,6 +46,19 @@ namespace Utility
 
     public static class ListExtension
     {
+        /// <summary>Takes up to count items at random out of the list.</summary>
+        public static List<T> RandomAndDel<T>(this List<T> list, int count)
+        {
+            var taken = new List<T>();
+            while (taken.Count < count && list.Count > 0)
+            {
+                int index = RandomHelp.RandomInt(list.Count);
+                taken.Add(list[index]);
+                list.RemoveAt(index);
+            }
+            return taken;
+        }
+
         /// <summary>Puts the items in a random order, in place.</summary>
         public static void Random<T>(this List<T> list)
         {

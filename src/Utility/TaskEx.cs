@@ -8,7 +8,7 @@ namespace Utility
     public static class TaskEx
     {
         /// <summary>Runs func on every item at once; the results keep the items' order.</summary>
-        public static async Task<List<TResult>> WhenAll<T, TResult>(this IEnumerable<T> items, Func<T, Task<TResult>> func)
+        public static async Task<List<TResult>> WhenAll<TResult, T>(this IEnumerable<T> items, Func<T, Task<TResult>> func)
         {
             var results = await Task.WhenAll(items.Select(func));
             return results.ToList();

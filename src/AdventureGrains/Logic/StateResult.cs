@@ -2,6 +2,7 @@ using GameLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Utility;
 
 namespace Race
 {

@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Utility;
 using AdventureGrainInterfaces.PlayerGrain;
+using Protocols.gm;
 
 namespace Race
 {
@@ -236,7 +237,7 @@ namespace Race
             var robotGrain = GrainFactory.GetGrain<IRobotHomeGrain>(0);
             var robotItem = await GrainFactory.GetGrain<IGlobalThingsGrain>(0).GetGroupRaceRobotCount(State.raceId);
             //随机算人数
-            var robotNeedCount = RandomHelp.RandomInt(robotItem.robotMin, robotItem.robotMax-1);
+            var robotNeedCount = RandomHelp.RandomInt(robotItem.robotMinCount, robotItem.robotMaxCount-1);
             if (robotNeedCount == 0)
             {
                 logger.LogWarning($"[GroupRaceItem][InitRobotRoles],分组赛后台未设置机器人数量");
