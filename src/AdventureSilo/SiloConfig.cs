@@ -32,17 +32,19 @@ namespace AdventureSilo
         }
 
         /// <summary>What the server does once its silo is up.</summary>
-        private static Task OnServerStart(IGrainFactory grainFactory)
+        private static async Task OnServerStart(IGrainFactory grainFactory)
         {
             GrainHelp.GrainFactory = grainFactory;
             StaticData.StaticDataMgr.GetInstance();
             _ = RunDaily(() => grainFactory.GetGrain<IRank>(0).OnClockCallback());
             _ = RunDaily(() => grainFactory.GetGrain<IGuildRedPacketCenter>(0).OnClockCallbackGuildRedPacket());
-            return Task.CompletedTask;
+            _ = RunDaily(() => grainFactory.GetGrain<IAutoStartInviteRace>(0).OnClockCallback());
+            await grainFactory.GetGrain<IGroupRaceCenter>(0).OnServerStart();
+            await grainFactory.GetGrain<IInviteRaceCenter>(0).OnServerStart();
         }
 
         /// <summary>Calls the clock callback at each midnight: the rank season rolls over on Sunday's; guild red packets
-        /// expire after seven days and the day's red-packet cash total starts again.</summary>
+        /// expire after seven days and the day's red-packet cash total starts again; the day's auto-start invite races are made.</summary>
         private static async Task RunDaily(Func<Task> callback)
         {
             while (true)

@@ -82,6 +82,7 @@ namespace Event
         public ulong roomUuid;
         public List<PlayerInfo> playerInfoLst = new List<PlayerInfo>();
 
+        /// <summary>A player of the settled room and whether they won.</summary>
         public class PlayerInfo
         {
             public ulong playerid;

@@ -21,6 +21,7 @@ namespace Protocols
     public enum ERoleSex
     {
         Man = 0,
+        ERoleSex_Male = Man,
     }
 
     /// <summary>Where a player is: idle (Play), matching, in a room, or in a race.</summary>
@@ -35,6 +36,26 @@ namespace Protocols
     public enum EPlayeModle
     {
         MN_PLAY_MODLE_NORMAL = 0,
+        Normal = MN_PLAY_MODLE_NORMAL,
+        Rank = 1,
+        Pk = 2,
+        eSingle = 3,
+        Regular = MN_PLAY_MODLE_NORMAL,
+        Robot = 4,
+        P2P = Robot,
+        EPM_Rank = 51,
+        EPM_General = 52,
+        Match = 53,
+        MatchMatch = 54,
+        OnlinePlay = 1800,
+        GoldMatch = 1801,
+        NoModle = MN_PLAY_MODLE_NORMAL,
+        PM_Rank = Rank,
+        PVP = MN_PLAY_MODLE_NORMAL,
+        OneVsOne = PM_Rank,
+        /// <summary>The PK rank race (Tetris PK ...).</summary>
+        RankRace = Rank,
+        EPM_Pk = RankRace,
     }
 
     public enum ERaceType
@@ -51,17 +72,37 @@ namespace Protocols
     {
         NullCheck = 0,
         FlyBirdPk = 1,
+        FlyBird = FlyBirdPk,
         GobangPk = 2,
         TetrisPk = 3,
+        Tetris = TetrisPk,
+        EGT_RUSSIAN_BLOCK = TetrisPk,
+        Pk_Tetris_1v1 = TetrisPk,
         ChineseChessPk = 4,
+        GameType_ChineseChessRankMatch = ChineseChessPk,
+        eGameType_ChineseChessOnline = ChineseChessPk,
+        // the chess room counts its game starts under this name
+        GameTypeMultiPerson = ChineseChessPk,
         LandlordPk = 5,
+        EGT_LandlordRace = LandlordPk,
+        Landlord_Race = LandlordPk,
+        LandlordOnline = LandlordPk,
+        LandDouDiZhuPvpGoldMatch = LandlordPk,
         StarlistPk = 6,
+        GfStarlistRankMatch = StarlistPk,
+        AD_STARLIST_PK = StarlistPk,
         LinkPk = 7,
+        LinkHoldWait = LinkPk,
+        LinkOnline = LinkPk,
+        LinkOline = LinkPk,
         FingerPk = 8,
         MJQueShen = 9,
         MJXueLiu = 10,
         POKER_XUELIU = MJXueLiu,
         ThreeLandlordPk = 11,
+        ThreelordGoldMatch = ThreeLandlordPk,
+        ethreeLandlord = ThreeLandlordPk,
+        GoldLandlord = ThreeLandlordPk,
         HundredCattle = 12,
         RedpacketDemining = 13,
         ECatPlay = 14,
@@ -77,6 +118,10 @@ namespace Protocols
         Performance = 24,
         GWOLF4 = 25,
         WOLF3 = 26,
+        GobangPkRank = GobangPk,
+        EGameGobang = GobangPk,
+        EGameType_GobangOnline = GobangPk,
+        Finger = FingerPk,
     }
 
     /// <summary>The games as players see them in their records and counts.</summary>
@@ -180,17 +225,6 @@ namespace Protocols
         [ProtoMember(8)] public string address = "";
         [ProtoMember(9)] public float longitude;
         [ProtoMember(10)] public float latitude;
-    }
-
-    [ProtoContract]
-    public class stRoomRoleItem
-    {
-        [ProtoMember(1)] public ulong playerId;
-        [ProtoMember(2)] public string nickName = "";
-        [ProtoMember(3)] public string weixinHeadImgUrl = "";
-        [ProtoMember(4)] public double gold;
-        [ProtoMember(5)] public ERoleSex sex;
-        [ProtoMember(6)] public bool isOffline;
     }
 
     [ProtoContract]
@@ -326,5 +360,9 @@ namespace Protocols
         ENT_FriendRmbInvite = 12,
         ESeasonWinAward = 13,
         EWinTimesRank = 14,
+        TLandlordSpringWin = 1800,
+        TLandlordTotalScore = 1801,
+        /// <summary>A player wins much in a DragonTigerFight round.</summary>
+        DragonTigerFightNoticeType = 2200,
     }
 }

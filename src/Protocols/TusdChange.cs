@@ -14,6 +14,16 @@ namespace Protocols
         ETC_Match_Gold_Robot_Decrease = 5,
         GroupRace = 2600,
         REDPACKET_GUILD = 2500,
+        en_Change_Gold_Landlord = 501,
+        MatchFee = 502,
+        ThreeLandlord = 1800,
+        ThreeLandlordRondRebate = 1801,
+        /// <summary>A robot's gold set into a game's range as it is taken in (In) or out (Out).</summary>
+        ChangeAIIn = 6,
+        ChangeAIOut = 7,
+        DragonTigerFightChip = 2201,
+        DragonTigerFightSettle = 2202,
+        DragonTigerFightBackWater = 2203,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

@@ -42,6 +42,7 @@ namespace Race
             public HashSet<ulong> setRoundSettled = new HashSet<ulong>();
             [ProtoMember(8)]
             public bool bFinish = false;
+            public bool bStartPending = false;
         }
 
         private readonly IRedisServiceClient redisDb;
@@ -95,11 +96,17 @@ namespace Race
             }
             State.rank.lstRanks = lstPlayers;
             SaveDb();
-            return Task.CompletedTask;
+            return State.bStartPending ? StartRound() : Task.CompletedTask;
         }
 
+        /// <summary>The race sends Init and StartRace without waiting for either: a start that comes first waits for Init.</summary>
         public Task StartRace()
         {
+            if (State.teamUuid == "")
+            {
+                State.bStartPending = true;
+                return Task.CompletedTask;
+            }
             return StartRound();
         }
 
@@ -109,7 +116,7 @@ namespace Race
             State.setRoundSettled.Clear();
             SaveDb();
             var gameType = StaticDataMgr.GetInstance().cupGroupConfig.GetConfig(State.raceId)?.gameType ?? EGameType.NullCheck;
-            ulong byePlayerId = await RaceRoomHelp.StartRound(GrainFactory, gameType, ERaceType.eGroupRace, State.raceUuid, State.rank.roundRacePlayers);
+            ulong byePlayerId = await RaceRoomHelp.StartRound(GrainFactory, gameType, ERaceType.eGroupRace, State.raceUuid, State.rank.roundRaceItems);
             if (byePlayerId != 0)
             {
                 await HandlePlayerSettle(byePlayerId, true, true);

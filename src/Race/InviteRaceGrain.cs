@@ -214,7 +214,7 @@ namespace Race
             State.round++;
             State.setRoundSettled.Clear();
             SaveDb();
-            ulong byePlayerId = await RaceRoomHelp.StartRound(GrainFactory, State.RaceConfigItem.gameType, ERaceType.eInviteRace, State.raceUuid, State.rank.roundRacePlayers);
+            ulong byePlayerId = await RaceRoomHelp.StartRound(GrainFactory, State.RaceConfigItem.gameType, ERaceType.eInviteRace, State.raceUuid, State.rank.roundRaceItems);
             if (byePlayerId != 0)
             {
                 await HandlePlayerSettle(byePlayerId, true);

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using AdventureGrainInterfaces;
 using AdventureGrainInterfaces.PlayerGrain;
 using Event;
+using GameLib;
 using Orleans;
 using Protocols;
 using Utility;
@@ -13,20 +14,27 @@ namespace Race
     /// <summary>The rooms that race rounds are played in: a PK room of the race's game for each pair of players.</summary>
     public static class RaceRoomHelp
     {
-        /// <summary>Puts the players in pairs at random, each pair in a new race room of the game; returns the player left over, 0 for none.</summary>
-        public static async Task<ulong> StartRound(IGrainFactory grainFactory, EGameType gameType, ERaceType raceType, ulong raceUuid, List<ulong> lstPlayerIds)
+        /// <summary>Puts the players in pairs at random, each pair in a new race room of the game (its robots played by the room's
+        /// robots); returns the player left over, 0 for none.</summary>
+        public static async Task<ulong> StartRound(IGrainFactory grainFactory, EGameType gameType, ERaceType raceType, ulong raceUuid, List<stRaceRankItem> lstPlayers)
         {
-            var lstLeft = lstPlayerIds.ToList();
+            var lstLeft = lstPlayers.ToList();
             while (lstLeft.Count >= 2)
             {
                 var pair = lstLeft.RandomAndDel(2);
-                ulong roomUuid = (ulong)RandomHelp.RandomInt(100000000, int.MaxValue);
-                var lstRoleItems = (await pair.WhenAll(id => grainFactory.GetGrain<IPlayerGrain>(id.ToString()).GetRoomRoleItem())).ToList();
+                ulong roomUuid = (ulong)UuidHelp.RandomUuidLong();
+                var lstRoleItems = (await pair.WhenAll(async item =>
+                {
+                    var roleItem = await grainFactory.GetGrain<IPlayerGrain>(item.playerId.ToString()).GetRoomRoleItem();
+                    roleItem.isRobot = item.bRobot;
+                    roleItem.bInRobotHome = item.bRobot;
+                    return roleItem;
+                })).ToList();
                 await StartRoom(grainFactory, gameType, roomUuid, lstRoleItems, raceType, raceUuid);
-                var ev = new EventRaceRoundStart { raceType = raceType, raceUuid = raceUuid, roomUuid = roomUuid, playeridLst = pair };
+                var ev = new EventRaceRoundStart { raceType = raceType, raceUuid = raceUuid, roomUuid = roomUuid, playeridLst = pair.Select(item => item.playerId).ToList() };
                 await grainFactory.GetGrain<IRaceRecord>(0).HandleEventRaceRoundStart(ev);
             }
-            return lstLeft.Count == 1 ? lstLeft[0] : 0;
+            return lstLeft.Count == 1 ? lstLeft[0].playerId : 0;
         }
 
         private static Task StartRoom(IGrainFactory grainFactory, EGameType gameType, ulong roomUuid, List<stRoomRoleItem> lstRoleItems, ERaceType raceType, ulong raceUuid)

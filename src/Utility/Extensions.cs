@@ -10,10 +10,32 @@ namespace Utility
         /// <summary>A number from 0 up to max, max left out.</summary>
         public static int RandomInt(int max) => Random.Shared.Next(max);
 
-        /// <summary>A number from min up to max, max left out.</summary>
-        public static int RandomInt(int min, int max) => Random.Shared.Next(min, max);
+        /// <summary>A number from min to max, both included (the callers roll dice with RandomInt(1, 6)).</summary>
+        public static int RandomInt(int min, int max) => Random.Shared.Next(min, max + 1);
 
         public static double RandomDouble(double min, double max) => min + Random.Shared.NextDouble() * (max - min);
+
+        /// <summary>A number from 0 up to max, max left out.</summary>
+        public static double RandomDouble(double max) => RandomDouble(0, max);
+        public static float RandomFloat(float max) => (float)(Random.Shared.NextDouble() * max);
+
+        /// <summary>A number from min up to max.</summary>
+        public static float RandomFloat(float min, float max) => min + (float)(Random.Shared.NextDouble() * (max - min));
+
+        /// <summary>Whether a draw hits a chance of percent in 100.</summary>
+        public static bool IsHit(double percent) => Random.Shared.NextDouble() * 100 < percent;
+
+        /// <summary>One key drawn at random, each with the chance of its weight among all weights.</summary>
+        public static int GetRandomTypeByWeight(Dictionary<int, int> weights)
+        {
+            int roll = RandomInt(weights.Values.Sum());
+            foreach (var item in weights)
+            {
+                if (roll < item.Value) return item.Key;
+                roll -= item.Value;
+            }
+            return weights.Keys.LastOrDefault();
+        }
     }
 
     public static class CollectionExtension
@@ -42,15 +64,26 @@ namespace Utility
         {
             set.UnionWith(items);
         }
+
+        /// <summary>Removes each of the items from the list.</summary>
+        public static List<T> RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+            {
+                list.Remove(item);
+            }
+            return list;
+        }
     }
 
     public static class ListExtension
     {
-        /// <summary>Takes up to count items at random out of the list.</summary>
+        /// <summary>Takes count items at random out of the list; none when it holds fewer
+        /// (the group race fills a team of the players left over with robots).</summary>
         public static List<T> RandomAndDel<T>(this List<T> list, int count)
         {
             var taken = new List<T>();
-            while (taken.Count < count && list.Count > 0)
+            while (taken.Count < count && list.Count >= count - taken.Count)
             {
                 int index = RandomHelp.RandomInt(list.Count);
                 taken.Add(list[index]);

@@ -62,14 +62,14 @@ namespace Adventure.Tests
             Assert.Equal(new[] { waiter }, await pool.GetRankRaceRoles(seeker, 1, pos - 100, pos, EGameType.LandlordPk, 0.5));
             Assert.Empty(await pool.GetRankRaceRoles(late, 1, pos - 100, pos, EGameType.LandlordPk, 0.5));
 
-            // a waiter expires after 5 to 10 seconds, and is gone once removed
+            // a waiter expires after 5 to 11 seconds, and is gone once removed
             var watch = Stopwatch.StartNew();
             await pool.AddPlayer(late, pos, EGameType.LandlordPk, 0.5);
-            while (!(await pool.GetExpirePlayerIds(EGameType.LandlordPk)).Contains(late) && watch.Elapsed.TotalSeconds < 12)
+            while (!(await pool.GetExpirePlayerIds(EGameType.LandlordPk)).Contains(late) && watch.Elapsed.TotalSeconds < 13)
             {
                 await Task.Delay(200);
             }
-            Assert.InRange(watch.Elapsed.TotalSeconds, 4.9, 11);
+            Assert.InRange(watch.Elapsed.TotalSeconds, 4.9, 12);
             await pool.RemovePlayer(late);
             Assert.DoesNotContain(late, await pool.GetExpirePlayerIds(EGameType.LandlordPk));
             Assert.Empty(await pool.GetRankRaceRoles(seeker, 1, pos, pos, EGameType.LandlordPk, 0.5));

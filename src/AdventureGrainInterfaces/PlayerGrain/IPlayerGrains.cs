@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using GameLib;
 using Orleans;
+using Orleans.Concurrency;
 using Protocols;
 using Protocols.GameBox.Race;
 using Protocols.gm;
@@ -38,7 +39,7 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task EnterRaceState(ERaceType raceType, ulong raceUuid, EGameType gameType);
         Task<bool> CheckAndEnterRaceState(ERaceType raceType, ulong raceUuid, EGameType gameType);
         Task SetRoomUuid(ulong roomUuid);
-        Task EnterMatchState(EGameType gameType, EPlayeModle playModle, uint matchId);
+        Task EnterMatchState(EGameType gameType, EPlayeModle playModle, uint matchId = 0);
         Task<bool> IsInRoomState();
         Task<bool> IsInPlayState();
         Task<bool> IsInMatchState();
@@ -263,10 +264,14 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task<int> GetConsecutiveWinCount(EGameType gameType);
         Task<double> GetWinRatio(EGameType gameType);
         Task<bool> GetFirstPlay(EGameType gameType);
+        /// <summary>Interleaved: the rank grain asks it while the player may be waiting on the rank grain.</summary>
+        [AlwaysInterleave]
         Task<RankPosInfo> GetRankPos(int totalStar, EGameType gameType);
         Task SetUpRaceWinCount(EGameType gameType, int count, int oldCount);
         Task UseRecoverCard(EGameType gameType);
         Task CheckRankChange(EGameType gameType, bool bWin, RankPosInfo rankPosInfo);
+        /// <summary>The player's rank-race position in the game, counted over all rank types from 1 (Bronze 1).</summary>
+        Task<int> GetRaceRankPos(EGameType gameType);
     }
 
     public interface IPlayerRedpacketDeminingGrain : IGrainWithStringKey
