@@ -74,6 +74,7 @@ namespace Event
         public HashSet<ulong> setTotalRoles = new HashSet<ulong>();
     }
 
+    /// <summary>A room of a race round has settled: who won, and each player's score.</summary>
     public class EventRaceRoundSettle
     {
         public ERaceType raceType;

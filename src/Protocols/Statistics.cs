@@ -17,6 +17,7 @@ namespace Protocols.gm
         红包扫雷机器人 = 8,
         Act_RobotHomeLose = 9,
         GoldLandlord = 1800,
+        AccidentClose = 10,
     }
 
     [ProtoContract]

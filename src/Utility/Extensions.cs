@@ -82,6 +82,20 @@ namespace Utility
 
     public static class ListExtension
     {
+        /// <summary>Takes count items at random out of the list; none when it holds fewer
+        /// (the group race fills a team of the players left over with robots).</summary>
+        public static List<T> RandomAndDel<T>(this List<T> list, int count)
+        {
+            var taken = new List<T>();
+            while (taken.Count < count && list.Count >= count - taken.Count)
+            {
+                int index = RandomHelp.RandomInt(list.Count);
+                taken.Add(list[index]);
+                list.RemoveAt(index);
+            }
+            return taken;
+        }
+
         /// <summary>Puts the items in a random order, in place.</summary>
         public static void Random<T>(this List<T> list)
         {
