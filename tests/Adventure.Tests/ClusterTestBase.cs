@@ -53,6 +53,21 @@ namespace Adventure.Tests
             return inbox;
         }
 
+        /// <summary>A player in a game: its grain, its id and what its client is sent.</summary>
+        protected class Side
+        {
+            public IPlayerGrain Player;
+            public ulong Id;
+            public Inbox Inbox;
+        }
+
+        /// <summary>A new player, online, whose client messages are collected.</summary>
+        protected async Task<Side> NewSide()
+        {
+            var player = await NewPlayer();
+            return new Side { Player = player, Id = await player.GetAccountId(), Inbox = await Listen(player) };
+        }
+
         /// <summary>The messages a player's client has been sent, in order.</summary>
         protected class Inbox
         {

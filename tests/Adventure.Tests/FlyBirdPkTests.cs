@@ -15,19 +15,6 @@ namespace Adventure.Tests
     {
         public FlyBirdPkTests(ClusterFixture fixture) : base(fixture) { }
 
-        private class Side
-        {
-            public IPlayerGrain Player;
-            public ulong Id;
-            public Inbox Inbox;
-        }
-
-        private async Task<Side> NewSide()
-        {
-            var player = await NewPlayer();
-            return new Side { Player = player, Id = await player.GetAccountId(), Inbox = await Listen(player) };
-        }
-
         /// <summary>Two players ask the center in turn at one fresh rank position; returns their room once both are told.</summary>
         private async Task<(Side a, Side b, IFlyBirdPkRoomGrain room)> MatchTwo()
         {

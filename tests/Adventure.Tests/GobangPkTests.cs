@@ -17,23 +17,10 @@ namespace Adventure.Tests
     {
         public GobangPkTests(ClusterFixture fixture) : base(fixture) { }
 
-        private class Side
-        {
-            public IPlayerGrain Player;
-            public ulong Id;
-            public Inbox Inbox;
-        }
-
-        private async Task<Side> OnlinePlayer()
-        {
-            var player = await NewPlayer();
-            return new Side { Player = player, Id = await player.GetAccountId(), Inbox = await Listen(player) };
-        }
-
         /// <summary>Two players ask the rank match center in turn at one rank position no other test uses; the room they are put in.</summary>
         private async Task<(IGobangPkRoomGrain room, Side a, Side b)> MatchTwo()
         {
-            Side a = await OnlinePlayer(), b = await OnlinePlayer();
+            Side a = await NewSide(), b = await NewSide();
             int pos = Random.Shared.Next(1_000_000, 1_000_000_000);
             var center = Client.GetGrain<IGobangRankMatchCenter>(0);
             await center.HandleMatch(a.Id, pos, pos, pos);
@@ -90,7 +77,7 @@ namespace Adventure.Tests
             for (int i = 0; i < 2; i++) robots.Add(await (await NewPlayer("robot")).GetAccountId());
             await home.AddRobots(robots);
 
-            var me = await OnlinePlayer();
+            var me = await NewSide();
             int pos = Random.Shared.Next(1_000_000, 1_000_000_000);
             await Client.GetGrain<IGobangRankMatchCenter>(0).HandleMatch(me.Id, pos, pos, pos);
             // nobody else waits at this position: after the 5 to 10 seconds' wait the center brings a robot

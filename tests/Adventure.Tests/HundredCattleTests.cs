@@ -1,3 +1,4 @@
+using GameLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;

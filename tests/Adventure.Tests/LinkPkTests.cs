@@ -14,19 +14,6 @@ namespace Adventure.Tests
     {
         public LinkPkTests(ClusterFixture fixture) : base(fixture) { }
 
-        private class Side
-        {
-            public IPlayerGrain Player;
-            public ulong Id;
-            public Inbox Inbox;
-        }
-
-        private async Task<Side> NewSide()
-        {
-            var player = await NewPlayer();
-            return new Side { Player = player, Id = await player.GetAccountId(), Inbox = await Listen(player) };
-        }
-
         private ILinkPkRankMatchCenter Center => Client.GetGrain<ILinkPkRankMatchCenter>(0);
 
         /// <summary>Two players ask the match center in a rank range of their own; both get the match success.</summary>

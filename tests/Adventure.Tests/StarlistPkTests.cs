@@ -16,19 +16,6 @@ namespace Adventure.Tests
     {
         public StarlistPkTests(ClusterFixture fixture) : base(fixture) { }
 
-        private class Side
-        {
-            public IPlayerGrain Player;
-            public ulong Id;
-            public Inbox Inbox;
-        }
-
-        private async Task<Side> NewSide()
-        {
-            var player = await NewPlayer();
-            return new Side { Player = player, Id = await player.GetAccountId(), Inbox = await Listen(player) };
-        }
-
         private async Task<(Side a, Side b, IStarlistPkRoomGrain room)> MatchTwo()
         {
             Side a = await NewSide(), b = await NewSide();
