@@ -2,6 +2,7 @@ using System;
 using AdventureSilo;
 using Microsoft.Extensions.Configuration;
 using Orleans;
+using Orleans.Configuration;
 using Orleans.Hosting;
 using Orleans.TestingHost;
 using StackExchange.Redis;
@@ -37,9 +38,17 @@ namespace Adventure.Tests
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N");
 
 
+        /// <summary>The program's configuration. Tests force idle grains out (DeactivateAll), which can take a room out while
+        /// its settlement (an async void in the room code) still waits for an answer; the answer is then lost, and a lost
+        /// answer would throw into that async void, and end the process, once the response timeout ran out. The timeout
+        /// here outlasts the test run.</summary>
         private class SiloConfigurator : ISiloConfigurator
         {
-            public void Configure(ISiloBuilder siloBuilder) => SiloConfig.Configure(siloBuilder);
+            public void Configure(ISiloBuilder siloBuilder)
+            {
+                SiloConfig.Configure(siloBuilder);
+                siloBuilder.Configure<SiloMessagingOptions>(options => options.ResponseTimeout = TimeSpan.FromMinutes(30));
+            }
         }
 
         private class ClientConfigurator : IClientBuilderConfigurator

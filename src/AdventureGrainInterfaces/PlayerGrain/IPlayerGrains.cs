@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using GameLib;
 using Orleans;
-using Orleans.Concurrency;
 using Protocols;
 using Protocols.GameBox.Race;
 using Protocols.gm;
@@ -264,8 +263,6 @@ namespace AdventureGrainInterfaces.PlayerGrain
         Task<int> GetConsecutiveWinCount(EGameType gameType);
         Task<double> GetWinRatio(EGameType gameType);
         Task<bool> GetFirstPlay(EGameType gameType);
-        /// <summary>Interleaved: the rank grain asks it while the player may be waiting on the rank grain.</summary>
-        [AlwaysInterleave]
         Task<RankPosInfo> GetRankPos(int totalStar, EGameType gameType);
         Task SetUpRaceWinCount(EGameType gameType, int count, int oldCount);
         Task UseRecoverCard(EGameType gameType);

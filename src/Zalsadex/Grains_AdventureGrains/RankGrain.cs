@@ -25,7 +25,6 @@ using Orleans.Runtime;
 
 namespace AdventureGrains
 {
-    [Reentrant]
     public class RankGrain : Grain, AdventureGrainInterfaces.IRank
     {
         private readonly GrainState State;
