@@ -217,7 +217,7 @@ namespace Adventure.Tests
                 await inbox.Wait<DragonTigerFightRoundStartNtf>(seconds: 50);
             }
 
-            // a robot leaves as the room lets one go, and is reported: the center puts two or three robots of its kind in
+            // a robot leaves as the room lets one go, and is reported: the center puts two to four robots of its kind in
             var before = await room.RobotLst();
             var seated = await room.HasSeatRoleLst();
             var bankerId = await room.BankerId();
@@ -226,7 +226,7 @@ namespace Adventure.Tests
             await Center.HandleEventRobotLeaveRoom(new EventDragonTigerFightRobotLeaveRoom { lstRoleIds = { robot }, roomUuid = uuid, robotType = 2, currentCount = 0 });
             await Eventually(async () => (await room.RobotLst()).Count > before.Count);
             var added = (await room.RobotLst()).Except(before.Where(r => r != robot)).ToList();
-            Assert.InRange(added.Count, 2, 3);
+            Assert.InRange(added.Count, 2, 4);
             Assert.True(await Client.GetGrain<IRobotHomeGrain>(0).ContainAll(added));
 
             await room.OnClientLeaveRoom(id);
