@@ -78,5 +78,14 @@ namespace Event
     {
         public ERaceType raceType;
         public ulong raceUuid;
+        public ulong roomUuid;
+        public List<PlayerInfo> playerInfoLst = new List<PlayerInfo>();
+
+        public class PlayerInfo
+        {
+            public ulong playerid;
+            public bool bWin;
+            public int score;
+        }
     }
 }

@@ -32,6 +32,33 @@ namespace GameLib
         // ThreeLandlord: 1800 to 1899
 
         // MJXueLiu: 1900 to 1999
+        ID_S2C_MJXueLiu_Gold_Match_Success = 1900,
+        ID_S2C_MJXueLiu_Round_Start = 1901,
+        ID_S2C_MJXueLiu_Get_New_Card = 1902,
+        ID_S2C_MJXueLiu_Need_Hand_Card = 1903,
+        ID_S2C_MJXueLiu_Peng_Hu_Card = 1904,
+        ID_S2C_MJXueLiu_Robot_Notify_Ready_Info = 1905,
+        ID_S2C_MJXueLiu_Hand_Out_Card = 1906,
+        ID_S2C_MJXueLiu_Timer_Out_Card = 1907,
+        ID_S2C_MJXueLiu_Need_Exchange_Cards = 1908,
+        ID_S2C_MJXueLiu_Exchange_Cards_Completed = 1909,
+        ID_S2C_MJXueLiu_Need_Ding_Que = 1910,
+        ID_S2C_MJXueLiu_Ding_Que_Completed = 1911,
+        ID_S2C_MJXueLiu_Round_Settle = 1912,
+        ID_S2C_MJXueLiu_Player_Score_Change = 1913,
+        ID_S2C_MJXueLiu_Get_Ready_Info = 1914,
+        ID_S2C_MJXueLiu_Over_Load = 1915,
+        ID_S2C_MJXueLiu_Leave_Room = 1916,
+        ID_S2C_MJXueLiu_Eat_Card = 1917,
+        ID_S2C_MJXueLiu_Peng_Card = 1918,
+        ID_S2C_MJXueLiu_Hu_Card = 1919,
+        ID_S2C_MJXueLiu_Gang_Card = 1920,
+        ID_S2C_MJXueLiu_Ready_Card = 1921,
+        ID_S2C_MJXueLiu_Dismiss_Game = 1922,
+        ID_S2C_MJXueLiu_Dismiss_Agree = 1923,
+        ID_S2C_MJXueLiu_Special_Effects = 1924,
+        ID_S2C_MJXueLiu_Role_Bankrupt = 1925,
+        ID_S2C_MJXueLiu_Timer_Peng_Gang_Hu = 1926,
 
         // MJQueShen: 2000 to 2099
 

@@ -21,6 +21,10 @@ namespace Protocols.MJXueLiu
     public enum EPlayerGameBuff
     {
         None = 0,
+        WinBuff = 1,        // 输多了：摸牌好一些
+        sunB = WinBuff,
+        LoseBuff = 2,       // 赢多了：摸牌差一些
+        sankBack = LoseBuff,
     }
 
     /// <summary>A player's luck curve in one XueLiu match: the value won or lost so far and the buff it gives.</summary>

@@ -35,6 +35,8 @@ namespace Protocols
     public enum EPlayeModle
     {
         MN_PLAY_MODLE_NORMAL = 0,
+        Epm_1_Gold = 1,
+        National = Epm_1_Gold,
     }
 
     public enum ERaceType
@@ -59,6 +61,9 @@ namespace Protocols
         MJQueShen = 9,
         MJXueLiu = 10,
         POKER_XUELIU = MJXueLiu,
+        MJ_XUE_LIU = MJXueLiu,
+        XueLiu = MJXueLiu,
+        Egt_2_MJXueLiu = MJXueLiu,
         ThreeLandlordPk = 11,
         HundredCattle = 12,
         RedpacketDemining = 13,
@@ -185,6 +190,9 @@ namespace Protocols
         [ProtoMember(4)] public double gold;
         [ProtoMember(5)] public ERoleSex sex;
         [ProtoMember(6)] public bool isOffline;
+        [ProtoMember(7)] public bool isRobot;
+        [ProtoMember(8)] public int raceTotalPosition;
+        [ProtoMember(9)] public bool bInRobotHome;
     }
 
     [ProtoContract]
@@ -320,5 +328,6 @@ namespace Protocols
         ENT_FriendRmbInvite = 12,
         ESeasonWinAward = 13,
         EWinTimesRank = 14,
+        ENT_WXGAME_END = 1900,
     }
 }

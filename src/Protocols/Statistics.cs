@@ -14,6 +14,7 @@ namespace Protocols.gm
         百人牛牛机器人 = 6,
         龙虎斗机器人 = 7,
         红包扫雷机器人 = 8,
+        Xueliu = 1900,
     }
 
     [ProtoContract]

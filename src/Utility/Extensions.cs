@@ -14,6 +14,9 @@ namespace Utility
         public static int RandomInt(int min, int max) => Random.Shared.Next(min, max);
 
         public static double RandomDouble(double min, double max) => min + Random.Shared.NextDouble() * (max - min);
+
+        /// <summary>True with the chance of percent in a hundred.</summary>
+        public static bool IsHit(double percent) => Random.Shared.NextDouble() * 100 < percent;
     }
 
     public static class CollectionExtension
@@ -41,6 +44,15 @@ namespace Utility
         public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
         {
             set.UnionWith(items);
+        }
+
+        /// <summary>Removes each of the items once.</summary>
+        public static void RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+            {
+                list.Remove(item);
+            }
         }
     }
 

@@ -73,7 +73,7 @@ namespace MJXueLiu
             IsClose = true;
         }
 
-        public async Task FirstInit(List<GameLib.stRoomRoleItem> lstPlayerItems)
+        public async Task FirstInit(List<stRoomRoleItem> lstPlayerItems)
         {
             startTime = DateTime.Now;
             InitSeats();
@@ -112,7 +112,7 @@ namespace MJXueLiu
             poolSeats.Add(EMajongDirection.RIGHT);
         }
         // 重登进来
-        public void PostInit(List<GameLib.stRoomRoleItem> lstPlayerItems)
+        public void PostInit(List<stRoomRoleItem> lstPlayerItems)
         {
             foreach (var item in lstPlayerItems)
             {
