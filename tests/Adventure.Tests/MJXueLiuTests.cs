@@ -171,5 +171,173 @@ namespace Adventure.Tests
             won.huCardid = won.handCards.First(id => id != 28);
             Assert.Empty(MJXueLiuHelp.GetBuGangTypes(won));
         }
+
+        // ---- the jobs, through the match center, the room grain, its roles and the player grains ----
+
+        private const uint MatchId = 140101;
+
+        /// <summary>A player in a XueLiu room: what its client was sent, read once each.</summary>
+        private class Seat
+        {
+            public ulong id;
+            public Inbox inbox;
+            public IMJXueLiuRoomGrain room;
+            public int seen;
+            public List<string> done = new List<string>();
+        }
+
+        /// <summary>One player with gold asks for a match; after the wait three robots fill the room.</summary>
+        private async Task<(Seat seat, MJXueLiuGoldMatchSuccessNtf ntf, List<ulong> robots)> Match()
+        {
+            var player = await NewPlayer();
+            var seat = new Seat { id = await player.GetAccountId(), inbox = await Listen(player) };
+            await Client.GetGrain<IPlayerAttributeGrain>(seat.id.ToString()).AddTusd(1000, ETusdChangeType.None);
+            var robots = new List<ulong>();
+            for (int i = 0; i < 3; i++) robots.Add(await (await NewPlayer()).GetAccountId());
+            await Client.GetGrain<IRobotHomeGrain>(0).AddRobots(robots);
+
+            await Client.GetGrain<IMJXueLiuGoldMatchCenter>(0).HandleMatch(seat.id, MatchId);
+            var ntf = await seat.inbox.Wait<MJXueLiuGoldMatchSuccessNtf>(seconds: 15);
+            seat.room = Client.GetGrain<IMJXueLiuRoomGrain>(ntf.roomInfo.roomUuid.ToString());
+            return (seat, ntf, robots);
+        }
+
+        /// <summary>Loads, gives the three recommended cards and picks the recommended void suit.</summary>
+        private async Task<MJXueLiuDingQueCompletedNtf> ExchangeAndDingQue(Seat seat)
+        {
+            await seat.room.OnClientLoadFinish(seat.id);
+            var need = await seat.inbox.Wait<MJXueLiuNeedExchangeCardsNtf>(seconds: 15);
+            Assert.True(await seat.room.RoleIsExchangeCardState(seat.id));
+            await seat.room.OnClientExchangeCard(seat.id, need.recommendCardList);
+            var exchanged = await seat.inbox.Wait<MJXueLiuExchangeCardsCompletedNtf>(seconds: 10);
+            Assert.Equal(need.recommendCardList, exchanged.outExchangeCards[seat.id]);
+            Assert.Equal(4, exchanged.getExchangeCards.Count);
+            Assert.All(exchanged.getExchangeCards.Values, cards => Assert.Equal(3, cards.Count));
+            Assert.DoesNotContain(need.recommendCardList, card => exchanged.newHandCard[seat.id].Contains(card));
+
+            var dingQue = await seat.inbox.Wait<MJXueLiuNeedDingQueNtf>(seconds: 10);
+            Assert.True(await seat.room.RoleIsDingQueState(seat.id));
+            await seat.room.OnClientDingQue(seat.id, dingQue.queType);
+            var completed = await seat.inbox.Wait<MJXueLiuDingQueCompletedNtf>(seconds: 10);
+            Assert.Equal(dingQue.queType, completed.playerQueTypeDic[seat.id]);
+            return completed;
+        }
+
+        /// <summary>Plays the seat (hands out its void suit first, takes hu, gang and peng) until a message of type T matches.</summary>
+        private async Task<T> PlayUntil<T>(Seat seat, Func<T, bool> match, int seconds) where T : ProtoBody
+        {
+            var deadline = DateTime.Now.AddSeconds(seconds);
+            while (DateTime.Now < deadline)
+            {
+                var messages = seat.inbox.Messages.ToArray();
+                for (; seat.seen < messages.Length; seat.seen++)
+                {
+                    var body = messages[seat.seen].protoBody;
+                    if (body is T found && match(found)) { seat.seen++; return found; }
+                    if (body is MJXueLiuNeedHandCardNtf needHand && needHand.cardRoleId == seat.id && await seat.room.RoleIsHandingOutState(seat.id))
+                    {
+                        var me = (await seat.room.GetRoomInfo()).mapRoles[seat.id];
+                        var card = me.handCards.OrderByDescending(c => HelpAsset.MJCardHelp.GetEMahjongCard(HelpAsset.MJCardHelp.GetMJType(c)) == me.queCardType).First();
+                        await seat.room.OnClientHandOutCard(seat.id, card);
+                        Assert.False(await seat.room.RoleHasHandCard(seat.id, card));
+                        seat.done.Add("out");
+                    }
+                    if (body is MJXueLiuPengHuCardNtf offer && offer.roleId == seat.id && await seat.room.RoleIsPengGangHuEatReadyState(seat.id))
+                    {
+                        var ready = offer.readyInfo;
+                        if (ready.bHuPai) { await seat.room.OnClientHuCard(seat.id); seat.done.Add("hu"); }
+                        else if (ready.bGang) { await seat.room.OnClientGangCard(seat.id, ready.setGangCards[0].gangType, ready.setGangCards[0].cardType); seat.done.Add("gang"); }
+                        else if (ready.bPeng)
+                        {
+                            var kind = HelpAsset.MJCardHelp.GetMJType(ready.cardid);
+                            Assert.True(await seat.room.RoleCanPeng(seat.id, kind));
+                            await seat.room.OnClientPengCard(seat.id, ready.cardRoleId, await seat.room.RoleGetPengCards(seat.id, kind));
+                            seat.done.Add("peng");
+                        }
+                        else { await seat.room.OnClientPass(seat.id); seat.done.Add("pass"); }
+                    }
+                }
+                await Task.Delay(100);
+            }
+            throw new TimeoutException($"no {typeof(T).Name} arrived");
+        }
+
+        [Fact]
+        public async Task GoldMatchSeatsThePlayerWithRobotsAfterTheWait()
+        {
+            var (seat, ntf, robots) = await Match();
+            Assert.Equal(4, ntf.mapRoleInfos.Count);
+            Assert.Contains(seat.id, ntf.mapRoleInfos.Keys);
+            Assert.Equal(MatchId, ntf.roomInfo.config.matchid);
+            Assert.True(ntf.roomInfo.config.bGoldMatch);
+            Assert.Equal(4, ntf.roomInfo.mapRoles.Values.Select(role => role.direction).Distinct().Count());
+            var home = Client.GetGrain<IRobotHomeGrain>(0);
+            foreach (var other in ntf.mapRoleInfos.Keys.Where(key => key != seat.id))
+            {
+                Assert.True(await home.Contains(other));
+            }
+        }
+
+        [Fact]
+        public async Task EachSeatExchangesThreeCardsThenPicksItsVoidSuit()
+        {
+            var (seat, _, _) = await Match();
+            var completed = await ExchangeAndDingQue(seat);
+            Assert.Equal(4, completed.playerQueTypeDic.Count);
+            Assert.All(completed.playerQueTypeDic.Values, que => Assert.NotEqual(EMahjongCard.Undefined, que));
+        }
+
+        [Fact]
+        public async Task SeatsDrawAndHandOutInTurnAndRobotsPlayThroughTheAI()
+        {
+            var (seat, ntf, _) = await Match();
+            await ExchangeAndDingQue(seat);
+            var robots = ntf.mapRoleInfos.Keys.Where(key => key != seat.id).ToList();
+            var handedOut = new HashSet<ulong>();
+            await PlayUntil<MJXueLiuHandOutCardNtf>(seat, out1 => { handedOut.Add(out1.cardRoleId); return robots.All(handedOut.Contains) && seat.done.Contains("out"); }, 60);
+            // after each card handed out someone draws the next
+            Assert.NotEmpty(seat.inbox.All<MJXueLiuGetNewCardNtf>());
+            var info = await seat.room.GetRoomInfo();
+            Assert.True(info.remainCardCount < 108 - 53);
+        }
+
+        [Fact]
+        public async Task AHuIsScoredByTheRulesMovesGoldAndPlayGoesOn()
+        {
+            // the robots draw good cards and, once ready, their winning card (the GM's robot settings)
+            var global = Client.GetGrain<IGlobalThingsGrain>(0);
+            await global.SetXueLiuRobotPercent(100, 100);
+            try
+            {
+                var (seat, ntf, _) = await Match();
+                var ids = ntf.mapRoleInfos.Keys.ToList();
+                var goldBefore = await Task.WhenAll(ids.Select(id => Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd()));
+                await ExchangeAndDingQue(seat);
+
+                var hu = await PlayUntil<MJXueLiuHuCardNtf>(seat, _ => true, 120);
+                var change = await PlayUntil<MJXueLiuPlayerScoreChangeNtf>(seat, c => c.playerSocreChangeDic.Values.Any(item => item.changeType == EPlayerScoreChangeType.PSC_HU), 10);
+                var huRole = hu.huRoleId[0];
+                var item = change.playerSocreChangeDic[huRole];
+                var huInfo = new HuCardInfo { huCardType = item.huType, setHuFanTypes = item.fanTypeList, genCount = item.genCount };
+                Assert.Equal(MJXueLiuHelp.GetHuScore(huInfo), item.scale);
+                Assert.True(item.changeScore > 0);
+                Assert.Equal(0, change.playerSocreChangeDic.Values.Sum(one => one.changeScore), 6);
+                Assert.True(await seat.room.RoleIsAlreadyHu(huRole));
+
+                // the gold moved from the payers to the winner, and no gold was made or lost
+                await Eventually(async () =>
+                {
+                    var goldNow = await Task.WhenAll(ids.Select(id => Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd()));
+                    return Math.Abs(goldNow.Sum() - goldBefore.Sum()) < 1e-6 && goldNow[ids.IndexOf(huRole)] > goldBefore[ids.IndexOf(huRole)];
+                });
+
+                // blood flow: the winner stays and the next card is drawn
+                await PlayUntil<MJXueLiuGetNewCardNtf>(seat, _ => true, 15);
+            }
+            finally
+            {
+                await global.SetXueLiuRobotPercent(0, 0);
+            }
+        }
     }
 }
