@@ -57,6 +57,37 @@ namespace AdventureGrainInterfaces
     {
         Task OnRoleOffline(ulong playerId);
         Task OnRoleOnline(ulong playerId, string clientIp);
+        Task FirstInit(ulong roomUuid, List<Protocols.stRoomRoleItem> lstPlayerItems, Protocols.MJQueShen.RoomConfig config);
+        Task<bool> IsRoomFull();
+        Task<Dictionary<ulong, Protocols.stRoleItem>> GetAllRoleInfosAsync();
+        Task<Protocols.MJQueShen.RoomInfo> GetRoomInfo();
+        Task SendRoomMsg(Protocols.ProtoBody msg);
+        Task SendRoomMsgEx(ulong roleid, Protocols.ProtoBody msg);
+        Task<bool> IsNull();
+        Task<bool> RoleHasHandCard(ulong roleid, uint cardid);
+        Task<bool> RoleIsHandingOutState(ulong roleid);
+        Task<bool> RoleIsAlreadyBaoTing(ulong roleid);
+        Task<bool> RoleIsPengGangHuEatReadyState(ulong roleid);
+        Task<Protocols.MJQueShen.stRoleOperationItem> GetRoleReadyItem(ulong roleid);
+        Task<bool> RoleCanPeng(ulong roleid, Protocols.Majiang.EMJCardType cardType);
+        Task<List<uint>> RoleGetPengCards(ulong roleid, Protocols.Majiang.EMJCardType cardType);
+        Task OnClientLoadFinish(ulong playerId);
+        Task OnClientLeaveRoom(ulong playerId);
+        Task OnClientHandOutCard(ulong roleid, uint cardid);
+        Task OnClientEatCard(ulong roleid, ulong handRoleid, List<uint> lstEatCards);
+        Task OnClientPengCard(ulong roleid, ulong handRoleid, List<uint> lstPengCards);
+        Task OnClientHuCard(ulong roleid);
+        Task OnClientGangCard(ulong roleid, Protocols.MJQueShen.EGangCardType gangType, Protocols.Majiang.EMJCardType gangCardType);
+        Task OnClientReadyCard(ulong roleid, uint cardid);
+        Task OnClientPass(ulong roleid);
+        Task OnClientDismiss(ulong roleid);
+        Task OnClientDismissAgree(ulong roleid, bool bAgree);
+        Task OnClientEffect(ulong playerId, uint itemId, ulong objRoleId);
+        Task<List<uint>> GetRoleNotSeeCardids(ulong roleid);
+        Task<bool> bRoomCard();
+        Task<bool> IsInCanDismissState();
+        Task<Dictionary<Protocols.Majiang.EMJCardType, int>> GetMapReadyItem(ulong roleid);
+        Task CloseRoomByGm();
     }
 
     public interface IMJXueLiuRoomGrain : IGrainWithStringKey

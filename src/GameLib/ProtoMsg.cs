@@ -61,6 +61,27 @@ namespace GameLib
         ID_S2C_MJXueLiu_Timer_Peng_Gang_Hu = 1926,
 
         // MJQueShen: 2000 to 2099
+        ID_S2C_MJQueShen_Gold_Match_Success = 2000,
+        ID_S2C_MJQueShen_Round_Start = 2001,
+        ID_S2C_MJQueShen_Get_New_Card = 2002,
+        ID_S2C_MJQueShen_Need_Hand_Card = 2003,
+        ID_S2C_MJQueShen_Peng_Hu_Card = 2004,
+        ID_S2C_MJQueShen_Hand_Out_Card = 2005,
+        ID_S2C_MJQueShen_Timer_Out_Card = 2006,
+        ID_S2C_MJQueShen_Round_Settle = 2007,
+        ID_S2C_MJQueShen_Get_Ready_Info = 2008,
+        ID_S2C_MJQueShen_Over_Load = 2009,
+        ID_S2C_MJQueShen_Leave_Room = 2010,
+        ID_S2C_MJQueShen_Eat_Card = 2011,
+        ID_S2C_MJQueShen_Peng_Card = 2012,
+        ID_S2C_MJQueShen_Hu_Card = 2013,
+        ID_S2C_MJQueShen_Gang_Card = 2014,
+        ID_S2C_MJQueShen_Ready_Card = 2015,
+        ID_S2C_MJQueShen_Dismiss_Game = 2016,
+        ID_S2C_MJQueShen_Dismiss_Agree = 2017,
+        ID_S2C_MJQueShen_Special_Effects = 2018,
+        ID_S2C_MJQueShen_Timer_Peng_Gang_Hu = 2019,
+        ID_S2C_MJ_Robot_Notify_Ready_Info = 2020,
 
         // DiceKing: 2100 to 2199
 

@@ -5,6 +5,11 @@ namespace Protocols.MJQueShen
     public enum EPlayerGameBuff
     {
         None = 0,
+        none = None,
+        win = 1,            // 输多了：摸牌好一些
+        EPGB_Good = win,
+        lose = 2,           // 赢多了：摸牌差一些
+        EPGB_Bad = lose,
     }
 
     /// <summary>A player's luck curve in one QueShen match: the value won or lost so far and the buff it gives.</summary>

@@ -152,7 +152,7 @@ namespace Protocols.MJXueLiu
         [ProtoMember(8)] public List<GangCardItem> setGangCards = new List<GangCardItem>();
         [ProtoMember(9)] public List<ReadyInfo> lstReadyCards = new List<ReadyInfo>();
         [ProtoMember(10)] public List<uint> lstNotSeeCardids = new List<uint>();
-        [ProtoMember(11)] public List<EatCardItem> lstEatCards = new List<EatCardItem>();
+        [ProtoMember(11)] public List<stEatCardListInfo> lstEatCards = new List<stEatCardListInfo>();
     }
 
     [ProtoContract]

@@ -55,24 +55,34 @@ namespace Protocols.Majiang
     {
         UNKNOW = 0,
         EMJDIR_NONE = UNKNOW,
+        None = UNKNOW,
+        majiang_none = UNKNOW,
         TOP = 1,
+        North = TOP,
         LEFT = 2,
+        West = LEFT,
         BOTTOM = 3,
+        South = BOTTOM,
         RIGHT = 4,
+        East = RIGHT,
     }
 
     /// <summary>Where a seat is in the round.</summary>
     public enum ERoomRoleState
     {
         Invalid = 0,
+        none = Invalid,
         Loading = 1,
         LOADING = Loading,
         LoadOver = 2,
         OVER_LOAD = LoadOver,
+        Overload = LoadOver,
+        READY = LoadOver,
         WAIT = 3,
         Playing = 4,
         PengGangHuReady = 5,        // 等待碰杠胡吃的选择
         NeedHandOutCard = 6,        // 该出牌
+        HandingOut = NeedHandOutCard,
         NeedSelectCard = 7,         // 换三张
         NeedSelectQue = 8,          // 定缺
         BANKRUPTCY = 9,             // 破产，不再参与
@@ -83,9 +93,13 @@ namespace Protocols.Majiang
     {
         EOP_NULL = 0,
         EOP_EAT = 1,
+        Eat = EOP_EAT,
         EOP_PENG = 2,
+        Peng = EOP_PENG,
         EOP_GANG = 3,
+        Gang = EOP_GANG,
         EOP_HU = 4,
+        Hu = EOP_HU,
     }
 
     /// <summary>A meld laid open (or a concealed kong).</summary>
@@ -94,11 +108,19 @@ namespace Protocols.Majiang
         Null = 0,
         Eat = 1,
         EatZhuo = Eat,
+        CH = Eat,
+        chi = Eat,
         Peng = 2,
         PengZhuo = Peng,
+        PENG = Peng,
+        peng = Peng,
         MingGang = 3,
         Gang = MingGang,
+        MINGGANG = MingGang,
+        minggang = MingGang,
         AnGang = 4,
+        ANGANG = AnGang,
+        angang = AnGang,
     }
 
     /// <summary>A meld: its kind, its cards and whose discard it took.</summary>
@@ -128,10 +150,15 @@ namespace Protocols.Majiang
         [ProtoMember(2)] public List<ReadyItem> lstItems = new List<ReadyItem>();
     }
 
-    /// <summary>Cards that can be eaten (chi) together with a discard.</summary>
+    /// <summary>Two cards of the hand that make a run (chi) with a discard.</summary>
     [ProtoContract]
-    public class EatCardItem
+    public class stEatCardListInfo
     {
         [ProtoMember(1)] public List<uint> lstCard = new List<uint>();
+    }
+
+    /// <summary>Named by the QueShen role's static using; the mahjong rules read nothing from it.</summary>
+    public static class DefMajiang
+    {
     }
 }

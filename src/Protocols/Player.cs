@@ -37,6 +37,8 @@ namespace Protocols
         MN_PLAY_MODLE_NORMAL = 0,
         Epm_1_Gold = 1,
         National = Epm_1_Gold,
+        Nomal = Epm_1_Gold,
+        EPM_PERSONAL = Epm_1_Gold,
     }
 
     public enum ERaceType
@@ -64,6 +66,7 @@ namespace Protocols
         MJ_XUE_LIU = MJXueLiu,
         XueLiu = MJXueLiu,
         Egt_2_MJXueLiu = MJXueLiu,
+        GAME_TYPE_MJ_QUESHEN = MJQueShen,
         ThreeLandlordPk = 11,
         HundredCattle = 12,
         RedpacketDemining = 13,
@@ -329,5 +332,6 @@ namespace Protocols
         ESeasonWinAward = 13,
         EWinTimesRank = 14,
         ENT_WXGAME_END = 1900,
+        MGame = 2000,
     }
 }

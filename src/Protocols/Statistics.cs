@@ -15,6 +15,7 @@ namespace Protocols.gm
         龙虎斗机器人 = 7,
         红包扫雷机器人 = 8,
         Xueliu = 1900,
+        QueShen = 2000,
     }
 
     [ProtoContract]

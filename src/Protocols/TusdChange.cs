@@ -14,6 +14,8 @@ namespace Protocols
         ETC_Match_Gold_Robot_Decrease = 5,
         VictoryXueLiu = 1900,
         ETCT_MATCH_CONSUME = 1901,
+        queshen_player_settle = 2000,
+        ETCT_GoldMatch_Rebate = 2001,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>

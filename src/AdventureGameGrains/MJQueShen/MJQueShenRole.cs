@@ -6,6 +6,7 @@ using Orleans;
 using ProtoBuf;
 using Protocols;
 using Protocols.MJQueShen;
+using Protocols.gm;
 using static Protocols.Majiang.DefMajiang;
 using AdventureGrainInterfaces;
 using Log;

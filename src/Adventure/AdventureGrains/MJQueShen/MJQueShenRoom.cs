@@ -71,8 +71,8 @@ namespace MJQueShen
             if (config.bGoldMatch)
             {
                 var robotInfo = await GrainFactory.GetGrain<IGlobalThingsGrain>(0).GetQueShenGoldInfo();
-                RobotNewCardPercent = robotInfo.newCardPercent;
-                RobotHuPercent = robotInfo.huPercent;
+                RobotNewCardPercent = robotInfo.robotNewCardPercent;
+                RobotHuPercent = robotInfo.robotHuPercent;
             }
             else if (config.bRace)
             {
@@ -900,7 +900,7 @@ namespace MJQueShen
             List<uint> lstRes = new List<uint>();
             uint start = (uint)EMJCardType.ECARD_WAN_ONE;
             uint end = (uint)EMJCardType.ECARD_TONG_NINE;
-            for(uint i = start; i < end; i++)
+            for(uint i = start; i <= end * 4; i++)
             {
                 lstRes.Add(i);
             }
