@@ -212,7 +212,7 @@ namespace Adventure.Tests
                 }
                 await Task.Delay(100);
             }
-            throw new TimeoutException($"no {typeof(T).Name} arrived");
+            throw new TimeoutException($"no {typeof(T).Name} arrived; the seat did: {string.Join(",", seat.done)}");
         }
 
         [Fact]
