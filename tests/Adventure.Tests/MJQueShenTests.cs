@@ -253,9 +253,9 @@ namespace Adventure.Tests
         [Fact]
         public async Task AReadySeatWinsByTheFansAndTheSettlementMovesGold()
         {
-            // the robot draws good cards and, once ready, its winning card (the GM's robot settings)
+            // the robot, once ready, draws its winning card (the GM's robot settings): a ready hand comes before its win
             var global = Client.GetGrain<IGlobalThingsGrain>(0);
-            await global.SetQueShenRobotPercent(100, 100);
+            await global.SetQueShenRobotPercent(0, 100);
             try
             {
                 var (seat, ntf) = await Match();
