@@ -23,5 +23,12 @@ namespace Protocols
         DiceKingRoom = 21,
         HundredCattle = 23,
         redpacketDemining = 24,
+        /// <summary>The mahjong rooms: by room card, a race round, or a gold match.</summary>
+        Ert_0_None = None,
+        Ert_1_RoomCard = 1,
+        Ert_2_Race = Race,
+        Ert_3_GoldMatch = Rank,
+        RoomCard = Ert_1_RoomCard,
+        Speed = Ert_3_GoldMatch,
     }
 }

@@ -57,6 +57,10 @@ namespace Protocols
         /// <summary>The PK rank race (Tetris PK ...).</summary>
         RankRace = Rank,
         EPM_Pk = RankRace,
+        Epm_1_Gold = 1900,
+        National = Epm_1_Gold,
+        Nomal = Epm_1_Gold,
+        EPM_PERSONAL = Epm_1_Gold,
     }
 
     public enum ERaceType
@@ -100,6 +104,10 @@ namespace Protocols
         MJQueShen = 9,
         MJXueLiu = 10,
         POKER_XUELIU = MJXueLiu,
+        MJ_XUE_LIU = MJXueLiu,
+        XueLiu = MJXueLiu,
+        Egt_2_MJXueLiu = MJXueLiu,
+        GAME_TYPE_MJ_QUESHEN = MJQueShen,
         ThreeLandlordPk = 11,
         ThreelordGoldMatch = ThreeLandlordPk,
         ethreeLandlord = ThreeLandlordPk,
@@ -368,5 +376,7 @@ namespace Protocols
         EDiceKingBigAward = 2101,
         DiceKing = 2102,
         ENT_MaiZiZhuCheng = 2301,
+        ENT_WXGAME_END = 1900,
+        MGame = 2000,
     }
 }

@@ -18,6 +18,8 @@ namespace Protocols.gm
         Act_RobotHomeLose = 9,
         GoldLandlord = 1800,
         AccidentClose = 10,
+        Xueliu = 1900,
+        QueShen = 2000,
     }
 
     [ProtoContract]

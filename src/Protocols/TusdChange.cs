@@ -36,6 +36,10 @@ namespace Protocols
         RedpacketDeminingPlayerGetBonus = 2402,
         redpacketDeminingItemCost = 2403,
         redpacketDeminingCostBackWater = 2404,
+        VictoryXueLiu = 1900,
+        ETCT_MATCH_CONSUME = 1901,
+        queshen_player_settle = 2000,
+        ETCT_GoldMatch_Rebate = 2001,
     }
 
     /// <summary>One change of a player's TUSD, as recorded by CurrencyChangeRecordGrain.</summary>
