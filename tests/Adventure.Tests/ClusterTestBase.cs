@@ -89,8 +89,12 @@ namespace Adventure.Tests
             }
         }
 
-        /// <summary>Deactivates every idle grain, so the next call reads its state anew from Redis.</summary>
-        protected Task DeactivateAll() =>
-            Client.GetGrain<IManagementGrain>(0).ForceActivationCollection(TimeSpan.Zero);
+        /// <summary>Deactivates every idle grain, so the next call reads its state anew from Redis; first it lets the saves
+        /// that grains send without waiting reach Redis.</summary>
+        protected async Task DeactivateAll()
+        {
+            await Task.Delay(1000);
+            await Client.GetGrain<IManagementGrain>(0).ForceActivationCollection(TimeSpan.Zero);
+        }
     }
 }

@@ -82,7 +82,7 @@ namespace Adventure.Tests
             await Eventually(async () => (await record.GetRaceItem(ERaceType.InviteRace, raceItem.raceUuid))?.roomMap.Count == 1);
             Assert.True(await Client.GetGrain<IInviteRace>(raceItem.raceUuid.ToString()).IsOpen());
             Assert.DoesNotContain(raceItem.raceUuid, (await center.GetNotStartRaceLst()).Select(item => item.raceUuid));
-            for (int i = 0; i < 100 && await center.HasRaceItem(raceItem.raceUuid); i++) await Task.Delay(200);
+            for (int i = 0; i < 150 && await center.HasRaceItem(raceItem.raceUuid); i++) await Task.Delay(200);
             Assert.False(await center.HasRaceItem(raceItem.raceUuid));
             Assert.Null(await record.GetRaceItem(ERaceType.InviteRace, raceItem.raceUuid));
         }

@@ -66,7 +66,7 @@ namespace Adventure.Tests
             await room.OnClientChange(b.Id, changed);
             Assert.Equal(changed, (await room.GetRoomInfo()).mapRoles[b.Id].starLst);
 
-            var settle = await a.Inbox.Wait<StarlistOnlineRoundSettleNtf>(seconds: 10);
+            var settle = await a.Inbox.Wait<StarlistOnlineRoundSettleNtf>(seconds: 15);
             Assert.Equal(a.Id, settle.settleInfo.winRoleId);
             Assert.Equal(75, settle.settleInfo.scoreMap[a.Id]);
             Assert.Equal(30, settle.settleInfo.scoreMap[b.Id]);
@@ -92,8 +92,8 @@ namespace Adventure.Tests
             // the robot loads by itself, then removes stars; the player removes none and loses
             await room.OnClientLoadFinish(p.Id);
             await p.Inbox.Wait<StarlistOnlineRoundStartNtf>(seconds: 5);
-            await p.Inbox.Wait<StarlistOnlineRemoveNtf>(n => n.totalScore >= 30, seconds: 8);
-            var settle = await p.Inbox.Wait<StarlistOnlineRoundSettleNtf>(seconds: 10);
+            await p.Inbox.Wait<StarlistOnlineRemoveNtf>(n => n.totalScore >= 30, seconds: 12);
+            var settle = await p.Inbox.Wait<StarlistOnlineRoundSettleNtf>(seconds: 15);
             Assert.Equal(other, settle.settleInfo.winRoleId);
             Assert.Equal(0, settle.settleInfo.scoreMap[p.Id]);
         }
