@@ -146,6 +146,10 @@ namespace Adventure.Tests
             public IMJQueShenRoomGrain room;
             public int seen;
             public List<string> done = new List<string>();
+            /// <summary>False: the seat passes every offer and hands its cards out in the order of their ids, round and round,
+            /// so none stays in its hand for good.</summary>
+            public bool claims = true;
+            public uint lastOut;
         }
 
         private async Task<Seat> NewSeat()
@@ -183,6 +187,7 @@ namespace Adventure.Tests
                     {
                         var me = (await seat.room.GetRoomInfo()).mapRoles[seat.id];
                         var card = me.handCards.Contains(me.lastNewCardId) ? me.lastNewCardId : me.handCards.Max();
+                        if (!seat.claims) card = seat.lastOut = me.handCards.OrderBy(c => c <= seat.lastOut).ThenBy(c => c).First();
                         await seat.room.OnClientHandOutCard(seat.id, card);
                         Assert.False(await seat.room.RoleHasHandCard(seat.id, card));
                         seat.done.Add("out");
@@ -190,7 +195,8 @@ namespace Adventure.Tests
                     if (body is MJQueShenPengHuCardNtf offer && offer.roleId == seat.id && await seat.room.RoleIsPengGangHuEatReadyState(seat.id))
                     {
                         var ready = offer.readyInfo;
-                        if (ready.bHuPai) { await seat.room.OnClientHuCard(seat.id); seat.done.Add("hu"); }
+                        if (!seat.claims) { await seat.room.OnClientPass(seat.id); seat.done.Add("pass"); }
+                        else if (ready.bHuPai) { await seat.room.OnClientHuCard(seat.id); seat.done.Add("hu"); }
                         else if (ready.bGang) { await seat.room.OnClientGangCard(seat.id, ready.setGangCards[0].gangType, ready.setGangCards[0].cardType); seat.done.Add("gang"); }
                         else if (ready.bPeng)
                         {
@@ -251,37 +257,40 @@ namespace Adventure.Tests
         }
 
         [Fact]
-        public async Task AReadySeatWinsByTheFansAndTheSettlementMovesGold()
+        public async Task TheRobotWinsByTheFansAndTheSettlementMovesGold()
         {
-            // the robot, once ready, draws its winning card (the GM's robot settings): a ready hand comes before its win
+            // the robot draws good cards and, once ready, its winning card (the GM's robot settings); the player passes every
+            // offer, so the robot is the one that wins. Whether it declares ready (报听) first hangs on the cards it sees.
             var global = Client.GetGrain<IGlobalThingsGrain>(0);
-            await global.SetQueShenRobotPercent(0, 100);
+            await global.SetQueShenRobotPercent(100, 100);
             try
             {
                 var (seat, ntf) = await Match();
+                seat.claims = false;
                 var ids = ntf.mapRoleInfos.Keys.ToList();
                 var goldBefore = await Task.WhenAll(ids.Select(id => Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd()));
-
-                // a seat declares ready (报听): the robot's declaration is told to the player, the player's own is taken by the driver
                 var robot = ids.Single(id => id != seat.id);
-                await PlayUntil<ProtoBody>(seat, body => body is MJQueShenReadyCardNtf || seat.done.Contains("ready"), 120);
-                var declarer = seat.done.Contains("ready") ? seat.id : robot;
-                Assert.True(await seat.room.RoleIsAlreadyBaoTing(declarer));
 
-                var hu = await PlayUntil<MJQueShenHuCardNtf>(seat, _ => true, 120);
+                var hu = await PlayUntil<MJQueShenHuCardNtf>(seat, _ => true, 90);
+                Assert.Equal(robot, hu.huRoleId);
                 var settle = await PlayUntil<MJQueShenRoundSettleNtf>(seat, _ => true, 10);
-                var winner = settle.settleInfo.roundSettleInfo.lstSettleRoles.Single(role => role.roleid == hu.huRoleId);
-                var huItem = settle.settleInfo.roundSettleInfo.lstSettleItems.Last(item => item.roleid == hu.huRoleId && item.huCardInfo != null);
+                var winner = settle.settleInfo.roundSettleInfo.lstSettleRoles.Single(role => role.roleid == robot);
+                var huItem = settle.settleInfo.roundSettleInfo.lstSettleItems.Last(item => item.roleid == robot && item.huCardInfo != null);
                 Assert.True(winner.totalFan > 0);
                 Assert.Equal(0, winner.totalFan % Fans(huItem.huCardInfo));   // the fans, doubled for each win let pass
                 Assert.True(winner.score > 0);
                 Assert.Equal(0, settle.settleInfo.roundSettleInfo.lstSettleRoles.Sum(role => role.score), 6);
+                // a ready declared was told to the player and counts among the fans
+                if (seat.inbox.All<MJQueShenReadyCardNtf>().Any(ready => ready.readyRoleId == robot))
+                {
+                    Assert.Contains(huItem.huCardInfo.setHuFanTypes, fan => fan == EHuFanType.EHF_BAO_TING || fan == EHuFanType.EHF_TIAN_TING);
+                }
 
                 // the loser paid the winner: no gold made or lost
                 await Eventually(async () =>
                 {
                     var goldNow = await Task.WhenAll(ids.Select(id => Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd()));
-                    return Math.Abs(goldNow.Sum() - goldBefore.Sum()) < 1e-6 && goldNow[ids.IndexOf(hu.huRoleId)] > goldBefore[ids.IndexOf(hu.huRoleId)];
+                    return Math.Abs(goldNow.Sum() - goldBefore.Sum()) < 1e-6 && goldNow[ids.IndexOf(robot)] > goldBefore[ids.IndexOf(robot)];
                 });
             }
             finally

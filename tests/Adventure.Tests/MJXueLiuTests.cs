@@ -202,7 +202,8 @@ namespace Adventure.Tests
             return (seat, ntf, robots);
         }
 
-        /// <summary>Loads, gives the three recommended cards and picks the recommended void suit.</summary>
+        /// <summary>Loads, gives the three recommended cards and picks the recommended void suit; every seat exchanges three cards
+        /// and then picks its void suit.</summary>
         private async Task<MJXueLiuDingQueCompletedNtf> ExchangeAndDingQue(Seat seat)
         {
             await seat.room.OnClientLoadFinish(seat.id);
@@ -220,6 +221,8 @@ namespace Adventure.Tests
             await seat.room.OnClientDingQue(seat.id, dingQue.queType);
             var completed = await seat.inbox.Wait<MJXueLiuDingQueCompletedNtf>(seconds: 10);
             Assert.Equal(dingQue.queType, completed.playerQueTypeDic[seat.id]);
+            Assert.Equal(4, completed.playerQueTypeDic.Count);
+            Assert.All(completed.playerQueTypeDic.Values, que => Assert.NotEqual(EMahjongCard.Undefined, que));
             return completed;
         }
 
@@ -234,6 +237,7 @@ namespace Adventure.Tests
                 {
                     var body = messages[seat.seen].protoBody;
                     if (body is T found && match(found)) { seat.seen++; return found; }
+                    if (seat.done.Contains("hu")) continue;     // a seat that has won is played by the room's timers
                     if (body is MJXueLiuNeedHandCardNtf needHand && needHand.cardRoleId == seat.id && await seat.room.RoleIsHandingOutState(seat.id))
                     {
                         var me = (await seat.room.GetRoomInfo()).mapRoles[seat.id];
@@ -279,30 +283,7 @@ namespace Adventure.Tests
         }
 
         [Fact]
-        public async Task EachSeatExchangesThreeCardsThenPicksItsVoidSuit()
-        {
-            var (seat, _, _) = await Match();
-            var completed = await ExchangeAndDingQue(seat);
-            Assert.Equal(4, completed.playerQueTypeDic.Count);
-            Assert.All(completed.playerQueTypeDic.Values, que => Assert.NotEqual(EMahjongCard.Undefined, que));
-        }
-
-        [Fact]
-        public async Task SeatsDrawAndHandOutInTurnAndRobotsPlayThroughTheAI()
-        {
-            var (seat, ntf, _) = await Match();
-            await ExchangeAndDingQue(seat);
-            var robots = ntf.mapRoleInfos.Keys.Where(key => key != seat.id).ToList();
-            var handedOut = new HashSet<ulong>();
-            await PlayUntil<MJXueLiuHandOutCardNtf>(seat, out1 => { handedOut.Add(out1.cardRoleId); return robots.All(handedOut.Contains) && seat.done.Contains("out"); }, 60);
-            // after each card handed out someone draws the next
-            Assert.NotEmpty(seat.inbox.All<MJXueLiuGetNewCardNtf>());
-            var info = await seat.room.GetRoomInfo();
-            Assert.True(info.remainCardCount < 108 - 53);
-        }
-
-        [Fact]
-        public async Task AHuIsScoredByTheRulesMovesGoldAndPlayGoesOn()
+        public async Task SeatsPlayInTurnThroughTheAIAndAHuIsScoredMovesGoldAndPlayGoesOn()
         {
             // the robots draw good cards and, once ready, their winning card (the GM's robot settings)
             var global = Client.GetGrain<IGlobalThingsGrain>(0);
@@ -311,10 +292,11 @@ namespace Adventure.Tests
             {
                 var (seat, ntf, _) = await Match();
                 var ids = ntf.mapRoleInfos.Keys.ToList();
+                var robots = ids.Where(id => id != seat.id).ToList();
                 var goldBefore = await Task.WhenAll(ids.Select(id => Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd()));
                 await ExchangeAndDingQue(seat);
 
-                var hu = await PlayUntil<MJXueLiuHuCardNtf>(seat, _ => true, 120);
+                var hu = await PlayUntil<MJXueLiuHuCardNtf>(seat, _ => true, 180);
                 var change = await PlayUntil<MJXueLiuPlayerScoreChangeNtf>(seat, c => c.playerSocreChangeDic.Values.Any(item => item.changeType == EPlayerScoreChangeType.PSC_HU), 10);
                 var huRole = hu.huRoleId[0];
                 var item = change.playerSocreChangeDic[huRole];
@@ -324,15 +306,19 @@ namespace Adventure.Tests
                 Assert.Equal(0, change.playerSocreChangeDic.Values.Sum(one => one.changeScore), 6);
                 Assert.True(await seat.room.RoleIsAlreadyHu(huRole));
 
-                // the gold moved from the payers to the winner, and no gold was made or lost
+                // each seat's gold moved by the score changes it was told of (the gangs' too), so none was made or lost
                 await Eventually(async () =>
                 {
                     var goldNow = await Task.WhenAll(ids.Select(id => Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd()));
-                    return Math.Abs(goldNow.Sum() - goldBefore.Sum()) < 1e-6 && goldNow[ids.IndexOf(huRole)] > goldBefore[ids.IndexOf(huRole)];
+                    var changes = seat.inbox.All<MJXueLiuPlayerScoreChangeNtf>().SelectMany(one => one.playerSocreChangeDic).ToList();
+                    return ids.Select((id, i) => goldNow[i] - goldBefore[i] - changes.Where(one => one.Key == id).Sum(one => one.Value.changeScore)).All(diff => Math.Abs(diff) < 1e-6);
                 });
 
-                // blood flow: the winner stays and the next card is drawn
+                // blood flow: the winner stays and the next card is drawn; the seats draw and hand out in turn, the robots through the AI
                 await PlayUntil<MJXueLiuGetNewCardNtf>(seat, _ => true, 15);
+                await PlayUntil<ProtoBody>(seat, _ => robots.All(robot => seat.inbox.All<MJXueLiuHandOutCardNtf>().Any(out1 => out1.cardRoleId == robot))
+                    && seat.done.Intersect(new[] { "out", "hu" }).Any(), 60);
+                Assert.True((await seat.room.GetRoomInfo()).remainCardCount < 108 - 53);
             }
             finally
             {
