@@ -120,6 +120,31 @@ namespace HelpAsset
         /// <summary>The suits of the cards.</summary>
         public static HashSet<EMahjongCard> GetSuits(IEnumerable<uint> cards) =>
             new HashSet<EMahjongCard>(cards.Select(card => GetEMahjongCard(GetMJType(card))).Where(suit => suit != EMahjongCard.Undefined));
+
+        /// <summary>How many of the cards are of the kind.</summary>
+        internal static int CountOfKind(IEnumerable<uint> cards, EMJCardType cardType) => cards.Count(card => GetMJType(card) == cardType);
+
+        /// <summary>The cards with one card of the kind added (a copy the cards do not hold).</summary>
+        internal static List<uint> WithKind(IEnumerable<uint> cards, EMJCardType cardType)
+        {
+            var res = cards.ToList();
+            res.Add(FreeCardOfKind(res, cardType));
+            return res;
+        }
+
+        internal static uint FreeCardOfKind(IEnumerable<uint> cards, EMJCardType cardType)
+        {
+            uint last = (uint)cardType * 4;
+            for (uint cardid = last - 3; cardid <= last; cardid++)
+            {
+                if (!cards.Contains(cardid)) return cardid;
+            }
+            return last;
+        }
+
+        /// <summary>One card of each kind in the hand.</summary>
+        internal static List<uint> DistinctKindCards(IEnumerable<uint> handCards) =>
+            handCards.GroupBy(card => GetMJType(card)).Select(group => group.Max()).ToList();
     }
 
     /// <summary>A hand counted by suit row (0 wan, 1 tiao, 2 tong, 3 honours): [row][0] the row's total, [row][point] the count of a point.</summary>

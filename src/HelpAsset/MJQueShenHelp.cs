@@ -49,7 +49,7 @@ namespace HelpAsset.MJQueShen
         public static bool CanHuCard(stCheckRoleItem role) => IsHu(role.handCards, role.showCards);
 
         /// <summary>Whether the hand wins with a card of the kind added (the other seat's discard).</summary>
-        public static bool CanHuThisCard(stCheckRoleItem role, EMJCardType cardType) => IsHu(WithKind(role.handCards, cardType), role.showCards);
+        public static bool CanHuThisCard(stCheckRoleItem role, EMJCardType cardType) => IsHu(MJCardHelp.WithKind(role.handCards, cardType), role.showCards);
 
         /// <summary>A win: the hand four melds (less the laid ones) and a pair, or seven pairs.</summary>
         static bool IsHu(IEnumerable<uint> handCards, List<MingCardItem> showCards)
@@ -78,7 +78,7 @@ namespace HelpAsset.MJQueShen
             for (int kind = 1; kind <= MJCardHelp.KindCount; kind++)
             {
                 if (counts[kind] >= 4) continue;
-                if (IsHu(WithKind(lstHand, (EMJCardType)kind), showCards))
+                if (IsHu(MJCardHelp.WithKind(lstHand, (EMJCardType)kind), showCards))
                 {
                     res.Add((EMJCardType)kind);
                 }
@@ -93,14 +93,14 @@ namespace HelpAsset.MJQueShen
             {
                 return false;
             }
-            return DistinctKindCards(role.handCards).Any(cardid => GetReadyKinds(role.handCards.Where(card => card != cardid), role.showCards).Count > 0);
+            return MJCardHelp.DistinctKindCards(role.handCards).Any(cardid => GetReadyKinds(role.handCards.Where(card => card != cardid), role.showCards).Count > 0);
         }
 
         /// <summary>For each card whose handing out leaves the hand ready: the kinds that then win and how many of each the seat cannot see.</summary>
         public static List<ReadyInfo> GetReadyInfos(stCheckRoleItem role, List<uint> lstNotSeeCardids)
         {
             var res = new List<ReadyInfo>();
-            foreach (var cardid in DistinctKindCards(role.handCards))
+            foreach (var cardid in MJCardHelp.DistinctKindCards(role.handCards))
             {
                 var rest = role.handCards.Where(card => card != cardid).ToList();
                 var kinds = GetReadyKinds(rest, role.showCards);
@@ -116,7 +116,7 @@ namespace HelpAsset.MJQueShen
                     check.handCards.AddRange(rest);
                     check.showCards.AddRange(role.showCards);
                     check.AlreadyBaoTing = true;
-                    check.huCardid = FreeCardOfKind(rest, kind);
+                    check.huCardid = MJCardHelp.FreeCardOfKind(rest, kind);
                     var huInfo = new HuCardInfo();
                     GetHuCardInfo(new stCheckRoomItem(), check, huInfo);
                     item.fanCount = GetFanNum(huInfo.huCardType) + huInfo.setHuFanTypes.Sum(fanType => GetFanNum(fanType));
@@ -216,13 +216,13 @@ namespace HelpAsset.MJQueShen
         /// <summary>Peng: two of the kind in the hand, the seat not declared ready.</summary>
         public static bool CanPeng(stCheckRoleItem role, EMJCardType cardType)
         {
-            return !role.AlreadyBaoTing && CountOfKind(role.handCards, cardType) >= 2;
+            return !role.AlreadyBaoTing && MJCardHelp.CountOfKind(role.handCards, cardType) >= 2;
         }
 
         /// <summary>Gang on a discard: three of the kind in the hand; once ready only if the waits stay the same.</summary>
         public static bool CanMingGang(stCheckRoleItem role, EMJCardType cardType)
         {
-            if (CountOfKind(role.handCards, cardType) != 3)
+            if (MJCardHelp.CountOfKind(role.handCards, cardType) != 3)
             {
                 return false;
             }
@@ -282,7 +282,7 @@ namespace HelpAsset.MJQueShen
             foreach (var item in role.showCards)
             {
                 if (item.mingType != EMingCardType.Peng) continue;
-                if (CountOfKind(role.handCards, item.cardType) == 0) continue;
+                if (MJCardHelp.CountOfKind(role.handCards, item.cardType) == 0) continue;
                 if (role.AlreadyBaoTing && MJCardHelp.GetMJType(role.huCardid) != item.cardType) continue;
                 res.Add(item.cardType);
             }
@@ -323,29 +323,8 @@ namespace HelpAsset.MJQueShen
             return 0;
         }
 
-        static int CountOfKind(IEnumerable<uint> cards, EMJCardType cardType) => cards.Count(card => MJCardHelp.GetMJType(card) == cardType);
-
         static uint FirstCardOfKind(IEnumerable<uint> cards, EMJCardType cardType) =>
             cards.Where(card => MJCardHelp.GetMJType(card) == cardType).DefaultIfEmpty(0u).Min();
 
-        static List<uint> WithKind(IEnumerable<uint> cards, EMJCardType cardType)
-        {
-            var res = cards.ToList();
-            res.Add(FreeCardOfKind(res, cardType));
-            return res;
-        }
-
-        static uint FreeCardOfKind(IEnumerable<uint> cards, EMJCardType cardType)
-        {
-            uint last = (uint)cardType * 4;
-            for (uint cardid = last - 3; cardid <= last; cardid++)
-            {
-                if (!cards.Contains(cardid)) return cardid;
-            }
-            return last;
-        }
-
-        static List<uint> DistinctKindCards(IEnumerable<uint> handCards) =>
-            handCards.GroupBy(card => MJCardHelp.GetMJType(card)).Select(group => group.Max()).ToList();
     }
 }

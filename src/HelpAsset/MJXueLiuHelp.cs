@@ -51,7 +51,7 @@ namespace HelpAsset.MJXueLiu
         /// <summary>Whether the hand wins with a card of the kind added (another seat's discard).</summary>
         public static bool CanHuThisCard(stCheckRoleItem role, EMJCardType cardType)
         {
-            return IsHu(WithKind(role.handCards, cardType), role.showCards, role.queCardType);
+            return IsHu(MJCardHelp.WithKind(role.handCards, cardType), role.showCards, role.queCardType);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace HelpAsset.MJXueLiu
             for (int kind = 1; kind <= MJCardHelp.KindCount; kind++)
             {
                 if (counts[kind] >= 4) continue;
-                if (IsHu(WithKind(lstHand, (EMJCardType)kind), showCards, queType))
+                if (IsHu(MJCardHelp.WithKind(lstHand, (EMJCardType)kind), showCards, queType))
                 {
                     res.Add((EMJCardType)kind);
                 }
@@ -103,7 +103,7 @@ namespace HelpAsset.MJXueLiu
         /// <summary>Whether some card of the hand (a card to hand out in it) leaves it ready.</summary>
         public static bool HasReadyKou(stCheckRoleItem role)
         {
-            foreach (var cardid in DistinctKindCards(role.handCards))
+            foreach (var cardid in MJCardHelp.DistinctKindCards(role.handCards))
             {
                 var rest = role.handCards.Where(card => card != cardid);
                 if (GetReadyKinds(rest, role.showCards, role.queCardType).Count > 0)
@@ -118,7 +118,7 @@ namespace HelpAsset.MJXueLiu
         public static List<ReadyInfo> GetReadyInfos(stCheckRoleItem role, stCheckRoomItem room, List<uint> lstNotSeeCardids)
         {
             var res = new List<ReadyInfo>();
-            foreach (var cardid in DistinctKindCards(role.handCards))
+            foreach (var cardid in MJCardHelp.DistinctKindCards(role.handCards))
             {
                 var rest = role.handCards.Where(card => card != cardid).ToList();
                 var kinds = GetReadyKinds(rest, role.showCards, role.queCardType);
@@ -164,7 +164,7 @@ namespace HelpAsset.MJXueLiu
             check.handCards.AddRange(handCards);
             check.showCards.AddRange(role.showCards);
             check.queCardType = role.queCardType;
-            check.huCardid = FreeCardOfKind(handCards, kind);
+            check.huCardid = MJCardHelp.FreeCardOfKind(handCards, kind);
             var huInfo = new HuCardInfo();
             GetHuCardInfo(room, check, huInfo, false);
             return GetHuFan(huInfo);
@@ -312,13 +312,13 @@ namespace HelpAsset.MJXueLiu
             {
                 return false;
             }
-            return CountOfKind(role.handCards, cardType) >= 2;
+            return MJCardHelp.CountOfKind(role.handCards, cardType) >= 2;
         }
 
         /// <summary>Gang on a discard: three of the kind in the hand; after a win only if the waits stay the same.</summary>
         public static bool CanMingGang(stCheckRoleItem role, EMJCardType cardType)
         {
-            if (CountOfKind(role.handCards, cardType) != 3)
+            if (MJCardHelp.CountOfKind(role.handCards, cardType) != 3)
             {
                 return false;
             }
@@ -370,7 +370,7 @@ namespace HelpAsset.MJXueLiu
             foreach (var item in role.showCards)
             {
                 if (item.mingType != EMingCardType.Peng) continue;
-                if (CountOfKind(role.handCards, item.cardType) == 0) continue;
+                if (MJCardHelp.CountOfKind(role.handCards, item.cardType) == 0) continue;
                 if (role.bHasHu && MJCardHelp.GetMJType(role.huCardid) != item.cardType) continue;
                 res.Add(item.cardType);
             }
@@ -415,28 +415,5 @@ namespace HelpAsset.MJXueLiu
             return 0;
         }
 
-        static int CountOfKind(IEnumerable<uint> cards, EMJCardType cardType) => cards.Count(card => MJCardHelp.GetMJType(card) == cardType);
-
-        /// <summary>The cards with one card of the kind added (a copy the cards do not hold).</summary>
-        static List<uint> WithKind(IEnumerable<uint> cards, EMJCardType cardType)
-        {
-            var res = cards.ToList();
-            res.Add(FreeCardOfKind(res, cardType));
-            return res;
-        }
-
-        static uint FreeCardOfKind(IEnumerable<uint> cards, EMJCardType cardType)
-        {
-            uint last = (uint)cardType * 4;
-            for (uint cardid = last - 3; cardid <= last; cardid++)
-            {
-                if (!cards.Contains(cardid)) return cardid;
-            }
-            return last;
-        }
-
-        /// <summary>One card of each kind in the hand.</summary>
-        static List<uint> DistinctKindCards(IEnumerable<uint> handCards) =>
-            handCards.GroupBy(card => MJCardHelp.GetMJType(card)).Select(group => group.Max()).ToList();
     }
 }
