@@ -59,5 +59,8 @@ namespace Protocols.versus
     public class stInviteRaceChampionItem
     {
         [ProtoMember(1)] public string uuid = "";
+        [ProtoMember(2)] public ulong playerId;
+        [ProtoMember(3)] public uint raceId;
+        [ProtoMember(4)] public DateTime time;
     }
 }

@@ -171,7 +171,7 @@ namespace Race
                 State.bFinish = true;
                 logger.LogInformation($"[GroupRaceTeamGrain] team {State.teamUuid} of race {State.raceUuid} finished after {State.round} rounds");
                 SaveDb();
-                return Task.CompletedTask;
+                return RaceRoomHelp.LeaveRace(GrainFactory, ERaceType.eGroupRace, State.raceUuid, State.rank.lstRanks);
             }
             return StartRound();
         }

@@ -13,6 +13,7 @@ using Orleans.Runtime;
 using Protocols;
 using Protocols.GameBox.Race;
 using Protocols.gm;
+using Protocols.versus;
 using ProtoBuf;
 using Redis;
 using StaticData;
@@ -262,6 +263,10 @@ namespace Race
         {
             var champion = State.rank.roundRacePlayers.FirstOrDefault();
             logger.LogInformation($"[InviteRaceGrain] race {State.raceUuid} settled after {State.round} rounds, champion {champion}");
+            if (champion != 0)
+            {
+                await GrainFactory.GetGrain<IInviteChampionRecord>(0).AddRecord(new stInviteRaceChampionItem { uuid = State.raceUuid.ToString(), playerId = champion, raceId = State.raceId, time = DateTime.Now });
+            }
             await GrainFactory.GetGrain<IInviteRaceCenter>(0).DelRace(State.raceUuid);
             await GrainFactory.GetGrain<IRaceRecord>(0).HandleEventRaceSettle(new EventRaceSettle { raceType = ERaceType.eInviteRace, raceUuid = State.raceUuid });
             await LeaveRace();
@@ -277,15 +282,7 @@ namespace Race
         async Task LeaveRace()
         {
             await GrainFactory.GetGrain<IRobotHomeGrain>(0).ReturnRobots(State.rank.lstRanks.Where(item => item.bRobot).Select(item => item.playerId).ToList());
-            await State.rank.lstRanks.WhenAll(async item =>
-            {
-                await GrainFactory.GetGrain<IPlayerRaceGrain>(item.playerId.ToString()).RemoveRaceItem(ERaceType.eInviteRace, State.raceUuid);
-                var player = GrainFactory.GetGrain<IPlayerGrain>(item.playerId.ToString());
-                if (await player.IsInRaceState())
-                {
-                    await player.ExitRaceState();
-                }
-            });
+            await RaceRoomHelp.LeaveRace(GrainFactory, ERaceType.eInviteRace, State.raceUuid, State.rank.lstRanks);
             DelDb();
         }
     }

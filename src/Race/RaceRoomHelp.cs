@@ -37,6 +37,20 @@ namespace Race
             return lstLeft.Count == 1 ? lstLeft[0].playerId : 0;
         }
 
+        /// <summary>The race is over for these players: each drops the race from its list and leaves race state.</summary>
+        public static Task LeaveRace(IGrainFactory grainFactory, ERaceType raceType, ulong raceUuid, List<stRaceRankItem> lstPlayers)
+        {
+            return lstPlayers.WhenAll(async item =>
+            {
+                await grainFactory.GetGrain<IPlayerRaceGrain>(item.playerId.ToString()).RemoveRaceItem(raceType, raceUuid);
+                var player = grainFactory.GetGrain<IPlayerGrain>(item.playerId.ToString());
+                if (await player.IsInRaceState())
+                {
+                    await player.ExitRaceState();
+                }
+            });
+        }
+
         private static Task StartRoom(IGrainFactory grainFactory, EGameType gameType, ulong roomUuid, List<stRoomRoleItem> lstRoleItems, ERaceType raceType, ulong raceUuid)
         {
             string key = roomUuid.ToString();

@@ -181,12 +181,12 @@ namespace Adventure.Tests
             var (guild, uuid, _) = await Found(sender.id);
             var center = Client.GetGrain<IGuildRedPacketCenter>(0);
 
-            var redUuid = await center.AddRedPacket(ERedPacketType.Normal, sender.id, uuid, "luck", 10, 3);
+            var redUuid = await center.AddRedPacket(ERedPacketType.Normal, sender.id, uuid, "luck", 2.3, 3);
             await guild.SendRedPacket(sender.id, "sender", "", redUuid, "luck", ERedPacketType.Normal);
             var packet = await center.GetRedPacket(redUuid);
             Assert.Equal("sender", packet.senderNickName);
             Assert.Equal(3, packet.currencyLst.Count);
-            Assert.Equal(10, packet.currencyLst.Sum(), 6);
+            Assert.Equal(2.3, packet.currencyLst.Sum(), 6);
             Assert.All(packet.currencyLst, share => Assert.True(share >= 0.01));
 
             var received = new List<double>();
@@ -198,7 +198,7 @@ namespace Adventure.Tests
                 Assert.Equal(before + share, await Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd(), 6);
                 received.Add(share);
             }
-            Assert.Equal(10, received.Sum(), 6);
+            Assert.Equal(2.3, received.Sum(), 6);
             Assert.Equal(0, await center.ReceiveRedPacket(redUuid, (await Player("late")).id, "", "n"));
             packet = await center.GetRedPacket(redUuid);
             Assert.True(packet.BOver());

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using AdventureGrainInterfaces;
 using AdventureGrainInterfaces.PlayerGrain;
+using Event;
+using GameLib;
 using HelpAsset.Landlord;
 using Protocols;
 using Protocols.LandlordOnline;
@@ -186,6 +188,45 @@ namespace Adventure.Tests
                 await Eventually(async () => Math.Abs(await purse.GetTusd() - expected) < 1e-9);
             }
             await room.OnClientLeaveRoom(a.id);
+        }
+
+        [Fact]
+        public async Task ARaceRoundsSettlementReachesItsRace()
+        {
+            Seat a = await NewSeat(), b = await NewSeat();
+            ulong raceUuid = (ulong)Random.Shared.NextInt64(1, long.MaxValue), roomUuid = raceUuid + 1;
+            var record = Client.GetGrain<IRaceRecord>(0);
+            await record.HandleEventRaceStart(new EventRaceStart { raceType = ERaceType.InviteRace, raceUuid = raceUuid, gameType = EGameType.LandlordPk });
+            await record.HandleEventRaceRoundStart(new EventRaceRoundStart { raceType = ERaceType.InviteRace, raceUuid = raceUuid, roomUuid = roomUuid, playeridLst = { a.id, b.id } });
+            var room = Client.GetGrain<ILandlordPkRoomGrain>(roomUuid.ToString());
+            await room.RaceFirstInit(roomUuid, new List<stRoomRoleItem> { await a.player.GetRoomRoleItem(), await b.player.GetRoomRoleItem() }, ERaceType.InviteRace, raceUuid);
+
+            // a leaves: the round settles and the race record hears of it
+            await room.OnClientLeaveRoom(a.id);
+            await Eventually(async () => (await record.GetRaceItem(ERaceType.InviteRace, raceUuid)).roomMap.Count == 0);
+            await record.HandleEventRaceSettle(new EventRaceSettle { raceType = ERaceType.InviteRace, raceUuid = raceUuid });
+        }
+
+        [Fact]
+        public async Task ALoneGoldMatchPlayerGetsARobotThatGoesBackHomeAfterTheRound()
+        {
+            var home = Client.GetGrain<IRobotHomeGrain>(0);
+            await home.AddRobots(new List<ulong> { await (await NewPlayer()).GetAccountId() });
+            var a = await NewSeat();
+            await Client.GetGrain<ILordGoldMatchCenter>(0).HandleMatch(a.id, 40101);
+            var ntf = await a.inbox.Wait<LandlordGoldMatchSuccessNtf>(seconds: 15);
+            var robot = ntf.roomInfo.mapRoles.Keys.Single(id => id != a.id);
+            Assert.True(await home.Contains(robot));
+
+            // leaving settles the round; the robot is free again: lending out every free robot lends it too
+            await Client.GetGrain<ILandlordPkRoomGrain>(ntf.roomInfo.roomUuid.ToString()).OnClientLeaveRoom(a.id);
+            await Eventually(async () =>
+            {
+                var lent = new List<ulong>();
+                for (ulong id; (id = await home.RandomOneRobot()) != 0;) lent.Add(id);
+                await home.ReturnRobots(lent);
+                return lent.Contains(robot);
+            });
         }
 
         // Cards: 1-4 are the 3s ... 49-52 the 2s, 53 and 54 the kings.

@@ -7,6 +7,8 @@ using AdventureGrainInterfaces.PlayerGrain;
 using Protocols;
 using Protocols.GameBox.Race;
 using Protocols.StarlistOnline;
+using Protocols.versus;
+using Utility;
 using Xunit;
 
 namespace Adventure.Tests
@@ -60,6 +62,13 @@ namespace Adventure.Tests
             await Eventually(async () => !await center.HasRaceItem(raceItem.raceUuid));
             Assert.Null(await record.GetRaceItem(ERaceType.GroupRace, raceItem.raceUuid));
 
+            // the team lets its player and its robot go
+            foreach (var id in recordItem.roomMap[roomUuid].playeridLst)
+            {
+                Assert.False(await Client.GetGrain<IPlayerGrain>(id.ToString()).IsInRaceState());
+                Assert.False(await Client.GetGrain<IPlayerRaceGrain>(id.ToString()).ContainsRace(ERaceType.GroupRace, raceItem.raceUuid));
+            }
+
             // the next race of the config opens an interval later
             var next = (await center.GetGroupRaceItemLst(true, EGameType.NullCheck, true, 0)).Single(item => item.raceId == 1 && At(item.time, openTime.AddMinutes(60)));
             await Client.GetGrain<IGroupRace>(next.raceUuid.ToString()).HandleAccidentClose();
@@ -85,6 +94,12 @@ namespace Adventure.Tests
             for (int i = 0; i < 150 && await center.HasRaceItem(raceItem.raceUuid); i++) await Task.Delay(200);
             Assert.False(await center.HasRaceItem(raceItem.raceUuid));
             Assert.Null(await record.GetRaceItem(ERaceType.InviteRace, raceItem.raceUuid));
+
+            // its champion, one of its robots, is recorded under the race's uuid
+            var champions = Client.GetGrain<IInviteChampionRecord>(0);
+            var champion = (await champions.GetRecords(new PageRange(1, await champions.GetRecordTotalCount()))).Single(item => item.uuid == raceItem.raceUuid.ToString());
+            Assert.Equal(101u, champion.raceId);
+            Assert.True(await Client.GetGrain<IRobotHomeGrain>(0).Contains(champion.playerId));
         }
 
         [Fact]

@@ -51,6 +51,7 @@ namespace Adventure.Tests
                 Assert.Equal(new[] { a.id, b.id }.OrderBy(x => x), ntf.roomInfo.mapRoles.Keys.OrderBy(x => x));
                 Assert.Equal(new[] { ESeatPosition.Left, ESeatPosition.Right }, ntf.roomInfo.mapRoles.Values.Select(r => r.direction).OrderBy(x => x));
                 Assert.Equal(ERoomState.Load, ntf.roomInfo.roomState);
+                Assert.Equal(await Client.GetGrain<IPlayerRoomGrain>(p.id.ToString()).GetRoomUuid(), ntf.roomInfo.roomUuid);
                 Assert.True(await p.grain.IsInRoomState());
             }
             Assert.Equal(await RoomOf(a.id), await RoomOf(b.id));

@@ -380,6 +380,8 @@ namespace LandlordPk
             if (bRobot) return;
             var player = GrainFactory.GetGrain<IPlayerGrain>(roleid.ToString());
             player.EnterPlayState();
+            if (m_room.config.bGoldMatch && bInRobotHome)
+                GrainFactory.GetGrain<IRobotHomeGrain>(0).ReturnRobot(roleid);
         }
 
         public bool IsLandlord

@@ -73,6 +73,7 @@ namespace TetrisPk
 
         Task AdventureGrainInterfaces.ITetrisPkRoomGrain.FirstInit(ulong roomUuid, List<stRoomRoleItem> lstPlayerItems)
         {
+            room.roomUuid = roomUuid;
             room.FirstInit(lstPlayerItems);
             return Task.CompletedTask;
         }

@@ -607,6 +607,7 @@ namespace LandlordPk
                 info.bWin = role.roleid == roundInfo.settleInfo.winRoleId;
                 racePkSettle.playerInfoLst.Add(info);
             }
+            GrainFactory.GetGrain<IEventSender>(0).SendEvent(racePkSettle);
         }
 
 

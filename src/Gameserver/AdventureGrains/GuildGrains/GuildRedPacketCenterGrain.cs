@@ -45,7 +45,7 @@ namespace AdventureGrains
 
         public static void InitCurrencyLst(this GuildRedPacketItem self, double totalcur, int totalcount)
         {
-            int totalRedPacketValue = (int)(totalcur * 100);
+            int totalRedPacketValue = (int)Math.Round(totalcur * 100);
 
             if (totalRedPacketValue < totalcount)
             {
