@@ -91,7 +91,7 @@ namespace Adventure.Tests
             await Eventually(async () => await room.BankerId() == robotItem.playerId);
 
             var (rich, richId) = await NewPlayerWithGold(1000);
-            var (poor, poorId) = await NewPlayerWithGold(20);
+            var (poor, poorId) = await NewPlayerWithGold(10);
             var richInbox = await Listen(rich);
             var poorInbox = await Listen(poor);
             await room.AddRole(await rich.GetRoomRoleItem());
@@ -109,6 +109,15 @@ namespace Adventure.Tests
             var chip = await richInbox.Wait<HundredCattleConfirmChipNtf>(ntf => ntf.roleid == richId);
             Assert.Equal(990, chip.selfGold);
             Assert.Equal(10, chip.goldPool.tianPoolGold);
+            // the poor player stakes 9 of its 10 gold on all four areas: it can lose at most the 10
+            var poorBets = new Dictionary<EDiceResultType, double> { { EDiceResultType.DiceSelectTian, 3 }, { EDiceResultType.DiceSelectDi, 2 }, { EDiceResultType.DiceSelectXuan, 2 }, { EDiceResultType.DiceSelectHuang, 2 } };
+            double poorLeft = 10;
+            foreach (var bet in poorBets)
+            {
+                await room.OnClientConfirmChip(poorId, bet.Value, bet.Key);
+                poorLeft -= bet.Value;
+                await poorInbox.Wait<HundredCattleConfirmChipNtf>(ntf => ntf.roleid == poorId && ntf.selfGold == poorLeft);
+            }
 
             var settle = await richInbox.Wait<HundredCattleRoundSettleNtf>(ntf => ntf.selfRoleid == richId, 45);
             var deal = settle.diceInfo;
@@ -123,10 +132,13 @@ namespace Adventure.Tests
             double net = gross > 0 ? gross * (1 - BackWaterPercent) : gross;
             Assert.Equal(net, settle.selfWinGold, 6);
             Assert.Equal(1000 + net, await Gold(richId), 6);
-            Assert.Equal(-gross > 0 ? -gross * (1 - BackWaterPercent) : -gross, settle.bankerWinGold, 6);
-            Assert.Equal(100000 - gross, (await room.GetRoomRoleInfoLst(new List<ulong> { robotItem.playerId })).Single().gold, 6);
+            var poorGross = Math.Max(poorBets.Sum(bet => bet.Value * deal.poolsWinOrLose[bet.Key]), -10);
+            Assert.Equal(10 + (poorGross > 0 ? poorGross * (1 - BackWaterPercent) : poorGross), await Gold(poorId), 6);
+            var playersGross = gross + poorGross;
+            Assert.Equal(-playersGross > 0 ? -playersGross * (1 - BackWaterPercent) : -playersGross, settle.bankerWinGold, 6);
+            Assert.Equal(100000 - playersGross, (await room.GetRoomRoleInfoLst(new List<ulong> { robotItem.playerId })).Single().gold, 6);
             var things = Client.GetGrain<IGlobalThingsGrain>(0);
-            await Eventually(async () => Math.Abs((await things.GetHundredCattleGoldInfo()).currentGold - (pool - gross)) < 1e-6);
+            await Eventually(async () => Math.Abs((await things.GetHundredCattleGoldInfo()).currentGold - (pool - playersGross)) < 1e-6);
 
             // too little gold for a seat: stood up at the settlement
             var kick = await poorInbox.Wait<HundredCattleKickSeatNtf>();

@@ -1207,9 +1207,9 @@ namespace HundredCattle
                     var loseRole = GetRole(item.Key);
                     if (loseRole == null)
                         continue;
-                    if (loseRole.gold < -item.Value)
+                    if (loseRole.gold + mapSettleGoldChips[item.Key] < -item.Value)
                     {
-                        mapSettleGoldBeiShu[item.Key] = -loseRole.gold;
+                        mapSettleGoldBeiShu[item.Key] = -(loseRole.gold + mapSettleGoldChips[item.Key]);
                     }
                 }
             }
