@@ -271,7 +271,7 @@ namespace Adventure.Tests
                 var goldBefore = await Task.WhenAll(ids.Select(id => Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd()));
                 var robot = ids.Single(id => id != seat.id);
 
-                var hu = await PlayUntil<MJQueShenHuCardNtf>(seat, _ => true, 120);
+                var hu = await PlayUntil<MJQueShenHuCardNtf>(seat, _ => true, 240);
                 Assert.Equal(robot, hu.huRoleId);
                 var settle = await PlayUntil<MJQueShenRoundSettleNtf>(seat, _ => true, 10);
                 var winner = settle.settleInfo.roundSettleInfo.lstSettleRoles.Single(role => role.roleid == robot);

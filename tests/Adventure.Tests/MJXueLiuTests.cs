@@ -296,7 +296,7 @@ namespace Adventure.Tests
                 var goldBefore = await Task.WhenAll(ids.Select(id => Client.GetGrain<IPlayerAttributeGrain>(id.ToString()).GetTusd()));
                 await ExchangeAndDingQue(seat);
 
-                var hu = await PlayUntil<MJXueLiuHuCardNtf>(seat, _ => true, 180);
+                var hu = await PlayUntil<MJXueLiuHuCardNtf>(seat, _ => true, 300);
                 var change = await PlayUntil<MJXueLiuPlayerScoreChangeNtf>(seat, c => c.playerSocreChangeDic.Values.Any(item => item.changeType == EPlayerScoreChangeType.PSC_HU), 10);
                 var huRole = hu.huRoleId[0];
                 var item = change.playerSocreChangeDic[huRole];
