@@ -36,12 +36,19 @@ namespace Adventure.Tests
                 Assert.Equal(lent.Count, lent.Distinct().Count());
                 Assert.Contains(robotA, lent);
                 Assert.Contains(robotB, lent);
-                Assert.Empty(await home.RandomRobot(1));
+                // rooms left by earlier tests may return their robots meanwhile, never ours
+                var more = await home.RandomRobot(1);
+                lent.AddRange(more);
+                Assert.DoesNotContain(robotA, more);
+                Assert.DoesNotContain(robotB, more);
 
                 await DeactivateAll();
                 await home.ReturnRobot(robotA);
-                Assert.Equal(robotA, await home.RandomOneRobot());
-                Assert.Equal(0UL, await home.RandomOneRobot());
+                var back = new List<ulong>();
+                for (ulong id; (id = await home.RandomOneRobot()) != 0;) back.Add(id);
+                lent.AddRange(back);
+                Assert.Contains(robotA, back);
+                Assert.DoesNotContain(robotB, back);
             }
             finally
             {
