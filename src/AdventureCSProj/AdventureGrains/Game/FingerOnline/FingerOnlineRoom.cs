@@ -537,7 +537,9 @@ namespace FingerPk
             currentRound++;
             if (currentRound == MaxRound())
             {
-                settleInfo.winRoleId = RandomWinner();
+                settleInfo.winRoleId = lstRoles.Count() == 2 && lstRoles[0].winCount != lstRoles[1].winCount
+                    ? (lstRoles[0].winCount > lstRoles[1].winCount ? lstRoles[0].roleid : lstRoles[1].roleid)
+                    : RandomWinner();
                 Settle();
             }
             else
@@ -627,6 +629,10 @@ namespace FingerPk
                 return;
             }
             if (role.roleState != ERoomRoleState.Handout)
+            {
+                return;
+            }
+            if (fingerType != EFingerType.Scissors && fingerType != EFingerType.Paper && fingerType != EFingerType.Stone)
             {
                 return;
             }
