@@ -119,6 +119,7 @@ namespace MJQueShen
             }
             else if (playerBuffInfo.playerBuff == EPlayerGameBuff.win)
             {
+                playerBuff = EPlayerGameBuff.win;
                 if (playerBuffInfo.accumulatedVale > buffOperantInfo.disabledWinBuffLine)
                 {
                     await queshenGrain.UpdatePlayerQueShenBuffState(matchId, EPlayerGameBuff.none);
@@ -128,6 +129,7 @@ namespace MJQueShen
             }
             else if (playerBuffInfo.playerBuff == EPlayerGameBuff.lose)
             {
+                playerBuff = EPlayerGameBuff.lose;
                 if (playerBuffInfo.accumulatedVale < -buffOperantInfo.disabledLoseBuffLine)
                 {
                     await queshenGrain.UpdatePlayerQueShenBuffState(matchId, EPlayerGameBuff.none);
@@ -946,7 +948,10 @@ namespace MJQueShen
                 {
                     delGold = gold;
                 }
-                var task1 = playerAttribute.CheckDelTusd(delGold, ETusdChangeType.queshen_player_settle);
+                if (!await playerAttribute.CheckDelTusd(delGold, ETusdChangeType.queshen_player_settle))
+                {
+                    return 0;
+                }
 
                 EventSystemBackWaterGold ev = new EventSystemBackWaterGold();
                 ev.gold = -delGold;
@@ -962,7 +967,10 @@ namespace MJQueShen
                 {
                     delGold = gold;
                 }
-                var task = playerAttribute.CheckDelTusd(delGold, ETusdChangeType.queshen_player_settle);
+                if (!await playerAttribute.CheckDelTusd(delGold, ETusdChangeType.queshen_player_settle))
+                {
+                    return 0;
+                }
 
                 if (isFromSystem)
                 {
