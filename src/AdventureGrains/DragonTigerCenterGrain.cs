@@ -150,6 +150,7 @@ namespace AdventureGrains
             }
             // 创建房间
             var ret = await GetNewDragonTigerFightRoom();
+            roomUuidLst.Add(ret);
             return ret;
         }
 
