@@ -642,6 +642,7 @@ namespace MJQueShen
             EMJCardType pCardType = default(EMJCardType); 
             for (int j = 1; j < 10; j++)
             {
+                handCards.RemoveRange(group.allItemCards);
                 VecCards vec = new VecCards(); 
                 vec.FillHandCards(handCards);
                 int[] vecCard = vec.m_vecCards[i];
