@@ -103,6 +103,8 @@ namespace LandlordPk
                                              List<ulong> lstPlayerIds,
                                              List<ulong> lstRobotPlayerIds)
         {
+            try
+            {
             var matchCenter = GrainFactory.GetGrain<IPkMatchGrain>
                         (0);
 
@@ -143,6 +145,11 @@ namespace LandlordPk
             ntfMatchSuccessfully.roomInfo = await room.GetRoomInfo();
             ntfMatchSuccessfully.mapRoleInfos = await room.GetAllRoleInfosAsync();
             Task taskSend = room.SendRoomMsg(ntfMatchSuccessfully);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "HandleMatchSuccess failed");
+            }
         }
     }
 }
