@@ -104,7 +104,7 @@ namespace AdventureGrains
             }
             public double GetTotalReturnGold()
             {
-                return gmDelGold + inviteRaceGold + robotGold + diceKingRobotGold + RaceSignGold + dragonTigerFightRobotGold;
+                return gmDelGold + inviteRaceGold + robotGold + diceKingRobotGold + RaceSignGold + dragonTigerFightRobotGold + handardCattlerobotGold + redpacketDeminingRobotGold;
             }
 
             [ProtoMember(1)]
