@@ -52,7 +52,7 @@ namespace AdventureGrains
         {
             TimeSpan span = TimeSpan.FromHours(1);
             var currentTime = DateTime.Now;
-            var lstDelPlayerIds = State.mapPlayers.Values.Where(item => !item.offlineTime.WithIn(currentTime, span)
+            var lstDelPlayerIds = State.mapPlayers.Values.Where(item => !item.bOnline && !item.offlineTime.WithIn(currentTime, span)
             && !item.onlineTime.WithIn(currentTime, span)).Select(item => item.playerId).ToList();
             State.mapPlayers.RemoveAll(lstDelPlayerIds);
             return Task.CompletedTask;
@@ -97,12 +97,12 @@ namespace AdventureGrains
 
         Task<List<ulong>> IOnlinePlayersGrain.GetAllOnlinePlayerIds()
         {
-            return Task.FromResult(State.mapPlayers.Keys.ToList());
+            return Task.FromResult(State.mapPlayers.Values.Where(item => item.bOnline).Select(item => item.playerId).ToList());
         }
 
         Task<int> IOnlinePlayersGrain.GetOnlinePlayerCount()
         {
-            return Task.FromResult(State.mapPlayers.Count);
+            return Task.FromResult(State.mapPlayers.Values.Count(item => item.bOnline));
         }
 
         Task IOnlinePlayersGrain.SendMsgToAllOnlinePlayers(ProtoMsg msg)

@@ -65,6 +65,7 @@ namespace Adventure.Tests
 
             await player.CheckOffline("session1");
             Assert.False(await player.IsOnine());
+            await Eventually(async () => !(await online.GetAllOnlinePlayerIds()).Contains(id));
         }
 
         [Fact]
