@@ -149,6 +149,7 @@ namespace Race
             return Task.CompletedTask;
         }
 
+        private bool bCheckingFinish = false;
         private async void CheckRaceFinish()
         {
             if(!State.bOpen) return ;
@@ -156,16 +157,29 @@ namespace Race
             {
                 return;
             }
-            foreach(string teamUuid in State.lstTeamUuids)
+            if (bCheckingFinish) return;
+            bCheckingFinish = true;
+            try
             {
-                bool bFinish = await GrainFactory.GetGrain<IGroupRaceTeam>(teamUuid).IsFinish();
-                if(!bFinish)
+                foreach(string teamUuid in State.lstTeamUuids)
                 {
-                    return;
+                    bool bFinish = await GrainFactory.GetGrain<IGroupRaceTeam>(teamUuid).IsFinish();
+                    if(!bFinish)
+                    {
+                        return;
+                    }
                 }
+                //结算
+                RaceSettle();
             }
-            //结算
-            RaceSettle();
+            catch (Exception e)
+            {
+                logger.LogError($"[GroupRaceItem][CheckRaceFinish] {e}");
+            }
+            finally
+            {
+                bCheckingFinish = false;
+            }
         }
         #region 处理真人提示进入
         private void CheckRaceNear()
@@ -346,7 +360,16 @@ namespace Race
             }
             State.lstRobotSignTimes.Clear();
       
-            await TaskEx.WhenAll(State.rank.lstRanks, HandleRaceStartPlayer);
+            try
+            {
+                await TaskEx.WhenAll(State.rank.lstRanks, HandleRaceStartPlayer);
+            }
+            catch (Exception e)
+            {
+                logger.LogError($"[GroupRaceItem][StartRace] {e}");
+                Task close = HandleAccidentClose();
+                return;
+            }
             var raceStart = new EventRaceStart();
             raceStart.raceType = ERaceType.eGroupRace;
             raceStart.raceUuid = State.raceUuid;
