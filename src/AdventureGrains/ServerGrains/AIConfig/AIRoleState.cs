@@ -1249,7 +1249,7 @@ namespace AIConfig
                     selfRole.valueCards[type] -= 4;
                     HandCardValue handCardValue = selfRole.GetHandCardValue();
                     selfRole.valueCards[type] += 4;
-                    if (handCardValue.NeedRound == 1 && type > room.lastOutCardForm.maxCardType)
+                    if (handCardValue.NeedRound == 1 && (room.lastOutCardForm.formType == ECardFormType.Bomb ? type > room.lastOutCardForm.maxCardType : room.lastOutCardForm.formType != ECardFormType.KingBomb))
                     {
                         List<ECardNumberType> lstResult = new List<ECardNumberType>();
                         lstResult.Add(type);
