@@ -56,7 +56,7 @@ namespace TetrisPk
         Task AdventureGrainInterfaces.ITetrisPkRoomGrain.OnRoleOffline(ulong playerId)
         {
             room.OnRoleOffline(playerId);
-            return Task.CompletedTask;
+            return room.settleTask;
         }
 
         Task AdventureGrainInterfaces.ITetrisPkRoomGrain.OnRoleOnline(ulong playerId, string clientIp)
@@ -121,7 +121,7 @@ namespace TetrisPk
         Task AdventureGrainInterfaces.ITetrisPkRoomGrain.OnClientLeaveRoom(ulong playerId)
         {
             room.OnClientLeaveRoom(playerId);
-            return Task.CompletedTask;
+            return room.settleTask;
         }
 
         Task AdventureGrainInterfaces.ITetrisPkRoomGrain.OnClientMoveBlock(ulong playerId, uint blockid, EMoveDirection moveDirection)
@@ -151,7 +151,7 @@ namespace TetrisPk
         Task AdventureGrainInterfaces.ITetrisPkRoomGrain.OnClientGameOver(ulong playerId)
         {
             room.OnClientGameOver(playerId);
-            return Task.CompletedTask;
+            return room.settleTask;
         }
 
         Task AdventureGrainInterfaces.ITetrisPkRoomGrain.OnClientFirstBlock(ulong playerId, BlockGroupInfo firstBlockGroup)
@@ -203,6 +203,7 @@ namespace TetrisPk
         public ERoomState roomState = ERoomState.None;
 
         public bool IsClose = false;
+        public Task settleTask = Task.CompletedTask;
         void RoomClose()
         {
             IsClose = true;
@@ -601,7 +602,12 @@ namespace TetrisPk
         /// <summary>
         /// 统一结算
         /// </summary>
-        public async void Settle()
+        public void Settle()
+        {
+            settleTask = SettleAsync();
+        }
+
+        async Task SettleAsync()
         {
             ChangeRoomRoleState();
 
