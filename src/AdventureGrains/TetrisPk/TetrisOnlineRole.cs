@@ -96,7 +96,7 @@ namespace TetrisPk
             lastTime = DateTime.Now;
 
             while (deltaTime > 0) {
-                if (deltaTime >= this.dropSecond) {
+                if (this.dropSecond > 0 && deltaTime >= this.dropSecond) {
                     UpdateCurBlockGroup(dropSecond);
                     
                     deltaTime -= this.dropSecond;
@@ -911,8 +911,17 @@ namespace TetrisPk
             if (bRobot)
                 return;
 
-            var player = GrainFactory.GetGrain<AdventureGrainInterfaces.PlayerGrain.IPlayerGrain>(roleid.ToString());
-            await player.EnterPlayState();
+            try
+            {
+                var player = GrainFactory.GetGrain<AdventureGrainInterfaces.PlayerGrain.IPlayerGrain>(roleid.ToString());
+                await player.EnterPlayState();
+            }
+            catch (Exception e)
+            {
+                Log.LogSys.Warn("[TetrisOnlineRole][HandleLeaveRoom],e.Message={0},e.StackTrace={1}",
+                e.Message,
+                e.StackTrace);
+            }
         }
 
         public void RecordGameStart()
