@@ -107,6 +107,11 @@ namespace Adventure.Tests
             await Eventually(async () => await changes.GetTusdChangeAsync(records[1]) != null);
             var taken = await changes.GetTusdChangeAsync(records[1]);
             Assert.Equal((-3d, start + 2), (taken.changeTusd, taken.AfterTusd));
+            // a change recorded after the fact: the balance before it is the balance now less the change
+            await attribute.RecordGoldChange(-1, ETusdChangeType.InviteAward);
+            var recorded = (await attribute.GetlstTusdChangeRecords())[2];
+            await Eventually(async () => await changes.GetTusdChangeAsync(recorded) != null);
+            Assert.Equal(start + 3, (await changes.GetTusdChangeAsync(recorded)).beforeTusd);
 
             Assert.True(await attribute.HasEnoughItem(50001, 5));
             await attribute.AddItem(90001, 2);

@@ -138,7 +138,7 @@ namespace AdventureGrains.PlayerGrain
             record.eventType = eventType;
             record.changeTusd = gold;
             record.AfterTusd = purse.tusd;
-            record.beforeTusd = record.AfterTusd - record.beforeTusd;
+            record.beforeTusd = record.AfterTusd - record.changeTusd;
 
             var grain = grainFactory.GetGrain<ICurrencyChangeRecord>(0);
             grain.HandleEventTusdChange(record);
