@@ -70,7 +70,7 @@ namespace FlyBirdPk
             if (State == eFireBallState.move)
             {
                 updateMove();
-                if (checkHitPlayer())
+                if (State == eFireBallState.move && checkHitPlayer())
                 {
                     hit();
                     m_game.OnPlayerFireBurn(this);
