@@ -54,7 +54,7 @@ namespace GobangPk
                 var matchCenter = GrainFactory.GetGrain<IPkMatchGrain>(0);
                 var task = matchCenter.RemovePlayer(playerId);
 
-                HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
+                await HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
             }
 
         }
@@ -91,10 +91,10 @@ namespace GobangPk
             lstPlayerIds.Add(playerId);
 
             var lstRobotPlayerIds = new List<ulong>();
-            HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
+            await HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
         }
 
-        async void HandleMatchSuccess(List<ulong> lstPlayerIds, List<ulong> lstRobotPlayerIds)
+        async Task HandleMatchSuccess(List<ulong> lstPlayerIds, List<ulong> lstRobotPlayerIds)
         {
             var matchCenter = GrainFactory.GetGrain<IPkMatchGrain>(0);
 
