@@ -80,6 +80,8 @@ namespace FlyBirdPk
 
         async void HandleMatchSuccess(List<ulong> lstPlayerIds, List<ulong> lstRobotPlayerIds)
         {
+            try
+            {
             var matchCenter = GrainFactory.GetGrain<IPkMatchGrain>(0);
             var roomUuid = (ulong)UuidHelp.RandomUuidLong();
 
@@ -128,6 +130,11 @@ namespace FlyBirdPk
             var mapRoleInfo = await  roomGrain.GetAllRoleInfosAsync();
             msg.mapRoleInfos = mapRoleInfo;
             var task = roomGrain.SendRoomMsg(msg);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "HandleMatchSuccess failed, players: {0}, robots: {1}", string.Join(",", lstPlayerIds), string.Join(",", lstRobotPlayerIds));
+            }
         }
     }
 }
