@@ -82,10 +82,12 @@ namespace DiceKing
             if (room.IsWaitSelectState)
             {
                 await room.CheckWatiSelectState();
+                SaveDb();
             }
             else if (room.IsSettleState)
             {
                 room.CheckSettleState();
+                SaveDb();
             }  
         }
 
