@@ -7,8 +7,8 @@ namespace GameBox.Common
     {
         public enum ID
         {
-            _29002_DiceKingRoundStartNtf = ProtoMsgId.ID_S2C_DiceKing_Round_Start,
-            _29009_DiceKingRoundSettleNtf = ProtoMsgId.ID_S2C_DiceKing_Round_Settle,
+            _29002_DiceKingRoundStartNtf = (int)ProtoMsgId.ID_S2C_DiceKing_Round_Start,
+            _29009_DiceKingRoundSettleNtf = (int)ProtoMsgId.ID_S2C_DiceKing_Round_Settle,
         }
     }
 }
