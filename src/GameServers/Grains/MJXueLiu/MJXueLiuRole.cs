@@ -99,6 +99,7 @@ namespace MJXueLiu
             }
             else if (playerBuffInfo.playerBuff == EPlayerGameBuff.WinBuff)
             {
+                playerBuff = EPlayerGameBuff.WinBuff;
                 if (playerBuffInfo.accumulatedVale > buffOperantInfo.disabledWinBuffLine)
                 {
                     await xueliuGrain.UpdatePlayerXueLiuBuffState(matchId, EPlayerGameBuff.None);
@@ -109,6 +110,7 @@ namespace MJXueLiu
             }
             else if (playerBuffInfo.playerBuff == EPlayerGameBuff.LoseBuff)
             {
+                playerBuff = EPlayerGameBuff.LoseBuff;
                 if (playerBuffInfo.accumulatedVale < -buffOperantInfo.disabledLoseBuffLine)
                 {
                     await xueliuGrain.UpdatePlayerXueLiuBuffState(matchId, EPlayerGameBuff.None);
@@ -415,6 +417,8 @@ namespace MJXueLiu
                 return;
             }
 
+            try
+            {
             IPlayerGrain player = GrainFactory.GetGrain<IPlayerGrain>(roleid.ToString());
             await player.EnterPlayState();
             if (m_room.config.bGoldMatch)
@@ -423,6 +427,11 @@ namespace MJXueLiu
                 {
                     await GrainFactory.GetGrain<IRobotHomeGrain>(0).ReturnRobot(roleid);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.LogSys.Warn("[血流][HandleLeaveRoom] " + ex.ToString());
             }
         }
         public void RecordGameStart()
@@ -898,7 +907,8 @@ namespace MJXueLiu
                 if (curGold < delGold)
                     delGold = curGold;
 
-                var t1 = playerAttribute.CheckDelTusd(delGold, ETusdChangeType.VictoryXueLiu);
+                if (!await playerAttribute.CheckDelTusd(delGold, ETusdChangeType.VictoryXueLiu))
+                    return 0;
 
                 EventSystemBackWaterGold ev = new EventSystemBackWaterGold();
                 ev.gold = -delGold;//后台传入负数
@@ -918,7 +928,8 @@ namespace MJXueLiu
                     delGold = curGold;
             }
             {
-                var t1 = playerAttrib.CheckDelTusd(delGold, ETusdChangeType.VictoryXueLiu);
+                if (!await playerAttrib.CheckDelTusd(delGold, ETusdChangeType.VictoryXueLiu))
+                    return 0;
             }
             //血战到底为正数，但是系统赢钱为负数
             if (isFromSystem == true)
