@@ -166,6 +166,7 @@ namespace AdventureGrains
             }
 
             ulong ret = await GetNewHundredCattleRoom();
+            roomUuidLst.Add(ret);
             return ret;
         }
 
