@@ -89,6 +89,8 @@ namespace ChineseChessPk
 
         private async void HandleMatchSuccess(List<ulong> lstPlayerIds, List<ulong> lstRobotPlayerIds)
         {
+            try
+            {
             IPkMatchGrain matchCenter = GrainFactory.GetGrain<IPkMatchGrain>(0);
             ulong roomid = (ulong)UuidHelp.RandomUuidLong();
             List<stRoomRoleItem> m_lstPlayer = new List<stRoomRoleItem>();
@@ -126,6 +128,11 @@ namespace ChineseChessPk
             body.roomInfo = await pkRoomGrain.GetRoomInfo();
             body.mapRoleInfos = await pkRoomGrain.GetAllRoleInfosAsync();
             var SendRoomMsgResult = pkRoomGrain.SendRoomMsg(body);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "HandleMatchSuccess failed");
+            }
         }
     }
 }
