@@ -414,7 +414,14 @@ namespace GobangPk
             {
                 roundInfo.settleInfo.consumeTime += StaticData.StaticDataMgr.GetInstance().xmlData.gobangConfig.RemainRoundSecond - role.remainRoundSecond;
             }
-            await SendSettleNtf();
+            try
+            {
+                await SendSettleNtf();
+            }
+            catch (Exception ex)
+            {
+                Log.LogSys.Warn("[GobangOnlineRoom][Settle] " + ex);
+            }
             foreach (ulong roleid in RoomRoleIds)
             {
                 HandleLeaveRoomInternal(roleid);
