@@ -41,6 +41,7 @@ namespace HundredCattle
         //开牌点池子
         public  List<int> AllKillMarkList = new List<int>();
         public bool IsClose = false;
+        private bool bShowingDice = false;
 
         public HundredCattleRoom(IGrainFactory GrainFactory)
         {
@@ -479,10 +480,18 @@ namespace HundredCattle
         
         private async void CheckWatiSelectState()
         {
-            if (IsCountDownFinish == false)
+            if (IsCountDownFinish == false || bShowingDice)
                 return;
             
-            await HandShowDice(false);
+            bShowingDice = true;
+            try
+            {
+                await HandShowDice(false);
+            }
+            finally
+            {
+                bShowingDice = false;
+            }
             
             SettleOneRound();
         }
@@ -565,7 +574,7 @@ namespace HundredCattle
                 {
                     continue;
                 }
-                if (item.ropGold < StaticDataMgr.GetInstance().xmlData.diceKingConfig.BankMinGold)
+                if (item.ropGold < StaticDataMgr.GetInstance().xmlData.hundredCattleConfig.BankMinGold)
                 {
                     continue;
                 }
@@ -607,6 +616,10 @@ namespace HundredCattle
             {
                 var role = GetRole(item);
                 if (role == null)
+                {
+                    continue;
+                }
+                if (role.gold < role.ropGold)
                 {
                     continue;
                 }
@@ -1219,17 +1232,13 @@ namespace HundredCattle
 
             //结算庄家的金币
             var banker = GetRole(roundInfo.bankerId);
-            if (banker == null)
-            {
-                return;
-            }
 
             //最终谁输谁赢的倍数，并清算输的玩家金币
             Dictionary<ulong, double> mapSettleGoldInfo = new Dictionary<ulong, double>();
             List<ulong> SettleRoleIds;
            
             
-            if (banker.ropGold + bankerChangeGold < 0)
+            if (banker != null && banker.ropGold + bankerChangeGold < 0)
             {
                 //台面庄家抢庄剩余金额数
                 Dictionary<ulong, double> mapSettleGoldBeiShuTopNoEnought = new Dictionary<ulong, double>();
@@ -1279,9 +1288,12 @@ namespace HundredCattle
             }
             else
             {
-                var bankerChangeResult = await banker.ChangeGold(bankerChangeGold, ETusdChangeType.ChangeType_DICE_GAME, true);
-                roundInfo.bankerChangeGold = bankerChangeResult;
-                if (roundInfo.bankerChangeGold > 0)
+                if (banker != null)
+                {
+                    var bankerChangeResult = await banker.ChangeGold(bankerChangeGold, ETusdChangeType.ChangeType_DICE_GAME, true);
+                    roundInfo.bankerChangeGold = bankerChangeResult;
+                }
+                if (banker != null && roundInfo.bankerChangeGold > 0)
                 {
                     var bankerBackWater = roundInfo.bankerChangeGold * StaticDataMgr.GetInstance().xmlData.hundredCattleConfig.BackWaterPercent;
                     roundInfo.bankerChangeGold -= bankerBackWater;
@@ -1406,7 +1418,7 @@ namespace HundredCattle
             var role = GetRole(playerId);
             if (role == null)
                 return;
-            if (role.gold < chip)
+            if (chip < 0 || role.gold < chip)
             {
                 return;
             }
@@ -1682,7 +1694,7 @@ namespace HundredCattle
         private void CheckNoSeatRobot2Leave()
         {
             var bankMinMoney = StaticDataMgr.GetInstance().xmlData.hundredCattleConfig.BankMinGold;
-            var lstNoSeatRobot = lstRoles.Where(item => item.bRobot && item.robotType == 1).ToList();
+            var lstNoSeatRobot = lstRoles.Where(item => item.bRobot && item.robotType == 2).ToList();
             var temp = lstNoSeatRobot.Where(item => item.gold <= bankMinMoney ).Select(item => item.roleid ).ToList();
             if (temp.Count > 0)
             {
