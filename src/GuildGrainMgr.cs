@@ -198,19 +198,27 @@ namespace AdventureGrains
 
         private async void FirstEnterGuild(ulong accountId)
         {
-            var wordCfg = StaticData.StaticDataMgr.GetInstance().xmlData.guildConfig;
-            string content = wordCfg.FirstEnterGuildWord;
+            try
+            {
+                var wordCfg = StaticData.StaticDataMgr.GetInstance().xmlData.guildConfig;
+                string content = wordCfg.FirstEnterGuildWord;
 
-            var player = GrainFactory.GetGrain<IPlayerGrain>(accountId.ToString());
-            if (player == null) return;
-            IPlayerAttributeGrain playerAttribute = GrainFactory.GetGrain<IPlayerAttributeGrain>(accountId.ToString());
-            IPlayerAccountGrain playerAccount = GrainFactory.GetGrain<IPlayerAccountGrain>(accountId.ToString());
+                var player = GrainFactory.GetGrain<IPlayerGrain>(accountId.ToString());
+                if (player == null) return;
+                IPlayerAttributeGrain playerAttribute = GrainFactory.GetGrain<IPlayerAttributeGrain>(accountId.ToString());
+                IPlayerAccountGrain playerAccount = GrainFactory.GetGrain<IPlayerAccountGrain>(accountId.ToString());
 
-            string nickName = await playerAttribute.GetNickName();
-            string headImgUrl = await playerAccount.GetWeixinHeadImgUrl();
-            content = content.Replace("{0}", nickName);
+                string nickName = await playerAttribute.GetNickName();
+                string headImgUrl = await playerAccount.GetWeixinHeadImgUrl();
+                content = content.Replace("{0}", nickName);
 
-            Talk(accountId, content, nickName, headImgUrl);
+                Talk(accountId, content, nickName, headImgUrl);
+                SaveDb();
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e, "FirstEnterGuild error, accountId {0}", accountId);
+            }
         }
 
         Task<int> IGuildGrain.ManagerCount()
