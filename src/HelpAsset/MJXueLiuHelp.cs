@@ -164,6 +164,10 @@ namespace HelpAsset.MJXueLiu
             check.handCards.AddRange(handCards);
             check.showCards.AddRange(role.showCards);
             check.queCardType = role.queCardType;
+            check.outCardCount = role.outCardCount;
+            check.bBanker = role.bBanker;
+            check.bHasHu = role.bHasHu;
+            check.touchCardCount = role.touchCardCount;
             check.huCardid = MJCardHelp.FreeCardOfKind(handCards, kind);
             var huInfo = new HuCardInfo();
             GetHuCardInfo(room, check, huInfo, false);

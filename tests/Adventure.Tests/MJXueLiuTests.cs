@@ -95,6 +95,8 @@ namespace Adventure.Tests
             Assert.Equal(EHuCardType.HU_PING, info.huCardType);
             Assert.Empty(info.setHuFanTypes);
             Assert.Equal(1, MJXueLiuHelp.GetHuScore(info));
+            // the same seat's waits show the fans it would win now (no 地胡 once it has played cards)
+            Assert.Equal(new[] { 0, 0 }, MJXueLiuHelp.GetReadyItemsByTingKou(ping, room, MJXueLiuHelp.GetReadyCardTypes(ping).ToList()).Select(item => item.fanCount));
 
             // self-drawn (自摸 +1) after a gang (杠上花 +1): 4 times
             ping.bSelfTouch = true;
