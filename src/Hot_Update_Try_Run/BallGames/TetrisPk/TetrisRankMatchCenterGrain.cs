@@ -113,6 +113,8 @@ namespace TetrisPk
         /// <param name="lstRobotPlayerIds"></param>
         private async void HandleMatchSuccess(System.Collections.Generic.List<ulong> lstPlayerIds,  System.Collections.Generic.List<ulong> lstRobotPlayerIds)
         {
+          try
+          {
             var matchCenter = GrainFactory.GetGrain<IPkMatchGrain>(0);
             // 生成房间id
             var roomId = (ulong) UuidHelp.RandomUuidLong();
@@ -155,6 +157,11 @@ namespace TetrisPk
             nft.mapRoleInfos = await tetrisPkRoom.GetAllRoleInfosAsync();
 
             var taskSendRoomMsg = tetrisPkRoom.SendRoomMsg(nft);
+          }
+          catch (Exception e)
+          {
+            logger.LogError(e, "HandleMatchSuccess failed");
+          }
         }
     }
 }
