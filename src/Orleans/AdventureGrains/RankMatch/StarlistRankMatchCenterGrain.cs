@@ -45,7 +45,7 @@ namespace StarlistPk
                     IPkMatchGrain matchCenter = GrainFactory.GetGrain<IPkMatchGrain>(0);
                     Task t1 = matchCenter.RemovePlayer(playerId);
 
-                    HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
+                    await HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
                 }
             }
 
@@ -79,10 +79,10 @@ namespace StarlistPk
 
             lstPlayerIds.Add(playerId);
             List<ulong> lstRobotPlayerIds = new List<ulong>();
-            HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
+            await HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
         }
 
-        async void HandleMatchSuccess(List<ulong> lstPlayerIds, List<ulong> lstRobotPlayerIds)
+        async Task HandleMatchSuccess(List<ulong> lstPlayerIds, List<ulong> lstRobotPlayerIds)
         {
             IPkMatchGrain matchCenter = this.GrainFactory.GetGrain<IPkMatchGrain>(0);
             ulong roomUuid =(ulong) Utility.UuidHelp.RandomUuidLong();
