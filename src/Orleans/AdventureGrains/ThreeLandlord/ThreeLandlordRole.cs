@@ -614,6 +614,10 @@ namespace ThreeLandlord
                     delGold = gold;
                 }
                 Task<bool> dbTask = playerAttribute.CheckDelTusd(delGold, ETusdChangeType.ThreeLandlord);
+                if (!await dbTask)
+                {
+                    return 0;
+                }
                 EventSystemBackWaterGold ev = new EventSystemBackWaterGold();
                 ev.gold = -delGold;
                 ev.type = EBackWaterType.GoldLandlord;
@@ -631,6 +635,10 @@ namespace ThreeLandlord
                     delGold = gold;
                 }
                 var dbTask = playerAttribute.CheckDelTusd(delGold, ETusdChangeType.ThreeLandlord);
+                if (!await dbTask)
+                {
+                    return 0;
+                }
             }
             return delGold;
         }
