@@ -53,7 +53,7 @@ namespace LinkPk
 
     var task1 = matchCenter.RemovePlayer(playerId);
     //发送链接匹配成功
-    HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
+    await HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
    }
   }
 
@@ -95,10 +95,10 @@ namespace LinkPk
    lstPlayerIds.Add(playerId);
    List<UInt64> lstRobotPlayerIds = new List<UInt64>();
    //发送链接匹配成功
-   HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
+   await HandleMatchSuccess(lstPlayerIds, lstRobotPlayerIds);
   }
 
-  private async void HandleMatchSuccess(
+  private async Task HandleMatchSuccess(
       List<UInt64> lstPlayerIds,
       List<UInt64> lstRobotPlayerIds)
   {
