@@ -468,6 +468,7 @@ namespace AdventureGrains.PlayerGrain
                 exp += vipConfigItem.f_exp;
             }
             vipExp = exp;
+            vipLevel = 1;
             CheckVipExp();
             vipExp = 0;
         }
