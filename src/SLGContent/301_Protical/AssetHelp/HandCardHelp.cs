@@ -378,10 +378,10 @@ namespace ThreeLandlord
             var keys = kvs.Keys.ToList();
             var lstDels = new List<ECardNumberType>();
             keys.Sort();
-            for (int i = 0; i < keys.Count - 1; i++)
+            for (int i = 0; i < keys.Count; i++)
             {
                 lstDels.Add(keys[i]);
-                if (keys[i] + 1 != keys[i + 1])
+                if (i == keys.Count - 1 || keys[i] + 1 != keys[i + 1])
                 {
                     if (lstDels.Count > 1)
                     {
@@ -481,10 +481,10 @@ namespace ThreeLandlord
             var keys = kvs.Keys.ToList();
             var lstDels = new List<ECardNumberType>();
             keys.Sort();
-            for (int i = 0; i < keys.Count - 1; i++)
+            for (int i = 0; i < keys.Count; i++)
             {
                 lstDels.Add(keys[i]);
-                if (keys[i] + 1 != keys[i + 1])
+                if (i == keys.Count - 1 || keys[i] + 1 != keys[i + 1])
                 {
                     if (lstDels.Count > 2)
                     {
