@@ -91,6 +91,8 @@ namespace FingerPk
 
         private async void HandleMatchSuccess(List<ulong> lstPlayerIds, List<ulong> lstRobotPlayerIds)
         {
+            try
+            {
             ulong roomUuid = (ulong)UuidHelp.RandomUuidLong();
 
             List<stRoomRoleItem> lstPlayerItems = new List<stRoomRoleItem>();
@@ -130,6 +132,11 @@ namespace FingerPk
             ntf.mapRoleInfos = await room.GetAllRoleInfosAsync();
 
             Task t2 = room.SendRoomMsg(ntf);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "HandleMatchSuccess failed");
+            }
         }
     }
 }
