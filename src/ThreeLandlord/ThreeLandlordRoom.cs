@@ -885,7 +885,7 @@ namespace ThreeLandlord
             role.roleState =ERoomRoleState.idle;
             ///天炸 / 地炸
             var cardFormType = ThreeLandlordHelp.GetCardFormType(lstCards);
-            if (cardFormType == ECardFormType.cardForm1J1G || cardFormType == ECardFormType.cardForm1J1W)
+            if (bHandOut && (cardFormType == ECardFormType.cardForm1J1G || cardFormType == ECardFormType.cardForm1J1W))
             {
                 roundInfo.publicScales.bombScales *= 2;
                 RefreshAllRoleTotalScales();
