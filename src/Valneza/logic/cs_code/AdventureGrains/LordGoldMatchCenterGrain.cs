@@ -114,6 +114,8 @@ namespace Landlord
 
 		async void HandleGoldMatchSuccess(List<ulong> lstPlayerIds, uint matchId)
 		{
+			try
+			{
 			var roomId=(ulong)UuidHelp.RandomUuidLong();
 			List<stRoomRoleItem> roleItems = new List<stRoomRoleItem>();
 			foreach (var playerId in lstPlayerIds)
@@ -153,6 +155,11 @@ namespace Landlord
 			ntf.mapRoleInfos = await roomIGrain.GetAllRoleInfosAsync();
 
 			var _ = roomIGrain.SendRoomMsg(ntf);
+			}
+			catch (Exception ex)
+			{
+				logger.LogError(ex, $"HandleGoldMatchSuccess failed, matchId={matchId}");
+			}
 		}
 	}
 }
