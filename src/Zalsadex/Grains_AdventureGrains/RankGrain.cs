@@ -135,10 +135,21 @@ namespace AdventureGrains
 
             foreach (var gameType in tempGameTypes)
             {
-                var lstRanks = await GetRankListAsync(gameType, EGameRankType.ERank, 1, 1000000);
+                List<sRankInfo> lstRanks;
+                try
+                {
+                    lstRanks = await GetRankListAsync(gameType, EGameRankType.ERank, 1, 1000000);
+                }
+                catch (Exception ex)
+                {
+                    logger.LogError(ex, $"[RankGrain][RefreshRankRace],gameType={gameType}");
+                    continue;
+                }
 
                 foreach (var item in lstRanks)
                 {
+                    try
+                    {
                     IPlayerAttributeGrain playerAttribute = GrainFactory.GetGrain<IPlayerAttributeGrain>(item.roleid.ToString());
                     IPlayerMsgGrain playerMsg = GrainFactory.GetGrain<IPlayerMsgGrain>(item.roleid.ToString());
                     var rankPos = GameHelp.GetRankPos((int)item.score);
@@ -179,7 +190,11 @@ namespace AdventureGrains
                     await playerMsg.AddPersonalMsg(msg);
 
                     await ChangeMaxScore(gameType, item.roleid, remainScore);
-
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.LogError(ex, $"[RankGrain][RefreshRankRace],gameType={gameType},roleid={item.roleid},rank={item.rank}");
+                    }
                 }
             }
         }
