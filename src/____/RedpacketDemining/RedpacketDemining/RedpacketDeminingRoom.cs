@@ -478,10 +478,10 @@ namespace RedpacketDemining
                 stRedpacketSettleItem settleItem = new stRedpacketSettleItem();
                 settleItem.roleId = robRoleLst[i].roleid;
                 settleItem.robRedpacketValue = packetLst[i];
-                if (packetLst[i] == mineValue)
+                if ((int) Math.Round(packetLst[i] * 100) % 10 == currentItem.mineCode)
                 {
                     settleItem.isGetMine = true;
-                    realValue = mineValue - currentItem.totalCurrency * currentItem.scale;
+                    realValue = packetLst[i] - currentItem.totalCurrency * currentItem.scale;
                 }
                 else
                     realValue = packetLst[i];
