@@ -126,6 +126,8 @@ namespace ThreeLandlord
 
         private async void HandleGoldMatchSuccess(List<ulong> lstPlayerIds, uint matchId)
         {
+            try
+            {
             ulong roomid = (ulong)  UuidHelp.RandomUuidLong();
             List<stRoomRoleItem> lstRoomRoleItems = new List<stRoomRoleItem>();
             foreach (var playerId in lstPlayerIds)
@@ -161,6 +163,11 @@ namespace ThreeLandlord
             ntf.roomInfo = await tlRoomGrain.GetRoomInfo();
             ntf.mapRoleInfos = await tlRoomGrain.GetAllRoleInfosAsync();
             tlRoomGrain.SendRoomMsg(ntf);
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e, $"三人斗地主匹配成功处理异常,matchId={matchId},players={string.Join(",", lstPlayerIds)}");
+            }
         }
     }
 }
