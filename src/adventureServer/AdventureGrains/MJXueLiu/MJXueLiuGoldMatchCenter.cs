@@ -105,6 +105,8 @@ namespace MJXueLiu
 
         public async void HandleGoldMatchSuccess(List<ulong> lstPlayerIds, uint matchid)
         {
+            try
+            {
             ulong roomId = (ulong)UuidHelp.RandomUuidLong();
             List<stRoomRoleItem> lstTableRoleItems = new List<stRoomRoleItem>();
             foreach (ulong id in lstPlayerIds)
@@ -143,6 +145,22 @@ namespace MJXueLiu
             notify.roomInfo = await roomGrain.GetRoomInfo();
             notify.mapRoleInfos = await roomGrain.GetAllRoleInfosAsync();
             await roomGrain.SendRoomMsg(notify);
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e, $"血流金币场开局失败,matchid={matchid}");
+                foreach (ulong id in lstPlayerIds)
+                {
+                    try
+                    {
+                        await GrainFactory.GetGrain<IPlayerGrain>(id.ToString()).EnterPlayState();
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.LogError(ex, $"血流金币场开局失败恢复玩家状态失败,playerId={id}");
+                    }
+                }
+            }
         }
     }
 }
