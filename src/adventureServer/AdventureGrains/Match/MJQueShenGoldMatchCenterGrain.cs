@@ -124,6 +124,8 @@ namespace MJQueShen
 		/// <param name="matchid"></param>
 		private async void HandleGoldMatchSuccess(List<ulong> lstPlayerIds, uint matchid)
 		{
+			try
+			{
 			ulong nRoomId = (ulong)UuidHelp.RandomUuidLong();
 			List<stRoomRoleItem> lstRobleItems = new List<stRoomRoleItem>();
 
@@ -165,6 +167,11 @@ namespace MJQueShen
 			ntf.mapRoleInfos = await roomPrx.GetAllRoleInfosAsync();
 
 			var taskSend = roomPrx.SendRoomMsg(ntf);
+			}
+			catch (Exception ex)
+			{
+				logger.LogError(ex, $"二人雀神匹配成功处理异常,matchid={matchid}");
+			}
 		}
 	}
 }
