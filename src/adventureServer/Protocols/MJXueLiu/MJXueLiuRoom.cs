@@ -342,10 +342,9 @@ namespace MJXueLiu
 
         private void CheckWinGame()
         {
-            var settleInfo = GetRoundSettleInfo();
-            foreach (var role in settleInfo.lstSettleRoles)
+            foreach (var role in lstRoles)
             {
-                if (role.score > 0)
+                if (role.roundInfo.roundScore > 0)
                 {
                     EventWinGoldMatchGame e = new EventWinGoldMatchGame();
                     e.playerId = role.roleid;
