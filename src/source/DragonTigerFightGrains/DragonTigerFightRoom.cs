@@ -403,7 +403,7 @@ namespace DragonTigerFight
         [ProtoMember(3)]
         public RoomRoundInfo roundInfo = new RoomRoundInfo();
 
-        [ProtoMember(3)]
+        [ProtoMember(8)]
         public RoomLastRoundInfo lastRoundInfo = new RoomLastRoundInfo();
 
         //房间配置
@@ -472,12 +472,22 @@ namespace DragonTigerFight
             }
         }
 
+        private bool bShowingCard = false;
+
         private async void CheckWatiSelectState()
         {
-            if (IsCountDownFinish == false)
+            if (IsCountDownFinish == false || bShowingCard)
                 return;
 
-            await HandShowCard();
+            bShowingCard = true;
+            try
+            {
+                await HandShowCard();
+            }
+            finally
+            {
+                bShowingCard = false;
+            }
             SettleOneRound();
         }
 
@@ -1055,11 +1065,13 @@ namespace DragonTigerFight
             }
             bankerChangeGold = - bankerChangeGold;
             var banker = GetRole(roundInfo.bankerId);
-            if (banker == null) return;
-            var reBankerChangeGold = await banker.ChangeGold(bankerChangeGold, ETusdChangeType.DragonTigerFightSettle, true);
-            roundInfo.bankerChangeGold = reBankerChangeGold;
+            if (banker != null)
+            {
+                var reBankerChangeGold = await banker.ChangeGold(bankerChangeGold, ETusdChangeType.DragonTigerFightSettle, true);
+                roundInfo.bankerChangeGold = reBankerChangeGold;
+            }
 
-            if (roundInfo.bankerChangeGold > 0)
+            if (banker != null && roundInfo.bankerChangeGold > 0)
             {
                 double bankerBackWater = roundInfo.bankerChangeGold * StaticDataMgr.GetInstance().xmlData.dragonTigerFightConfig.BackWaterPercent;
                 roundInfo.bankerChangeGold -= bankerBackWater;
@@ -1134,7 +1146,7 @@ namespace DragonTigerFight
             if (role == null)
                 return;
 
-            if (role.gold < chip)
+            if (chip <= 0 || role.gold < chip)
                 return;
 
             if (playerId == BankerId) return;
