@@ -121,6 +121,10 @@ namespace GobangPk
             {
                 chessType = EChessType.Black;
             }
+            else
+            {
+                chessType = EChessType.White;
+            }
         }
 
         private void HandleGobangOnlineNeedSetChessNtf(GobangOnlineNeedSetChessNtf ntf)
