@@ -209,7 +209,10 @@ namespace LandlordPk
                 {
                     delGold = gold;
                 }
-                var req = playerAttribute.CheckDelTusd(delGold, ETusdChangeType.en_Change_Gold_Landlord);
+                if (!await playerAttribute.CheckDelTusd(delGold, ETusdChangeType.en_Change_Gold_Landlord))
+                {
+                    return 0;
+                }
                 var ev = new EventSystemBackWaterGold();
                 ev.gold = -delGold;
                 ev.type = EBackWaterType.Act_RobotHomeLose;
@@ -224,7 +227,10 @@ namespace LandlordPk
                 {
                     delGold = gold;
                 }
-                var req = playerAttribute.CheckDelTusd(delGold, ETusdChangeType.en_Change_Gold_Landlord);
+                if (!await playerAttribute.CheckDelTusd(delGold, ETusdChangeType.en_Change_Gold_Landlord))
+                {
+                    return 0;
+                }
             }
             return delGold;
         }
