@@ -922,10 +922,12 @@ namespace DiceKing
             var bankerChangeGold = bankWinTotalGold - bankLoseTotalGold;
 
             var banker = GetRole(roundInfo.bankerId);
-            if (banker == null) return;
-            var gb = await banker.ChangeGold(bankerChangeGold, ETusdChangeType.DiceKingReport, true);
-            roundInfo.bankerChangeGold = gb;
-            if (roundInfo.bankerChangeGold > 0)
+            if (banker != null)
+            {
+                var gb = await banker.ChangeGold(bankerChangeGold, ETusdChangeType.DiceKingReport, true);
+                roundInfo.bankerChangeGold = gb;
+            }
+            if (banker != null && roundInfo.bankerChangeGold > 0)
             {
                 double bankerBackWater = roundInfo.bankerChangeGold * StaticData.StaticDataMgr.GetInstance().xmlData.diceKingConfig.BackWaterPercent;
                 roundInfo.bankerChangeGold -= bankerBackWater;
@@ -1043,7 +1045,7 @@ namespace DiceKing
         {
             var role = GetRole(playerId);
             if (role == null) return;
-            if (role.gold < chip)
+            if (chip <= 0 || role.gold < chip)
             {
                 return;
             }
