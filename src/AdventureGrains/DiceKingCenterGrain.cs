@@ -44,7 +44,7 @@ namespace AdventureGrains
             await base.OnActivateAsync();
 
 
-            var dbkey = RedisName.global_things;
+            var dbkey = RedisName.dice_king_rooms;
             var data = await redisDb.Loadbinary(dbkey);
             if (data != null)
             {
@@ -155,6 +155,8 @@ namespace AdventureGrains
 
             var ret = await GetNewDiceKingRoom();
             State.roomUuidLst.Add(ret);
+            State.SerializeToBinary(out byte[] data);
+            await redisDb.SaveBinary(RedisName.dice_king_rooms, data);
 
             return ret;
         }

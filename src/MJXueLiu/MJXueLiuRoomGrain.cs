@@ -192,8 +192,7 @@ namespace MJXueLiu
         /// </summary>
         Task AdventureGrainInterfaces.IMJXueLiuRoomGrain.OnClientHuCard(ulong roleid) 
         {
-            room.OnClientHuCard(roleid);
-            return Task.CompletedTask;
+            return room.OnClientHuCard(roleid);
         }
         Task AdventureGrainInterfaces.IMJXueLiuRoomGrain.OnClientGangCard(ulong roleid, EGangCardType gangType, EMJCardType gangCardType)
         {

@@ -32,6 +32,7 @@ namespace Redis
         public const string chain_waterbill_ = "chain_waterbill_";
         public const string develop_game_item_ = "develop_game_item_";
         public const string dice_king_ = "dice_king_";
+        public const string dice_king_rooms = "dice_king_rooms";
         public const string dragontigerfight_robots = "dragontigerfight_robots";
         public const string exchange_goods_item_ = "exchange_goods_item_";
         public const string game_data_collect = "game_data_collect";

@@ -47,12 +47,12 @@ namespace ThreeLandlord
             this.logger = logger;
         }
 
-        void RoomClose()
+        async Task RoomClose()
         {
             GrainFactory.GetGrain<IGoldMatchGrain>(0).DelGamingPlayers(RoomRoleIds);
             foreach (var VARIABLE in RoomRoleIds)
             {
-                HandleLeaveRoomInternal(VARIABLE);
+                await HandleLeaveRoomInternal(VARIABLE);
             }
             IsClose = true;
         }
@@ -456,18 +456,18 @@ namespace ThreeLandlord
             }
         }
 
-        public void HandleLeaveRoomInternal(ulong roleid)
+        public async Task HandleLeaveRoomInternal(ulong roleid)
         {
             if (config.bRace)
                 return;
             var role = GetRole(roleid);
             if (role != null)
             {
-                role.HandleLeaveRoom();
+                await role.HandleLeaveRoom();
             }
         }
 
-        public async void Settle()
+        public async Task Settle()
         {
             ChangeRoomRoleSettleState();
             await SettleCalScore();
@@ -476,7 +476,7 @@ namespace ThreeLandlord
             
             await GoldSettle();
             CollectGameData();
-            RoomClose();
+            await RoomClose();
         }
 
         void CollectGameData()

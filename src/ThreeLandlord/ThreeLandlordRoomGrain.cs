@@ -223,8 +223,7 @@ namespace ThreeLandlord
                 return Task.CompletedTask;
 
             room.roundInfo.winRoleId = room.lstRoles[0].roleid;
-            room.Settle();
-            return Task.CompletedTask;
+            return room.Settle();
         }
     }
 }

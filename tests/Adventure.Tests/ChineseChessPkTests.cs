@@ -101,6 +101,9 @@ namespace Adventure.Tests
             Assert.Equal(new[] { 101, 201 }, (await room.GetRoomInfo()).mvLst);
             Assert.True(await room.RoleIsPlaying(black.Id));
 
+            await room.OnClientSettle(red.Id, ESettleType.None); // black has just moved: red's claim of a mate is refused
+            Assert.Equal(ERoomState.Play, (await room.GetRoomInfo()).roomState);
+            await room.OnClientSetChess(red.Id, 102);
             await room.OnClientSettle(red.Id, ESettleType.None);
             var settle = await black.Inbox.Wait<ChineseChessOnlineRoundSettleNtf>();
             Assert.Equal(red.Id, settle.settleInfo.winRoleId);

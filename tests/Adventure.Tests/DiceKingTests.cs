@@ -70,6 +70,9 @@ namespace Adventure.Tests
             // the robot grains get the round start and bet through the room, which tells everyone
             var chip = await inbox.Wait<DiceKingConfirmChipNtf>(ntf => robots.Contains(ntf.roleid), 30);
             Assert.True(chip.thisBottomGold.bigPoolGold + chip.thisBottomGold.smallPoolGold > 0);
+
+            await DeactivateAll(); // the center keeps its rooms
+            Assert.Equal(room.GetPrimaryKeyString(), (await Client.GetGrain<IDiceKingCenter>(0).GetOneRoomUuid()).ToString());
         }
 
         [Fact]

@@ -307,6 +307,9 @@ namespace Adventure.Tests
                 Assert.True(item.changeScore > 0);
                 Assert.Equal(0, change.playerSocreChangeDic.Values.Sum(one => one.changeScore), 6);
                 Assert.True(await seat.room.RoleIsAlreadyHu(huRole));
+                var bodies = seat.inbox.Messages.Select(msg => msg.protoBody).ToList(); // the hu is scored before the next card is drawn
+                var drawAt = bodies.FindIndex(bodies.IndexOf(hu), body => body is MJXueLiuGetNewCardNtf);
+                Assert.True(drawAt < 0 || drawAt > bodies.IndexOf(change));
 
                 // each seat's gold moved by the score changes it was told of (the gangs' too), so none was made or lost
                 await Eventually(async () =>

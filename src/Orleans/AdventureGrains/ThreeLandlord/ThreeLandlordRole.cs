@@ -347,7 +347,7 @@ namespace ThreeLandlord
             }
         }
 
-        public async void HandleLeaveRoom()
+        public async Task HandleLeaveRoom()
         {//处理离开房间，改变状态.
             if (bRobot)
             {

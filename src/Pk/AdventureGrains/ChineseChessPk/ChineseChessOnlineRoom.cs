@@ -555,6 +555,12 @@ namespace ChineseChessPk
 
         public void OnClientSettle(ulong winRoleId, ESettleType settleType)
         {
+            // only the player that has just moved can have mated the side to move
+            ChineseChessOnlineRole winRole = GetRole(winRoleId);
+            if (roomState != ERoomState.Play || winRole == null || winRole.roleState != ERoomRoleState.OtherSet || roundInfo.mvLst.Count == 0)
+            {
+                return;
+            }
             roundInfo.settleInfo.winRoleId = winRoleId;
             roundInfo.settleInfo.settleType = settleType;
             Settle();

@@ -1186,7 +1186,7 @@ namespace MJXueLiu
             role.CheckSelfGangHuReady(true);
             //不需要出牌了
         }
-        public void OnClientHuCard(ulong roleid)
+        public async Task OnClientHuCard(ulong roleid)
         {
             var role = GetRole(roleid);
             if (role == null)
@@ -1203,7 +1203,7 @@ namespace MJXueLiu
                 ntf.IsMultiHu = false;
                 ntf.cardRoleId = readyItem.readyInfo.cardRoleId;
                 SendRoomMsg(ntf);
-                HandleHuOne(roleid);
+                await HandleHuOne(roleid);
                 role.roundInfo.huCardList.Add(readyItem.readyInfo.cardid);
                 if (readyItem.bSelfTouch)
                 {
@@ -1665,7 +1665,7 @@ namespace MJXueLiu
         public async Task SettleHuGroupScore(List<ulong> huRoleIdList, ulong paoRoleId)
         {
             if (huRoleIdList.Count == 1)
-                HandleHuOne(huRoleIdList.First());
+                await HandleHuOne(huRoleIdList.First());
             else
             {
                 var paoRole = GetRole(paoRoleId);
@@ -1883,7 +1883,7 @@ namespace MJXueLiu
             }
             bankerRole.CheckSelfGangHuReady(false);
         }
-        public void HandleHuOne(ulong huRoleid)
+        public async Task HandleHuOne(ulong huRoleid)
         {
             var huRole = GetRole(huRoleid);
             if (huRole == null)
@@ -1902,7 +1902,7 @@ namespace MJXueLiu
             }
             RecordHuSettleItem(readyItem);
 
-            var t = HuGroupScore(huRole.roleid, readyItem.huCardInfo);
+            await HuGroupScore(huRole.roleid, readyItem.huCardInfo);
 
             roundInfo.huRoleCount = 0;
         }
